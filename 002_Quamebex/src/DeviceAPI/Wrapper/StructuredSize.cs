@@ -1,0 +1,13 @@
+using System.Runtime.InteropServices;
+
+namespace Quamebex.DeviceAPI.Wrapper;
+
+/// <summary>
+/// Two 32-bit ints, width then height; order must match the native record.
+/// </summary>
+[StructLayout(LayoutKind.Sequential)]
+public struct StructuredSize
+{
+    private readonly int width;
+    private readonly int height;
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Quamebex.Wrapper.Common;
+
+public static class Imports
+{
+    /// <summary>
+    /// Every import in this class resolves against this one library name.
+    /// </summary>
+    public const string path = "BelraRen.WrapperNE.dll";
+
+    [DllImport(path, EntryPoint = "FreeAll")]
+    public static extern int FreeAll();
+
+    /// <summary>
+    /// Only for pointers handed out by this library.
+    /// </summary>
+    [DllImport(path, EntryPoint = "Free")]
+    public static extern int Free(IntPtr ptr);
+
+    [DllImport(path, EntryPoint = "GetLastQuamebexError")]
+    public static extern int GetLastQuamebexError();
+}

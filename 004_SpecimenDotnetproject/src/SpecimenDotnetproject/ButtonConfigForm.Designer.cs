@@ -1,0 +1,4 @@
+namespace SpecimenDotnetproject {
+    public class ButtonConfigForm : System.Windows.Forms.Form {
+    }
+}

@@ -1,0 +1,6 @@
+namespace SpecimenDotnetproject {
+    public class DeviceListForm : System.Windows.Forms.Form {
+        public static Sig.DeviceAPI.FilterDeviceKind devfilter;
+        public System.Windows.Forms.ListBox listBox1;
+    }
+}

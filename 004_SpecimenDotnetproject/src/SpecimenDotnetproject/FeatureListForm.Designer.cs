@@ -1,0 +1,4 @@
+namespace SpecimenDotnetproject {
+    public class FeatureListForm : System.Windows.Forms.Form {
+    }
+}

@@ -1,0 +1,9 @@
+namespace SpecimenDotnetproject {
+    public class Form1 : System.Windows.Forms.Form {
+        public System.Windows.Forms.OpenFileDialog openFileDialog1;
+        public static bool SignrectSet;
+        public System.Windows.Forms.ToolStripMenuItem DeviceSearchFilterMenuItem;
+        public static Sig.DeviceAPI.IDriver driverInterface;
+        public System.Windows.Forms.FolderBrowserDialog folderBrowserDialog1;
+    }
+}

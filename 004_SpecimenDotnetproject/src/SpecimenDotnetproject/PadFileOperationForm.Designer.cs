@@ -1,0 +1,4 @@
+namespace SpecimenDotnetproject {
+    public class PadFileOperationForm : System.Windows.Forms.Form {
+    }
+}

@@ -1,0 +1,4 @@
+namespace SpecimenDotnetproject {
+    public class PromoScreenForm : System.Windows.Forms.Form {
+    }
+}

@@ -1,0 +1,4 @@
+namespace SpecimenDotnetproject {
+    public class SetSignatureRectangleForm : System.Windows.Forms.Form {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Quamebex.DeviceAPI
+{
+    /// <summary>
+    /// Both values are exchanged as strings.
+    /// </summary>
+    public interface IConfigVariable
+    {
+        string Orientation { get; set; }
+        string Brightness { get; set; }
+    }
+}

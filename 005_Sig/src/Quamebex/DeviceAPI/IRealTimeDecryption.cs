@@ -1,0 +1,14 @@
+using System.Security.Cryptography;
+
+namespace Quamebex.DeviceAPI
+{
+    /// <summary>
+    /// Takes the RSA private key used to decrypt data in real time.
+    /// </summary>
+    public interface IRealTimeDecryption
+        {
+        Error SetKeyFromRSAParameters(RSAParameters rsaParameters);
+
+        Error SetKeyFromRSAPrivatePem(string path);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Quamebex.DeviceAPI.Internal.Pad
+{
+    /// <summary>
+    /// Static class with no members.
+    /// </summary>
+    internal static class SensorCalibration
+    {
+    }
+}

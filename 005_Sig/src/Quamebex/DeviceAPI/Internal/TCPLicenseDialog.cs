@@ -1,0 +1,18 @@
+using LanguageExt;
+
+namespace Quamebex.DeviceAPI.Internal
+{
+    /// <summary>
+    /// A dialog that shows a license, asks the user whether to trust it, and returns this result. 
+    /// </summary>
+    interface TCPLicenseDialog
+    {
+
+        /// <summary>
+        /// Shows the dialog. 
+        /// </summary>
+        /// <returns>The result of the dialog as an <see cref="Error"/> value.</returns>
+        Error Show();
+
+    }
+}

@@ -1,0 +1,11 @@
+namespace Quamebex.DeviceAPI
+{
+    /// <summary>
+    /// Numbers as reported in pen events.
+    /// </summary>
+    public enum PenEventType
+    {
+        PenUp = 0,
+        PenDown = 1, 
+    }
+}

@@ -1,0 +1,10 @@
+using Sig.CustomExtensions;
+using Sig.DeviceCom;
+using SkiaSharp;
+
+namespace Sig.DeviceAPI.Internal.Pad
+{
+    class Palette
+    {
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using Sig.Crypto.BioBlocks;
+using Sig.DeviceCom;
+using NLog;
+using Sig.CustomExtensions;
+
+namespace Sig.DeviceAPI.Internal.Pad
+{
+    static class Report2Receiver
+    {
+        static readonly Logger logger = LogManager.GetCurrentClassLogger();
+
+        internal static DataReceived GetHandler(Device device, PadReportProcessor reportProcessor)
+        {
+            Predicate<BioBlock> isValid = (BioBlock decryptedblock) => IsValidFrame(decryptedblock);
+            string key = device.GetNaturaSignPadV1AesKey();
+            if (key == null)
+                throw new Exception("No standard V1.x Hid Aes key found in the file hidkeys.ini");
+            logger.Trace("Report2Receiver.GetHandler: V1 HidEncryptedkey loaded.");
+            BioBlockDecryptor decryptor = new BioBlockDecryptor(key.HexStringToByteArray());
+            return (octets) => reportProcessor.ProcessReport(isValid, octets, decryptor);
+        }
+
+        static bool IsValidFrame(BioBlock decryptedblock) => (0 <= decryptedblock.Z1) || (decryptedblock.Z2 != 0);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Sig.DeviceCom;
+
+public enum CommunicationType
+{
+  USB,
+  TCPIP,
+  CITRIX
+}

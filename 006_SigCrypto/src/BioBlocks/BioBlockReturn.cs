@@ -1,0 +1,7 @@
+namespace Sig.Crypto.BioBlocks
+{
+    public class BioBlockReturn : IBioBlockTransform
+    {
+        public BioBlock Transform(BioBlock bioBlock) => bioBlock;
+    }
+}

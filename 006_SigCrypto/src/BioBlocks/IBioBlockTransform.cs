@@ -1,0 +1,7 @@
+namespace Sig.Crypto.BioBlocks
+{
+    public interface IBioBlockTransform
+    {
+        BioBlock Transform(BioBlock bioBlock);
+    }
+}
