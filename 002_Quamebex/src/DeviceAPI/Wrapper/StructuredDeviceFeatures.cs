@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace Quamebex.DeviceAPI.Wrapper;
+namespace Sig.DeviceAPI.Wrapper;
 
 /// <summary>
 /// Sequential layout fixes the field order to match the native record, so fields must not be

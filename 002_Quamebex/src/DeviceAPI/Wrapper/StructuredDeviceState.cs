@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace Quamebex.DeviceAPI.Wrapper;
+namespace Sig.DeviceAPI.Wrapper;
 
 [StructLayout(LayoutKind.Sequential)]
 public struct StructuredDeviceState

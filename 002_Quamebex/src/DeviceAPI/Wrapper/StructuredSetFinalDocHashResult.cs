@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace Quamebex.DeviceAPI.Wrapper;
+namespace Sig.DeviceAPI.Wrapper;
 
 /// <summary>
 /// Filled only by marshalling; the private fields keep the native order of error, then

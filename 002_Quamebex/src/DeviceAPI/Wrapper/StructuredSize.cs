@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace Quamebex.DeviceAPI.Wrapper;
+namespace Sig.DeviceAPI.Wrapper;
 
 /// <summary>
 /// Two 32-bit ints, width then height; order must match the native record.

@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace Quamebex.DeviceAPI.Wrapper;
+namespace Sig.DeviceAPI.Wrapper;
 
 /// <summary>
 /// Two 64-bit doubles, width then height, so the record is 16 bytes.

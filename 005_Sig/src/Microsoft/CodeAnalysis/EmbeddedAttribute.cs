@@ -5,7 +5,7 @@ namespace Microsoft.CodeAnalysis
 	/// <summary>
 	/// Applies once per type and is not inherited by derived types.
 	/// </summary>
-	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum | AttributeTargets.Delegate, AllowMultiple = false, Inherited = false)]
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum | AttributeTargets.Interface | AttributeTargets.Delegate, AllowMultiple = false, Inherited = false)]
 	sealed class EmbeddedAttribute : Attribute
 	{
 	}

@@ -1,6 +1,6 @@
 using System;
 
-namespace Quamebex.DeviceAPI
+namespace Sig.DeviceAPI
 {
  /// <summary>
  /// Defines positions in space as a bit mask

@@ -1,4 +1,4 @@
-namespace Quamebex.DeviceAPI
+namespace Sig.DeviceAPI
 {
     /// <summary>
     /// DocView and DocSign share the numbers of DeviceMode.DocumentView and

@@ -1,6 +1,6 @@
 using System;
 
-namespace Quamebex.DeviceAPI
+namespace Sig.DeviceAPI
 {
     public enum CopyBufOption
     {

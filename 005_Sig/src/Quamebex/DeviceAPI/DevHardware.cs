@@ -1,6 +1,6 @@
 using System;
 
-namespace Quamebex.DeviceAPI {
+namespace Sig.DeviceAPI {
 
     /// <summary>
     /// Plain mutable struct, so copies do not share changes; the IHardware and IStatus interfaces

@@ -1,4 +1,4 @@
-namespace Quamebex.DeviceAPI
+namespace Sig.DeviceAPI
 {
     /// <summary>
     /// Numbers are not consecutive; values 8, 9, 11 and 12 are unassigned, and DocumentSign is

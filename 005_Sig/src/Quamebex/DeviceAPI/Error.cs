@@ -1,4 +1,4 @@
-namespace Quamebex.DeviceAPI;
+namespace Sig.DeviceAPI;
 
 public enum Error
 {

@@ -1,4 +1,4 @@
-namespace Quamebex.DeviceAPI
+namespace Sig.DeviceAPI
 {
     /// <summary>
     /// The numbers are passed as device filters, so existing values must not be renumbered.

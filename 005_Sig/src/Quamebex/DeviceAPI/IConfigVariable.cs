@@ -1,4 +1,4 @@
-namespace Quamebex.DeviceAPI
+namespace Sig.DeviceAPI
 {
     /// <summary>
     /// Both values are exchanged as strings.

@@ -1,13 +1,13 @@
 using LanguageExt;
 using SkiaSharp;
-using Quamebex.DeviceAPI;
+using Sig.DeviceAPI;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
-namespace Quamebex.DeviceAPI
+namespace Sig.DeviceAPI
 {
 
     /// <summary>

@@ -1,6 +1,6 @@
 using System.Drawing;
 
-namespace Quamebex.DeviceAPI
+namespace Sig.DeviceAPI
 {
     /// <summary>
     /// These options will apply when reading an image containing the user's signature e.g. <see cref="IDriver.ReadSignatureImage(int, int, out Bitmap)"/>

@@ -1,6 +1,6 @@
 using System.Security.Cryptography;
 
-namespace Quamebex.DeviceAPI
+namespace Sig.DeviceAPI
 {
     /// <summary>
     /// Takes the RSA private key used to decrypt data in real time.

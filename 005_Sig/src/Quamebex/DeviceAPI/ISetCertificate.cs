@@ -1,6 +1,6 @@
 using System.Security.Cryptography;
 
-namespace Quamebex.DeviceAPI
+namespace Sig.DeviceAPI
 {
     /// <summary>
     /// Each method sets the signing certificate from a different source; Reset clears it.

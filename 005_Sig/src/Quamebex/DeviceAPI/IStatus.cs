@@ -1,6 +1,6 @@
 using System;
 
-namespace Quamebex.DeviceAPI
+namespace Sig.DeviceAPI
 {
     /// <summary>
     /// Most fields are raw bytes as read from the pad; only DisplayOrientation and Brightness can

@@ -1,4 +1,4 @@
-namespace Quamebex.DeviceAPI
+namespace Sig.DeviceAPI
 {
     /// <summary>
     /// The numbers are passed to the pad as language codes.

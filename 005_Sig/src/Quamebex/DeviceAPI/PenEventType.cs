@@ -1,4 +1,4 @@
-namespace Quamebex.DeviceAPI
+namespace Sig.DeviceAPI
 {
     /// <summary>
     /// Numbers as reported in pen events.

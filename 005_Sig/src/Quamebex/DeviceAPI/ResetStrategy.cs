@@ -1,4 +1,4 @@
-namespace Quamebex.DeviceAPI
+namespace Sig.DeviceAPI
 {
     /// <summary>
     /// Reset variants in the order Hard, Soft, SoftFast, with values starting at 0.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Quamebex.DeviceAPI
+namespace Sig.DeviceAPI
 {
     /// <summary>
     /// Flags may be combined; None means no resizing.

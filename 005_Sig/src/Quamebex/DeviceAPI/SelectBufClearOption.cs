@@ -1,4 +1,4 @@
-namespace Quamebex.DeviceAPI
+namespace Sig.DeviceAPI
 {
     /// <summary>
     /// Bit values, so BothBuffer is CurrentBuffer | ShadowBuffer.

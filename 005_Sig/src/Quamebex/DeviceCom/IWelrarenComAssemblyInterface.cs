@@ -1,6 +1,6 @@
 using System;
 
-namespace Quamebex.DeviceCom
+namespace Sig.DeviceCom
 {
     /// <summary>
     /// Base for the per-platform loaders of the native signature pad library. Subclasses supply

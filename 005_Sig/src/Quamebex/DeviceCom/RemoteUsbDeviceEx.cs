@@ -1,9 +1,9 @@
-namespace Quamebex.DeviceCom
+namespace Sig.DeviceCom
 {
     using LanguageExt;
     using LanguageExt.UnsafeValueAccess;
 
-    using Quamebex.CustomExtensions;
+    using Sig.CustomExtensions;
 
     using static LanguageExt.Prelude;
 

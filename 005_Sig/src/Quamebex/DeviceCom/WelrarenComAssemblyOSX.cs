@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace Quamebex.DeviceCom
+namespace Sig.DeviceCom
 {
     internal partial class WelrarenComAssemblyOSX : IWelrarenComAssemblyInterface
     {

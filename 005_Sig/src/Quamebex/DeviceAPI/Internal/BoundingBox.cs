@@ -3,7 +3,7 @@ using LanguageExt;
 using NLog;
 using SkiaSharp;
 
-namespace Quamebex.DeviceAPI.Internal
+namespace Sig.DeviceAPI.Internal
 {
     /// <summary>
     /// Starts empty (left=max, right=0), so before any update left &gt; right and the rectangle is

@@ -1,8 +1,8 @@
 using LanguageExt;
 using SkiaSharp;
-using Quamebex.Crypto.BioBlocks;
+using Sig.Crypto.BioBlocks;
 
-namespace Quamebex.DeviceAPI.Internal
+namespace Sig.DeviceAPI.Internal
 {
     /// <summary>
     /// Delegates that supply points and images and process pad report frames.

@@ -1,4 +1,4 @@
-namespace Quamebex.DeviceAPI.Internal {
+namespace Sig.DeviceAPI.Internal {
     /// <summary>
     /// This is the product id in the product string of the devices.
     /// </summary>

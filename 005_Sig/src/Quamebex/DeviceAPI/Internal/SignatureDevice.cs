@@ -7,13 +7,13 @@ using LanguageExt;
 using LanguageExt.Common;
 using NLog;
 using SkiaSharp;
-using Quamebex.Crypto.BioBlocks;
-using Quamebex.DeviceAPI.Internal.Pad;
-using Quamebex.DeviceCom;
-using Quamebex.CryptoLibrary;
+using Sig.Crypto.BioBlocks;
+using Sig.DeviceAPI.Internal.Pad;
+using Sig.DeviceCom;
+using Sig.CryptoLibrary;
 using static LanguageExt.Prelude;
 
-namespace Quamebex.DeviceAPI.Internal
+namespace Sig.DeviceAPI.Internal
 {
     internal static partial class SignatureDevice
     {

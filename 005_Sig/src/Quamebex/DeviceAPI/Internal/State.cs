@@ -1,9 +1,9 @@
-using Quamebex.CryptoLibrary;
+using Sig.CryptoLibrary;
 using System.Security.Cryptography.X509Certificates;
 using LanguageExt;
 using static LanguageExt.Prelude;
 
-namespace Quamebex.DeviceAPI.Internal
+namespace Sig.DeviceAPI.Internal
 {
     /// <summary>
     /// A container object for global variables. Each variable shall be accessed synchronously. 

@@ -1,6 +1,6 @@
 using LanguageExt;
 
-namespace Quamebex.DeviceAPI.Internal
+namespace Sig.DeviceAPI.Internal
 {
     /// <summary>
     /// A dialog that shows a license, asks the user whether to trust it, and returns this result. 

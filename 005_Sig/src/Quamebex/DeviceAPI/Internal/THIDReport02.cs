@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace Quamebex.DeviceAPI.Internal
+namespace Sig.DeviceAPI.Internal
 {
     /// <summary>
     /// Pack = 1 removes padding so the layout matches the HID report byte for byte.

@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace Quamebex.DeviceAPI.Internal
+namespace Sig.DeviceAPI.Internal
 {
     /// <summary>
     /// Pack = 1 keeps the byte layout; the array must hold exactly 40 bytes when marshalled.

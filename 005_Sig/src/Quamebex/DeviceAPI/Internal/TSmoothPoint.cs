@@ -1,6 +1,6 @@
 using System;
 
-namespace Quamebex.DeviceAPI.Internal
+namespace Sig.DeviceAPI.Internal
 {
     using static Math;
 

@@ -5,10 +5,10 @@ using System.Threading;
 using LanguageExt;
 using NLog;
 using SkiaSharp;
-using Quamebex.DeviceAPI.Internal.Helper;
+using Sig.DeviceAPI.Internal.Helper;
 using static LanguageExt.Prelude;
 
-namespace Quamebex.DeviceAPI.Internal
+namespace Sig.DeviceAPI.Internal
 {
     internal struct PadImageSizes
     {

@@ -1,4 +1,4 @@
-using Quamebex.DeviceAPI.Internal.Crypto;
+using Sig.DeviceAPI.Internal.Crypto;
 using Org.BouncyCastle.Security;
 using NLog;
 using Org.BouncyCastle.Crypto.Engines;
@@ -6,9 +6,9 @@ using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Utilities;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using Quamebex.CryptoLibrary;
+using Sig.CryptoLibrary;
 
-namespace Quamebex.DeviceAPI.Internal.Crypto;
+namespace Sig.DeviceAPI.Internal.Crypto;
 
 /// <summary>
 /// An internal file representing a xml device certificate. 

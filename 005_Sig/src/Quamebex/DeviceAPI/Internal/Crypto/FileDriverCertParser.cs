@@ -2,9 +2,9 @@ using System.Text;
 using System.Xml;
 using NLog;
 using LanguageExt;
-using Quamebex.DeviceAPI.Internal.Crypto;
+using Sig.DeviceAPI.Internal.Crypto;
 
-namespace Quamebex.DeviceAPI.Internal.Crypto;
+namespace Sig.DeviceAPI.Internal.Crypto;
 /// <summary>
 /// Receives a driver certificate file in xml format, parses it, and offers its content in string and byte format.
 /// </summary>

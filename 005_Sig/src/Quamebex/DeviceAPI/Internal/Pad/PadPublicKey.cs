@@ -1,7 +1,7 @@
-namespace Quamebex.DeviceAPI.Internal.Pad
+namespace Sig.DeviceAPI.Internal.Pad
 {
-    using Quamebex.CustomExtensions;
-    using Quamebex.DeviceCom;
+    using Sig.CustomExtensions;
+    using Sig.DeviceCom;
 
     using LanguageExt;
     using LanguageExt.UnsafeValueAccess;

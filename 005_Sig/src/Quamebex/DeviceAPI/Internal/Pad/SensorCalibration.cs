@@ -1,4 +1,4 @@
-namespace Quamebex.DeviceAPI.Internal.Pad
+namespace Sig.DeviceAPI.Internal.Pad
 {
     /// <summary>
     /// Static class with no members.
