@@ -1,4 +1,4 @@
 namespace SpecimenDotnetproject {
-    public class ButtonConfigForm : System.Windows.Forms.Form {
+    public partial class ButtonConfigForm : System.Windows.Forms.Form {
     }
 }

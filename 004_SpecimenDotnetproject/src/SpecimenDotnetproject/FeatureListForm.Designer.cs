@@ -1,4 +1,4 @@
 namespace SpecimenDotnetproject {
-    public class FeatureListForm : System.Windows.Forms.Form {
+    public partial class FeatureListForm : System.Windows.Forms.Form {
     }
 }

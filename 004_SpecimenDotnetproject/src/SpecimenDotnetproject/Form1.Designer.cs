@@ -1,5 +1,5 @@
 namespace SpecimenDotnetproject {
-    public class Form1 : System.Windows.Forms.Form {
+    public partial class Form1 : System.Windows.Forms.Form {
         public System.Windows.Forms.OpenFileDialog openFileDialog1;
         public static bool SignrectSet;
         public System.Windows.Forms.ToolStripMenuItem DeviceSearchFilterMenuItem;

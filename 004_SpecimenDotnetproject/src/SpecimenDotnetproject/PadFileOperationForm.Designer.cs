@@ -1,4 +1,4 @@
 namespace SpecimenDotnetproject {
-    public class PadFileOperationForm : System.Windows.Forms.Form {
+    public partial class PadFileOperationForm : System.Windows.Forms.Form {
     }
 }

@@ -1,4 +1,4 @@
 namespace SpecimenDotnetproject {
-    public class PromoScreenForm : System.Windows.Forms.Form {
+    public partial class PromoScreenForm : System.Windows.Forms.Form {
     }
 }

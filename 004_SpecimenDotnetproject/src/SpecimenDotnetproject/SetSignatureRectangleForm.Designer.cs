@@ -1,4 +1,4 @@
 namespace SpecimenDotnetproject {
-    public class SetSignatureRectangleForm : System.Windows.Forms.Form {
+    public partial class SetSignatureRectangleForm : System.Windows.Forms.Form {
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using Microsoft.Ink;
 
 using static LanguageExt.Prelude;
 

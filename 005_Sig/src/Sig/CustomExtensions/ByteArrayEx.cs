@@ -141,7 +141,7 @@ internal static class ByteArrayEx
 
     private static byte[] Empty()
     {
-        return Array.Empty<byte>();
+        return System.Array.Empty<byte>();
     }
 
     /// <summary>

@@ -13,7 +13,6 @@ using Sig.Crypto;
 using Sig.CryptoLibrary;
 using Sig.CustomExtensions;
 using Sig.DeviceCom;
-using Sig.DeviceCom.Exceptions;
 using Sig.Crypto.BioBlocks;
 using Sig.DeviceAPI.Internal;
 using Sig.DeviceAPI.Internal.Helper;
@@ -22,7 +21,6 @@ using SkiaSharp;
 using SkiaSharp.Views.Desktop;
 using System.Diagnostics;
 using static LanguageExt.Prelude;
-using static Sig.DeviceAPI.Internal.ButtonConfig;
 using RsaParameters = System.Security.Cryptography.RSAParameters;
 
 namespace Sig.DeviceAPI

@@ -1,33 +1,28 @@
 using LanguageExt;
 using LanguageExt.Common;
 using static LanguageExt.Prelude;
-using Microsoft.Ink;
 using SigInternal = Sig . DeviceAPI . Internal;
 using Sig.DeviceCom;
 using Sig.CryptoLibrary;
-using Sig.DeviceCom.Extensions;
 using System;
 using System . Collections . Generic;
 using System . Diagnostics;
 using System . Drawing;
 using System . Linq;
 using System . Text . RegularExpressions;
-using static Sig . DeviceAPI . Abbreviations;
 using Microsoft.Win32;
 using System . Threading;
 using System . Threading . Tasks;
 using System.Drawing.Imaging;
 using NLog;
+using SkiaSharp;
 using SkiaSharp.Views.Desktop;
-using SigExt = Sig.DeviceAPI.Internal.Extensions;
 using SigPad = Sig . DeviceAPI . Internal . Pad;
 using System . Security . Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using static Sig . DeviceAPI . Internal . Extensions;
 using static Sig.DeviceAPI.Internal.HashValidation;
-using static Sig . DeviceAPI . PenDataOptionBits;
 using static TabletPc . Runner;
-using static TabletPc.SignatureRectangleForm;
 
 // IDriver documentation is available in the child README.
 #pragma warning disable 1570

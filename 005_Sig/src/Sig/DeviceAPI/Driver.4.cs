@@ -4,7 +4,6 @@ using TabletPc;
 using System.Drawing.Imaging;
 using Sig.Crypto.ImageBlocks;
 using Sig.DeviceAPI.Internal;
-using Sig.DeviceAPI.Constants;
 using Sig.DeviceAPI.Helper;
 using Sig.DeviceCom;
 using Sig.DeviceAPI.Internal.Pad;

@@ -333,7 +333,7 @@ namespace Sig.DeviceAPI
                     {
                         // Only the text between the first and second '=' is kept; for "ip=a=b" the
                         // value is "a".
-                        var parts = line.Split('=', StringSplitOptions.None);
+                        var parts = line.Split(new[] { '=' }, StringSplitOptions.None);
                         if (parts.Length > 1)
                         {
                             ipAddr = parts[1];
@@ -343,7 +343,7 @@ namespace Sig.DeviceAPI
 
                     if (line.Contains("port="))
                     {
-                        var parts = line.Split('=', StringSplitOptions.None);
+                        var parts = line.Split(new[] { '=' }, StringSplitOptions.None);
                         if (parts.Length > 1)
                         {
                             portNo = parts[1];
@@ -353,7 +353,7 @@ namespace Sig.DeviceAPI
 
                     if (line.Contains("commtype="))
                     {
-                        var parts = line.Split('=', StringSplitOptions.None);
+                        var parts = line.Split(new[] { '=' }, StringSplitOptions.None);
                         if (parts.Length > 1)
                         {
                             comTypeText = parts[1];
@@ -363,7 +363,7 @@ namespace Sig.DeviceAPI
 
                     if (line.Contains("ForceGetinputReport="))
                     {
-                        var parts = line.Split('=', StringSplitOptions.None);
+                        var parts = line.Split(new[] { '=' }, StringSplitOptions.None);
                         if (parts.Length > 1)
                         {
                             // bool.Parse throws on anything but true/false, which drops into the

@@ -1,5 +1,4 @@
 using LanguageExt;
-using Sig.DeviceAPI.Device;
 using Sig.DeviceAPI.Internal.Pad;
 using Sig.DeviceCom;
 using System;

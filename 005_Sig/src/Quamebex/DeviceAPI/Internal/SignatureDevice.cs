@@ -257,7 +257,7 @@ namespace Sig.DeviceAPI.Internal
                 logger.Debug($"Setup realtime decryption.");
                 // A fresh 32-byte random value is sent to the pad as the preliminary hash and
                 // later used as the AES key that unwraps the session key.
-                byte[] r = RandomNumberGenerator.GetBytes(32);
+                byte[] r = new byte[32]; using (var rng = RandomNumberGenerator.Create()) rng.GetBytes(r);
 
 
                 var rsa = RSA.Create(theDecryptArgs.rsaParameters);

@@ -32,10 +32,10 @@ public static class DriverInfo
         // The read runs only when the path is Some, and all of the file's bytes are read before
         // anything is enumerated.
         Try<byte[]> TryReadAllBytes(string path) => new Try<byte[]>(() => System.IO.File.ReadAllBytes(path));
-        return path.Map(TryReadAllBytes).Bind<byte>(read => read.Match(
+        return path.Map(TryReadAllBytes).Map(read => read.Match(
             octets => octets.AsEnumerable(),
             e => {logger.Error(e); return NoBytes();}
-        ));
+        )).IfNone(NoBytes());
     }
 
     internal static Try<byte[]> TryReadFile(string path)

@@ -1,5 +1,5 @@
 using System;
-using static Sig.DeviceAPI.Internal.ButtonKind;
+using static Sig.DeviceAPI.ButtonKind;
 
 namespace Sig.DeviceAPI.Internal;
 

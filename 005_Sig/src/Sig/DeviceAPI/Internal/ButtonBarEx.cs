@@ -4,7 +4,6 @@ using LanguageExt;
 using Sig.DeviceCom;
 
 using static LanguageExt.Prelude;
-using static Sig.DeviceCom.ButtonKind;
 
 namespace Sig.DeviceAPI.Internal;
 

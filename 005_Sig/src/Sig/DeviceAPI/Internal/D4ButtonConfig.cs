@@ -1,5 +1,4 @@
 using Sig.DeviceCom;
-using static Sig.DeviceCom.ButtonKind;
 
 namespace Sig.DeviceAPI.Internal;
 

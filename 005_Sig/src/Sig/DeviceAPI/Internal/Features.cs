@@ -52,7 +52,7 @@ internal partial class Features : IFeatures
     /// With an empty map, every feature lookup goes to whatever FindVersion gives for a missing
     /// entry.
     /// </summary>
-    internal Features() => this.featureVersions = Map<FeatureId, Option<int>>.Empty;
+    internal Features() => this.featureVersions = LanguageExt.Map<FeatureId, Option<int>>.Empty;
 
     internal Features(Map<FeatureId, Option<int>> theMap) => this.featureVersions = theMap;
 }

@@ -8,7 +8,6 @@ namespace Sig.DeviceAPI.Internal;
 
 using DeviceCom;
 using TabletPc;
-using static Constants;
 using static VendorProductIDs;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using CodeCapabilities = System.Collections.Generic.Dictionary<uint, byte>;
-using HidSharp;
 using LanguageExt;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;

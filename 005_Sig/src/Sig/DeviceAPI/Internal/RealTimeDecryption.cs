@@ -8,7 +8,6 @@ using static LanguageExt.Prelude;
 using static LanguageExt.Seq;
 using static LanguageExt.HashMap;
 using Sig.DeviceAPI.Internal;
-using Microsoft.Ink;
 using System;
 using SkiaSharp;
 using System.Security.Cryptography.X509Certificates;
@@ -18,7 +17,6 @@ using System.Security.Cryptography;
 namespace Sig.DeviceAPI.Internal;
 using IReadSigTagOptions = IReadSignatureImageOptions;
 
-using B64 = Base64OrBmp;
 
 class RealTimeDecryption : IRealTimeDecryption
 {

@@ -25,7 +25,7 @@ internal static class XmlFunctions
     /// </summary>
     internal static Seq<XElement> GetNodes(Func<XElement, bool> predicate, XElement node)
     {
-        return Collect(predicate, Seq.empty<XElement>(), Some(node).ToSeq());
+        return Collect(predicate, LanguageExt.Seq.empty<XElement>(), Some(node).ToSeq());
 
         // Works level by level: it keeps the matches of the current set and recurses on all their
         // descendants. It stops once a level is empty, so a leaf element ends the walk.

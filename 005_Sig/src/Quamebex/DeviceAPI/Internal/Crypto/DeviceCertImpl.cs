@@ -85,7 +85,7 @@ internal class DeviceCertImpl : DriverCertificate {
         get {
             // An empty AllowedDevices string yields one empty entry, not an empty list, and
             // repeated commas also produce empty entries.
-            var devices = parser.AllowedDevices.Split(',', StringSplitOptions.None).ToList();
+            var devices = parser.AllowedDevices.Split(new[] { ',' }, StringSplitOptions.None).ToList();
             for( int i = 0; i < devices.Count; i++ ) {
                 // Entries are trimmed so "A, B" matches device names "A" and "B".
                 devices[i] = devices[i].Trim();

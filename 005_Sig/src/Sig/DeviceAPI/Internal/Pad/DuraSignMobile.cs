@@ -3,8 +3,6 @@ using LanguageExt.UnsafeValueAccess;
 using NLog;
 using SkiaSharp;
 using Sig.CustomExtensions;
-using Sig.DeviceAPI.Internal.Ext;
-using Sig.DeviceAPI.Internal.PenEvent;
 using Sig.DeviceCom;
 using System;
 using System.Collections.Generic;
@@ -271,7 +269,7 @@ namespace Sig.DeviceAPI.Internal.Pad
                         _ = SimpleDialog.UpdateDisplay(devinfo, CopyBufOption.CopyShadowToCurrent);
                         // The rendered name is the ButtonKind's own ToString, so parsing it back
                         // gives the original kind.
-                        OnDuraSignMobileButtonEvent(Enum.Parse<ButtonKind>(btn.Name));
+                        OnDuraSignMobileButtonEvent((ButtonKind)Enum.Parse(typeof(ButtonKind), btn.Name));
                         logger.Debug("Button {name} is triggered", btn.Name);
                     }
                 }

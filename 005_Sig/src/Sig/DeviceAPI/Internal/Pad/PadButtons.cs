@@ -2,7 +2,7 @@ using System;
 using LanguageExt;
 using Sig.DeviceCom;
 using Sig.DeviceAPI.Helper;
-using static Sig.DeviceAPI.Internal.Pad.ButtonState;
+using static Sig.DeviceAPI.Internal.ButtonState;
 using static LanguageExt.List;
 using static LanguageExt.Prelude;
 

@@ -92,9 +92,9 @@ namespace Sig.DeviceAPI.Internal.Pad
             for (int i = 0; i < numCryptoIds; i++)
             {
                 string id = infos[arrayIndex + 1].ToString();
-                Array.Copy(infos, arrayIndex + 2, sCryptoIdDesc, 0, sCryptoIdDesc.Length);
-                Array.Copy(infos, arrayIndex + 64, sPadKeyLength, 0, sPadKeyLength.Length);
-                Array.Copy(infos, arrayIndex + 66, sNotaryKeyLength, 0, sNotaryKeyLength.Length);
+                System.Array.Copy(infos, arrayIndex + 2, sCryptoIdDesc, 0, sCryptoIdDesc.Length);
+                System.Array.Copy(infos, arrayIndex + 64, sPadKeyLength, 0, sPadKeyLength.Length);
+                System.Array.Copy(infos, arrayIndex + 66, sNotaryKeyLength, 0, sNotaryKeyLength.Length);
 
                 // Null padding is stripped from the fixed-width description.
                 string cryptoIdDescription = System.Text.Encoding.ASCII.GetString(sCryptoIdDesc).Replace("\0", string.Empty);

@@ -2,7 +2,6 @@ using LanguageExt;
 using NLog;
 using Sig.DeviceCom;
 using static System.Net.IPAddress;
-using static Sig.CryptoMethods;
 using static Sig.CustomExtensions.ByteArrayEx;
 using static Sig.CustomExtensions.StructEx;
 

@@ -231,7 +231,7 @@ namespace Sig.DeviceAPI.Internal.Pad
             try
             {
                 var simpleDialogModeAsBytes = new byte[response.PayLoad.Length - 4];
-                Array.Copy(response.PayLoad, 1, simpleDialogModeAsBytes, 0, simpleDialogModeAsBytes.Length);
+                System.Array.Copy(response.PayLoad, 1, simpleDialogModeAsBytes, 0, simpleDialogModeAsBytes.Length);
                 var state = response.PayLoad.ToStructure<TPadResponseSimpleDialogModeState>();
                 if (state == null) {
                     logger.Error("Could not get the mode state.");

@@ -92,7 +92,7 @@ internal static class Codec {
 	internal static int GetARGBFromRGB565AsInt(ushort rgb565pixel) {
 		// The bytes r, g, b, alpha are read as a little-endian int, so the result's bytes are
 		// alpha in the high byte, then b, g, r.
-		return BitConverter.ToInt32(GetARGBFromRGB565(rgb565pixel));
+		return BitConverter.ToInt32(GetARGBFromRGB565(rgb565pixel), 0);
 	}
 
 	/// <summary>

@@ -88,7 +88,7 @@ namespace Sig.DeviceAPI.Internal.RLE
             ushort tranparentColor) {
             
             // The extra ushort comes after the base header, giving 10 bytes.
-            MemoryStream header = GetHeader(TSoiHeaderType.SOIHT_SIMPLE_IMAGE_WITH_TRANSPARENT_COLOR, pixelFormat,
+            MemoryStream header = GetHeader(TSoiHeaderType.SOIHT_TRANSPARENT_IMAGE, pixelFormat,
                 width, height);
             header.WriteShort(tranparentColor);//transparency_color
             return header;
@@ -97,7 +97,7 @@ namespace Sig.DeviceAPI.Internal.RLE
         static MemoryStream GetOrientHeader(TSoiColorFormat pixelFormat, int width, int height, int orientation) {
             // The orientation byte is appended after the base header, giving 9 bytes. It is
             // truncated to 8 bits.
-            MemoryStream header = GetHeader(TSoiHeaderType.SOIHT_IMAGE_WITH_ORIENTATION, pixelFormat, width, height);
+            MemoryStream header = GetHeader(TSoiHeaderType.SOIHT_SIMPLE_IMAGE_ORIENTATION, pixelFormat, width, height);
             header.WriteByte((byte) orientation);
             return header;
         }
@@ -106,7 +106,7 @@ namespace Sig.DeviceAPI.Internal.RLE
             ushort tranparentColor, int orientation) {
             // The order is transparency short first, then orientation byte, 11 bytes in all.
             // Decode reads them back in that same order.
-            MemoryStream header = GetHeader(TSoiHeaderType.SOIHT_IMAGE_WITH_TRANSPARENT_COLOR_AND_ORIENTATION,
+            MemoryStream header = GetHeader(TSoiHeaderType.SOIHT_TRANSPARENT_IMAGE_ORIENTATION,
                 pixelFormat, width, height);
             header.WriteShort(tranparentColor); //transparency_color
             header.WriteByte((byte) orientation);
