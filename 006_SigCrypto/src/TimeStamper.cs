@@ -4,6 +4,9 @@ using Org.BouncyCastle.Asn1.Pkcs;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Threading.Tasks;
+using Attribute = Org.BouncyCastle.Asn1.Cms.Attribute;
+using SignedData = Org.BouncyCastle.Asn1.Cms.SignedData;
+using SignerInfo = Org.BouncyCastle.Asn1.Cms.SignerInfo;
 
 namespace Sig.Crypto
 {
