@@ -133,12 +133,10 @@ namespace Sig.Crypto
                 contents.Append(lines[i]);
             }
 
-            // Runs outside the try, so invalid base64 throws FormatException instead of being
-            // returned as an error.
-            byte[] bytes = Convert.FromBase64String(contents.ToString());
             try
             {
-                // A DER payload that fails to parse is returned as the exception text.
+                // Invalid base64 or a DER payload that fails to parse is returned as the exception text.
+                byte[] bytes = Convert.FromBase64String(contents.ToString());
                 return new X509Certificate2(bytes);
             }
             catch (Exception exception)
