@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 namespace Sig.DeviceAPI.Wrapper;
 
 /// <summary>
-/// Filled only by marshalling; the private fields keep the native order of error, then
+/// Filled by its constructor; the private fields keep the native order of error, then
 /// buttonClicked, then buttonKind.
 /// </summary>
 [StructLayout(LayoutKind.Sequential)]
@@ -14,4 +14,7 @@ public struct StructuredSetFinalDocHashResult
     private readonly int buttonClicked;
 
     private readonly int buttonKind;
+
+    internal StructuredSetFinalDocHashResult(int error, int buttonClicked, int buttonKind) =>
+        (this.error, this.buttonClicked, this.buttonKind) = (error, buttonClicked, buttonKind);
 }

@@ -10,4 +10,6 @@ public struct StructuredSize
 {
     private readonly int width;
     private readonly int height;
+
+    internal StructuredSize(int width, int height) => (this.width, this.height) = (width, height);
 }

@@ -10,4 +10,6 @@ public struct StructuredSizeF
 {
     private readonly double width;
     private readonly double height;
+
+    internal StructuredSizeF(double width, double height) => (this.width, this.height) = (width, height);
 }

@@ -8,7 +8,7 @@ public static class Imports
     /// <summary>
     /// Every import in this class resolves against this one library name.
     /// </summary>
-    public const string path = "BelraRen.WrapperNE.dll";
+    public const string path = "SigDeviceAPI.WrapperNE.dll";
 
     [DllImport(path, EntryPoint = "FreeAll")]
     public static extern int FreeAll();
@@ -19,6 +19,6 @@ public static class Imports
     [DllImport(path, EntryPoint = "Free")]
     public static extern int Free(IntPtr ptr);
 
-    [DllImport(path, EntryPoint = "GetLastQuamebexError")]
+    [DllImport(path, EntryPoint = "GetLastSigError")]
     public static extern int GetLastQuamebexError();
 }

@@ -33,7 +33,11 @@ namespace Sig.Wrapper.Common
         */
         public static void Free(IntPtr ptr) =>
             MemoryTree.FindAdressableNode(ptr)
-                .Match(x => x.Free(), MemoryTree.root.Free);
+                .Match(x => {
+                    // Unlinked first, so that a later Free() does not release the node again.
+                    MemoryTree.root.Flatten().Filter(p => p.child.Exists(c => c == x)).Iter(p => p.child = None);
+                    x.Free();
+                }, MemoryTree.root.Free);
 
         /**
         * This method returns the first MemoryToFree node to claim the passed in
