@@ -92,5 +92,6 @@ public enum Error
     SimpleDialogFrameWorkNotInitialized = 0x11E,
     SignatureRectangleNotSet = 0x11F,
     UnknownPad = 0x120,
-    InvalidDriverCert = 0x121
+    InvalidDriverCert = 0x121,
+    CertificateFilePrivateKeyMissing = 0x122
 }

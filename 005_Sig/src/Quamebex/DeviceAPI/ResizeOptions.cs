@@ -13,5 +13,6 @@ namespace Sig.DeviceAPI
         Stretch = 2,
         KeepAspectRatio = 4,
         EmbedIntoSignBackground = 8,
+        Smart = 16,
     }
 }

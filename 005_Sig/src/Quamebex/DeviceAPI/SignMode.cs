@@ -6,6 +6,8 @@ namespace Sig.DeviceAPI
     public enum SignMode {
         StandardSign = 0,
         DocumentSign = 6,
-        SimpleDialogSign = 14
+        SimpleDialogSign = 14,
+        ColorPad = 15,
+        DuraSignMobile = 16
     }
 }

@@ -4,6 +4,7 @@ namespace Sig.DeviceAPI
 {
     public enum SignRectOption
     {
+        SetBeginOfSigArea = 0,
         /// <summary>
         /// Each option sets one bit per axis, either scroll or center; 1 | 2 gives 3.
         /// </summary>

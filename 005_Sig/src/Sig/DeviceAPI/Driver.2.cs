@@ -8,7 +8,6 @@ using System.Text;
 using LanguageExt;
 using LanguageExt.Common;
 using NLog;
-using Sig.Common;
 using Sig.Crypto;
 using Sig.CryptoLibrary;
 using Sig.CustomExtensions;
@@ -893,7 +892,7 @@ namespace Sig.DeviceAPI
 
             var smart = readSignatureImageOptions.ResizeOptions.HasFlag(ResizeOptions.Smart);
 
-            var hasSigBkg = readSignatureImageOptions.ResizeOptions.HasFlag(ResizeOptions.ImageSignBkg);
+            var hasSigBkg = readSignatureImageOptions.ResizeOptions.HasFlag(ResizeOptions.EmbedIntoSignBackground);
 
             // Embedding needs both the ImageSignBkg flag and a loaded background. If embedding
             // yields nothing, the unmodified signature is kept.

@@ -210,7 +210,7 @@ public partial class Driver : IDriver, IDisposable
             StartSignatureModeLazy ret;
             switch (mode)
             {
-                case SignMode.Pad:
+                case SignMode.StandardSign:
                     ret = () => StartSignatureWithGrayPad(GetSignBackground(false))();
                     Decryption.OpenWithAes(mode2);
                     break;
@@ -225,8 +225,8 @@ public partial class Driver : IDriver, IDisposable
                     ret = () => StartSignModeWithStepOverColorScreenPad(device, SignMode.ColorPad);
                     break;
 
-                case SignMode.DocuSign:
-                    ret = () => StartSignModeWithStepOverColorScreenPad(device, SignMode.DocuSign);
+                case SignMode.DocumentSign:
+                    ret = () => StartSignModeWithStepOverColorScreenPad(device, SignMode.DocumentSign);
                     driverLicense.OnDocuSignOn(device);
                     break;
 
@@ -391,7 +391,7 @@ public partial class Driver : IDriver, IDisposable
                                     return null;
                                 }
                                 );
-            return signPadStart(devInfo, SignMode.Pad, img);
+            return signPadStart(devInfo, SignMode.StandardSign, img);
         }
     )
 ).IfLeft(error => () => error);

@@ -27,7 +27,7 @@ using CancellationTokenSource = System.Threading.CancellationTokenSource;
 using File = System.IO.File;
 using Timer = System.Threading.Timer;
 using static LanguageExt.Prelude;
-using Listing = Listing.Listing;
+using Listing = Sig.DeviceAPI.Internal.Listing;
 using Stopwatch = System.Diagnostics.Stopwatch;
 using TimeSpan = System.TimeSpan;
 

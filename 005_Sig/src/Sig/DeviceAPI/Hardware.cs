@@ -52,6 +52,7 @@ public class Hardware : IHardware
     public int FreeRAMSize =>
         freeRamSize().IfLeft(0);
     
+    public string SerialNumber => serialNumber.IfNoneUnsafe(() => null!);
     public string VendorName => vendorName.IfNoneUnsafe(() => null!);
     public string ProductName => productName.IfNoneUnsafe(() => null!);
 
@@ -84,13 +85,13 @@ public class Hardware : IHardware
         var productId = Sig.DeviceCom.DeviceEx.ProductId(device);
         var vendorName = Sig.DeviceCom.DeviceEx.NiceVendorName(device);
         var productName = Sig.DeviceCom.DeviceEx.NiceProductName(device);
-        var firmwareVersion = Sig.DeviceCom.DeviceEx.FirmwareVersion(device).Map(v => new Version(v.Major, v.Minor, v.Patch, v.Revision));
+        var firmwareVersion = Sig.DeviceCom.DeviceEx.FirmwareVersion(device).Map(v => new Version((int)v.Major, (int)v.Minor, (int)v.Patch, (int)v.Revision));
         // Looks up the hardware layout by product id, so a missing product id leaves every size at
         // its default.
         var hardwareMap = productId.Map(p => DevHardwareMap.Get((ProductId)p));
         // Captures the device, which therefore stays referenced for as long as this Hardware
         // exists.
-        Func<Either<Error, int>> freeRamSize = () => Pad.Memory.GetFreeRam(device);
+        Func<Either<Error, int>> freeRamSize = () => Internal.Pad.Memory.GetFreeRam(device);
 
         return new Hardware(vendorId, productId, serialNumber, vendorName, productName,
             firmwareVersion, hardwareMap, freeRamSize);

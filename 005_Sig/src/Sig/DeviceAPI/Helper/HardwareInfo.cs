@@ -12,7 +12,7 @@ public static class HardwareInfo
     /// <summary>
     /// When several devices match the description, the last one wins; no match returns null.
     /// </summary>
-    public static Hardware Retrieve(string deviceDescriptor, Internal.Driver drfinder)
+    public static Hardware Retrieve(string deviceDescriptor, Driver drfinder)
     {
         var devices = drfinder.finder.Find()
             .Filter(d => d.Description().Map(x => deviceDescriptor == x).IfNone(false));

@@ -34,7 +34,7 @@ internal class DeviceProperties : IDeviceProperties
     /// </summary>
     private static int ReturnOpenStateOrFailed(Error error, TPadResponseModeState? res)
     {
-        if (Error.OkError == error && res.HasValue)
+        if (Error.SUCCESS == error && res.HasValue)
         {
             return res.Value.OpenState;
         }
@@ -127,6 +127,9 @@ internal class DeviceProperties : IDeviceProperties
     }
 
     internal static int GetTransPortProtocol(DeviceProperties d) => (byte)d.TransportProtocol;
+
+    internal static Option<int> ProductIdOf(IDeviceProperties properties) =>
+        properties is DeviceProperties d ? d.device.ProductId() : None;
 
     internal DeviceProperties(Device device)
     {

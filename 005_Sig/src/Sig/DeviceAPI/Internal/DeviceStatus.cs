@@ -43,7 +43,7 @@ internal class DeviceStatus : IStatus
                         return;
                     }
 
-                    if (Error.OkError != SetOrientation(device, value))
+                    if (Error.SUCCESS != SetOrientation(device, value))
                     {
                         DeviceStatus.logger.Error("Could not set the orientation.");
                     }
@@ -99,7 +99,7 @@ internal class DeviceStatus : IStatus
             // A failure is only logged; the setter does not throw, so callers learn of it only by
             // reading the value back.
             var setResult = PadBrightness.Set(this.device, value);
-            if (Error.OkError != setResult)
+            if (Error.SUCCESS != setResult)
             {
                 DeviceStatus.logger.Error("Could not set the brightness of the device screen: {error}.", setResult);
             }

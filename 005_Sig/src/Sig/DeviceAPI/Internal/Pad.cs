@@ -12,7 +12,7 @@ using Sig.CustomExtensions;
 using Sig.Crypto;
 using Sig.Crypto.BioBlocks;
 using ProcessBioFrame = System.Action<Sig.Crypto.BioBlocks.BioBlock, int>;
-using ProcessReport3Image = System.Action<THIDReport03>;
+using ProcessReport3Image = System.Action<Sig.DeviceAPI.Internal.THIDReport03>;
 using ProcessReport2Image = System.Action<Sig.Crypto.BioBlocks.BioBlock>;
 using System.Linq;
 using SkiaSharp;

@@ -58,7 +58,7 @@ internal static class XmlFunctions
         return IdElements(xDocument.Root);
     }
 
-    internal static Seq<XElement> IdElements(XElement xElement)
+    internal static Seq<XElement> IdElements(this XElement xElement)
     {
         return GetNodes(n => n.Name.LocalName.ToString() == "id", xElement);
     }

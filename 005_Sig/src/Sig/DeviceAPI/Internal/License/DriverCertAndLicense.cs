@@ -73,6 +73,24 @@ namespace Sig.DeviceAPI.Internal.License
         internal bool ShallStampWithPad(ProductId productID) => 
             VendorProductIDs.MapPriraVoProductIDToDriverCertProductName().Find(productID).IsNone;
 
+        /// <summary>
+        /// Stamps when ShallStampWithPad(ProductId) does, when the product is unknown, without a
+        /// valid non-demo product licence, and in document signing when the driver certificate
+        /// check of OnDocuSignOn did not pass.
+        /// </summary>
+        internal bool ShallStampWithPad(SignMode mode, IDeviceProperties deviceProperties) =>
+            DeviceProperties.ProductIdOf(deviceProperties).Map(id => ShallStampWithPad((ProductId)id)).IfNone(true) ||
+            !productLicense.HasValue || productLicense.Value.IsDemo || !productLicense.Value.IsValid ||
+            (mode == SignMode.DocumentSign && !docuSignCertified);
+
+        bool docuSignCertified;
+
+        internal Unit OnDocuSignOn(Device device)
+        {
+            docuSignCertified = device.ProductId().Map(id => CheckDriverCert((ProductId)id)).IfNone(false);
+            return Unit.Default;
+        }
+
         internal bool CheckDriverCert(ProductId productID)
         {
             logger.Debug("Checking Driver Certificate");
@@ -109,11 +127,11 @@ namespace Sig.DeviceAPI.Internal.License
             bool goodDriverCert = IsGoodDriverCert(driverCert, connectedDevName);
             if (goodDriverCert)
             {
-                logger.Debug("The Device {connectedDevName} contains a good DriverXmlCertificate", connectedDevName.ToEnumerable().FirstOrDefault());
+                logger.Debug("The Device {connectedDevName} contains a good DriverXmlCertificate", connectedDevName.AsEnumerable().FirstOrDefault());
                 return goodDriverCert;
             }
 
-            logger.Error("The Device {connectedDevName} does not contain a good DriverXmlCertificate", connectedDevName.ToEnumerable().FirstOrDefault());
+            logger.Error("The Device {connectedDevName} does not contain a good DriverXmlCertificate", connectedDevName.AsEnumerable().FirstOrDefault());
             return goodDriverCert;
         }
 

@@ -42,7 +42,7 @@ namespace Sig.DeviceAPI.Internal.Pad
             devinfo = device;
             logger.Debug(" Simulating Signature Mode using Simpledialog mode");
             var err = ModeSwitch.ToSimpleDialog(device);
-            if (err != Error.Ok)
+            if (err != Error.SUCCESS)
             {
                 logger.Error("Failed with Error = {err}", err.ToString());
                 return err;
@@ -71,7 +71,7 @@ namespace Sig.DeviceAPI.Internal.Pad
 
             err = SimpleDialog.UploadImage(device, image, 0, 0, SelectBuf.ShadowBuffer);
             logger.Info("SimpleDialog.UploadImage returned Error = {err}", err.ToString());
-            if (err != Error.Ok)
+            if (err != Error.SUCCESS)
             {
                 return err;
             }
@@ -313,7 +313,7 @@ namespace Sig.DeviceAPI.Internal.Pad
             }
             _ = Palette.DeletePalette(devinfo, SelectBuf.Both);
             Error err = SimpleDialog.UploadImage(devinfo, createButtonBar(devinfo, buttonsToRender), 424, 0, SelectBuf.ShadowBuffer);
-            if (err != Error.Ok)
+            if (err != Error.SUCCESS)
             {
                 logger.Error("Error Uploading image {err}", err.ToString());
             }

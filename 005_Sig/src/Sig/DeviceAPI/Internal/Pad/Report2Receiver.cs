@@ -21,6 +21,7 @@ namespace Sig.DeviceAPI.Internal.Pad
             return (octets) => reportProcessor.ProcessReport(isValid, octets, decryptor);
         }
 
-        static bool IsValidFrame(BioBlock decryptedblock) => (0 <= decryptedblock.Z1) || (decryptedblock.Z2 != 0);
+        // A frame counts when either of its two samples has pressure.
+        static bool IsValidFrame(BioBlock decryptedblock) => (decryptedblock.Z1 != 0) || (decryptedblock.Z2 != 0);
     }
 }

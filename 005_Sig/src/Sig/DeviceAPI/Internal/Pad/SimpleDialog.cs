@@ -75,9 +75,11 @@ namespace Sig.DeviceAPI.Internal.Pad
         {
             lock (device.GetLock())
             {
-                if (SimpleDialogFileLoadOptions.SELECT_FILE_ON_PAD == fileUploadOption)
+                // A file selected on the pad needs no upload; if the selection fails, the file is uploaded.
+                if (SimpleDialogFileLoadOptions.SelectExistingFileOnPad == fileUploadOption
+                    && Error.SUCCESS == SelectExistingFileOnPad(device, filePath, XPos, YPos, renderToFramebuffer))
                 {
-                    SelectExistingFileOnPad(device, filePath, XPos, YPos, renderToFramebuffer);
+                    return Error.SUCCESS;
                 }
 
                 if (!File.Exists(filePath))

@@ -1,0 +1,13 @@
+namespace Sig.DeviceAPI.Internal.DV;
+
+internal static class DocuSign
+{
+    internal static class StopAtFirstPage
+    {
+        /// <summary>
+        /// Whether capture in this mode ends after the first page. No mode does: the first commit
+        /// names no setting that asks for it.
+        /// </summary>
+        internal static bool Is(SignMode mode) => false;
+    }
+}
