@@ -8,8 +8,8 @@ internal static class Decryption
     private static readonly Logger logger = LogManager.GetCurrentClassLogger();
 
     /// <summary>
-    /// Opens the AES session key of a sign mode. The driver passes placeholders for the keys
-    /// (design §6) and nothing in this build reads the key back, so only the opening is logged.
+    /// Opens the AES session key of a sign mode. The driver passes placeholders for the keys and
+    /// nothing reads the key back, so only the opening is logged.
     /// </summary>
     internal static Unit OpenWithAes(string key)
     {

@@ -14,7 +14,7 @@ internal static class DemoStamper
     internal static SKImage Stamp(SKImage signImage)
     {
         using var surface = SKSurface.Create(new SKImageInfo(signImage.Width, signImage.Height));
-        using var paint = new SKPaint { Color = SKColors.Red, IsAntialias = true, Typeface = SKTypeface.Default, TextSize = signImage.Height / 4f };
+        using var paint = new SKPaint { Color = SKColors.Red, IsAntialias = true, TextSize = signImage.Height / 4f };
         while (paint.TextSize > thisSizeIsGoodForReadingOnTablets
                && (paint.MeasureText(demoText) > signImage.Width || paint.FontSpacing > signImage.Height / 4f))
             paint.TextSize -= 1;
