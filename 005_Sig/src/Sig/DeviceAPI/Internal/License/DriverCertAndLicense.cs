@@ -13,6 +13,7 @@ namespace Sig.DeviceAPI.Internal.License
 
         DriverCertificate driverCert;
         ProductLicenseCheckResult? productLicense;
+        bool docuSignCertified;
 
         TCPWrapper tcpWrapper;
         internal void SetTcpWrapperHandle(TCPWrapper twrapper)
@@ -83,8 +84,9 @@ namespace Sig.DeviceAPI.Internal.License
             !productLicense.HasValue || productLicense.Value.IsDemo || !productLicense.Value.IsValid ||
             (mode == SignMode.DocumentSign && !docuSignCertified);
 
-        bool docuSignCertified;
-
+        /// <summary>
+        /// Document signing asks for the driver certificate check of the pad's product.
+        /// </summary>
         internal Unit OnDocuSignOn(Device device)
         {
             docuSignCertified = device.ProductId().Map(id => CheckDriverCert((ProductId)id)).IfNone(false);
