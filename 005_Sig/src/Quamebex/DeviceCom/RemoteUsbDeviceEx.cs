@@ -10,23 +10,22 @@ namespace Sig.DeviceCom
     internal static class RemoteUsbDeviceEx
     {
         /// <summary>
-        /// Optional turns a null report from the bridge into None.
+        /// None when the bridge gives no report.
         /// </summary>
-        internal static Option<byte[]> GetFeature(this RemotePad device) => Optional(TCPWrapper.GetFeature(device.handle, 0));
+        internal static Option<byte[]> GetFeature(this RemotePad device) => device.tcpWrapper.GetFeature(device, 0u);
 
-        internal static bool SetFeature(this RemotePad device, byte[] message) => TCPWrapper.SetFeature(device, 0, message);
+        internal static bool SetFeature(this RemotePad device, byte[] message) => device.tcpWrapper.SetFeature(device, message);
 
         /// <summary>
-        /// Success means more than zero reported by the bridge; the endpoint count is turned into a
-        /// mask before the write.
+        /// The bridge writes the blocks to endpoint 0.
         /// </summary>
-        internal static bool WriteFileBuffer(this RemotePad device, byte[] file) => 0 < TCPWrapper.WriteFileBuffer(device, TCPWrapper.GetEndPointCount(device.handle).ToMask(), file);
+        internal static bool WriteFileBuffer(this RemotePad device, byte[] file) => device.tcpWrapper.WriteFileBuffer(device, file);
 
         internal static bool SendSspMessage(this RemotePad device, byte[] message)
         {
             // The bridge call yields no status here, so this always reports true and failures
             // surface only as exceptions.
-            TCPWrapper.SendSspMessage(device, message);
+            device.tcpWrapper.SendSspMessage(device, message);
             return true;
         }
     }

@@ -10,13 +10,13 @@ namespace Sig.DeviceCom
         /// </summary>
         private static IntPtr dllHandle = IntPtr.Zero;
 
-        [DllImport("libdl.so")]
+        [DllImport("libdl.dylib")]
         static extern IntPtr dlopen(string fileName, int flags);
-        [DllImport("libdl.so")]
+        [DllImport("libdl.dylib")]
         static extern IntPtr dlsym(IntPtr handle, string symbol);
-        [DllImport("libdl.so")]
+        [DllImport("libdl.dylib")]
         static extern int dlclose(IntPtr handle);
-        [DllImport("libdl.so")]
+        [DllImport("libdl.dylib")]
         static extern IntPtr dlerror();
 
         /// <summary>

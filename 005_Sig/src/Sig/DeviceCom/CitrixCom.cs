@@ -288,17 +288,17 @@ namespace Sig.DeviceCom
 
 				// The low byte of the message id selects the function, for example 0x1234 gives
 				// 0x34.
-				var fnId = (TFunctionID)(sfd.Header.ulMessageID & 0xFF);
+				var fnId = (Remote.TFunctionID)(sfd.Header.ulMessageID & 0xFF);
 				switch (fnId)
 				{
-					case TFunctionID.FNC_OnDataReceivedHandler:
+					case Remote.TFunctionID.FNC_OnDataReceivedHandler:
 						OnDataReceivedHandler(sfd);
 						break;
 
 					// Connect and disconnect events both raise device removal, so listeners reopen
 					// the device in either case.
-					case TFunctionID.FNC_RemoteInterface_RemoteConnect:
-					case TFunctionID.FNC_RemoteInterface_RemoteDisconnect:
+					case Remote.TFunctionID.FNC_RemoteInterface_RemoteConnect:
+					case Remote.TFunctionID.FNC_RemoteInterface_RemoteDisconnect:
 						TCPWrapper.InvokeDeviceRemoved();
 						break;
 				}
@@ -315,7 +315,7 @@ namespace Sig.DeviceCom
 		/// </summary>
 		internal static Option<Unit> OnDataReceivedHandler(Reply reply) => Try(() =>
 		{
-			var code        = (TAPCode)(reply.Header.dwEvent_Type);
+			var code        = (PacketType)(reply.Header.dwEvent_Type);
 			var mask        = reply.Header.dwEvent_Mask;
 
 			var data        = reply.PayLoad.ToArray();

@@ -678,6 +678,79 @@ internal struct TPadWriteBitmapDataToFrameBuf
 }
 
 /// <summary>
+/// One 65-byte command reply: byte 0 = 0, the command echoed, the RETVAL result, then the payload.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Pack = 1)]
+internal struct TPadResponseData
+{
+    internal Byte Extra;
+    internal Byte Command;
+    internal Byte CmdParam;
+    [MarshalAs(UnmanagedType.ByValArray, SizeConst = 62)]
+    internal Byte[] PayLoad;
+}
+
+/// <summary>
+/// Reply to GetModeState with parameter 0, over the whole report (27 bytes). SubStatus 14 means the
+/// pad's state is uncertain; ButtonEvent is the last button (1 Ok, 2 Repeat, 3 Cancel, 200..209).
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Pack = 1)]
+internal struct TPadResponseModeState
+{
+    internal Byte Extra;
+    internal Byte Command;
+    internal Byte Result;
+    internal Byte SubStatus;
+    internal Byte Mode;
+    internal Byte PadLocked;
+    internal Byte AdminKeySet;
+    internal Byte PreDocHashSet;
+    internal Byte FinalDocHashSet;
+    internal Byte AesContextSet;
+    internal Byte Rotated;
+    internal Byte RsaSignStatus;
+    internal Int32 ButtonEvent;
+    internal Byte BatteryState;
+    internal Byte RotationButtonVisible;
+    internal Byte Brightness;
+    internal Byte OpenState;
+    internal Byte UserScriptExecutionState;
+    internal Byte ConfigurationState;
+    internal UInt16 ErrorFlags;
+    internal Byte SwitchState;
+    internal Byte CustomerLogoNumber;
+    internal Byte ModeErrorStatus;
+}
+
+/// <summary>
+/// Payload of the GetBitmapParameters reply, 12 bytes: bitmap, LCD and touch sizes.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Pack = 1)]
+internal struct TPadResponseBitmapParam
+{
+    internal UInt16 Width;
+    internal UInt16 Height;
+    internal UInt16 WidthLCD;
+    internal UInt16 HeightLCD;
+    internal UInt16 TouchMaxX;
+    internal UInt16 TouchMaxY;
+}
+
+internal static class Command
+{
+    internal const int ReportSize = 65;
+
+    /// <summary>
+    /// The command struct as one feature report, zero-padded to 65 bytes; None if it does not marshal
+    /// or does not fit.
+    /// </summary>
+    internal static LanguageExt.Option<byte[]> Of<T>(T command) where T : struct =>
+        Sig.CustomExtensions.StructEx.ToByteArray2(command)
+            .Filter(b => b.Length <= ReportSize)
+            .Map(b => Sig.CustomExtensions.ArrayOfByteExtensions.ZeroPadding(b, ReportSize));
+}
+
+/// <summary>
 /// StdCall calling convention, so the delegate can be passed to native code as a function pointer.
 /// </summary>
 [UnmanagedFunctionPointer(CallingConvention.StdCall)]

@@ -12,7 +12,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using IniParser;
-using IniParser.Configuration;
+using IniParser.Parser;
 using static Sig.DeviceCom.DeviceEx;
 
 namespace Sig.DeviceCom
@@ -160,17 +160,17 @@ internal static class DeviceEx
             // With UpdateValue, a serial listed twice gets the value from its last occurrence.
             var data = new IniDataParser
             {
-                Scheme = { CommentString = "#" }, Configuration =
+                Configuration =
                 {
-                    DuplicatePropertiesBehaviour = IniParserConfiguration.EDuplicatePropertiesBehaviour.UpdateValue,
+                    CommentString = "#", AllowDuplicateKeys = true, OverrideDuplicateKeys = true,
                 }
-            }.Parse(textReader);
+            }.Parse(textReader.ReadToEnd());
 
-            var sectionWanted = data.Sections.FindByName("Keys");
+            var sectionWanted = data.Sections.GetSectionData("Keys");
             // A pad with no serial yields null here, and the lookup below then throws and ends in
             // the catch.
             var idx = SerialNumber(device).FirstOrDefault();
-            var property = sectionWanted.Properties.FindByKey(idx);
+            var property = sectionWanted.Keys.GetKeyData(idx);
             return property?.Value;
         }
         catch (Exception)
@@ -341,7 +341,7 @@ internal static class DeviceEx
         {
             //get the index of the commander in the component list
             return p
-                .ComponentIndex(TComponentType.SSPCommander)
+                .ComponentIndex(TComponentType.CT_SIGNPAD)
                 .Map(c => TWelrarenComSSPCommander.SoftReset(p, c, d))
                 .IfNone(false);
         }

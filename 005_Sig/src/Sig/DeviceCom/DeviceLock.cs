@@ -1,5 +1,4 @@
 using LanguageExt;
-using Sig.DeviceAPI.External;
 using static LanguageExt.Prelude;
 
 

@@ -33,7 +33,7 @@ namespace Sig.DeviceCom
 		private protected virtual Option<string>                       GetSerialNumber() => serialNumber;
 		Option<TPadResponseVersionNumber>                        GetFirmwareVersion() => Sig.DeviceAPI.Internal.Pad.FirmwareVersion.GetFirmwareVersion(this);
 		Seq<TComponentType>                                      GetComponentIndex() => TWelrarenComSSPCommander.GetComponentIndex(this);
-		Seq<PadMode>                                             GetSignPadModes() => ComponentIndex(TComponentType.tComponentSignPad)
+		Seq<PadMode>                                             GetSignPadModes() => ComponentIndex(TComponentType.CT_SIGNPAD)
 		                                                                          .Map(c => TWelrarenComSSPCommander.EnumerateSignPadModes(this, c))
 		                                                                          .ToSeq()
 		                                                                          .Flatten();

@@ -216,10 +216,10 @@ namespace Sig.DeviceCom
                             if (!header.Map(x => allReceivedData.Count >= x.uPackLen).IfNone(false)) break;
 
                             header.Do(h => {
-                                if (h.utype == (int) Remote.TReciveType.E_REMOTE_RESULT) {
+                                if (h.utype == (int) Remote.PacketType.TYP_RESULT_CALL_BACK) {
                                     HandleResult(allReceivedData.GetRange(0, (int) h.uPackLen));
                                 }
-                                else if (h.utype == (int) Remote.TReciveType.E_REMOTE_EVENT) {
+                                else if (h.utype == (int) Remote.PacketType.TYP_EVENT_CALL_BACK) {
                                     HandleEvent(allReceivedData.GetRange(0, (int) h.uPackLen));
                                 }
 
@@ -305,7 +305,7 @@ namespace Sig.DeviceCom
                         CaptureService.HandleCaptureEvents(res);
                         break;
                     }
-                    case Remote.TFunctionID.FNC_OnDeviceLeavedHandler: {
+                    case Remote.TFunctionID.FNC_OnDeviceRemovedHandler: {
                         TCPWrapper.InvokeDeviceRemoved();
                         break;
                     }
@@ -408,5 +408,142 @@ namespace Sig.DeviceCom
         public static implicit operator Remote.Reply(ReceviedData x) {
             return Remote.Reply.Of(x.Header, x.PayLoad.ToSeq());
         }
+    }
+
+    /// <summary>
+    /// Client of the remote pad host; CitrixCom swaps its four transport hooks. Payloads (numbers
+    /// are UInt32 little-endian; h = pad handle, e = endpoint id 0): a request carries the arguments
+    /// of the native export of the same name in order, a byte array last; a result starts with a
+    /// UInt32 status (0 = success, else the host's error code), then the out values:
+    ///   Initialize, Deinitialize: () -> ()        EnumerateDevicesStart: () -> count
+    ///   EnumerateDevicesNext: () -> h              GetVendorId: (h) -> id    GetProductId: (h, e) -> id
+    ///   GetSerialNumber: (h) -> ASCII text         GetRegistrationState: () -> 1 registered, 0 not
+    ///   GetFeature: (h, e) -> 65-byte report       SetFeature: (h, e, 65-byte report) -> ()
+    ///   WriteFileBuffer: (h, endpoint mask 1, 65-byte blocks) -> ()
+    ///   SendSspMessage: (h, e, TSspMessage bytes) -> ()    ReceiveSspMessage: (h, e, timeout ms) -> TSspMessage bytes
+    ///   SetDataReceivingEnabled: (h, e, 1 on / 0 off) -> ()  GetDataPacketsAvailable: (h, e) -> input reports not yet sent
+    /// Events: OnDataReceivedHandler (h, length, input report as HidSharp reads it); OnDeviceRemovedHandler (h).
+    /// </summary>
+    class TCPWrapper
+    {
+        static readonly NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
+        static readonly TimeSpan timeout = TimeSpan.FromSeconds(5);
+        static Map<uint, Action> removedCallbacks;
+
+        internal string IPAddr = "127.0.0.1";
+        internal string PortNo = "8888";
+        internal Func<bool> disconnect = TCPCom.DisconnectSocket;
+        internal Remote.Send send = x => TCPCom.Send(x);
+        internal Func<Request, TimeSpan, LanguageExt.Option<Reply>> sendAndReceive = TCPCom.SendAndReceive;
+        internal Action<LanguageExt.Option<DataReceived>> setDataReceived = x => TCPCom.dataReceived = x;
+        DataReceived? receiving;
+
+        internal static LanguageExt.Option<DataReceived> dataReceived => TCPCom.dataReceived;
+
+        LanguageExt.Option<byte[]> Call(Request request) =>
+            sendAndReceive(request, timeout)
+                .Map(r => r.payload.ToArray())
+                .Filter(p => 4 <= p.Length && BitConverter.ToUInt32(p, 0) == 0)
+                .Map(p => p.Skip(4).ToArray());
+
+        LanguageExt.Option<byte[]> Call(Remote.TFunctionID function, params uint[] arguments) =>
+            Call(Request.Of(function).With(arguments));
+
+        static LanguageExt.Option<uint> UInt32(byte[] result) =>
+            4 <= result.Length ? Some(BitConverter.ToUInt32(result, 0)) : None;
+
+        internal bool Initialize() =>
+            TCPCom.ConnectSocket(IPAddr, PortNo) && Call(Remote.TFunctionID.FNC_Initialize).IsSome;
+
+        internal bool DeinitializeTCP()
+        {
+            Call(Remote.TFunctionID.FNC_Deinitialize);
+            return disconnect();
+        }
+
+        internal bool GetRegistrationState() =>
+            Call(Remote.TFunctionID.FNC_GetRegistrationState).Bind(UInt32).Map(x => x == 1).IfNone(false);
+
+        internal Seq<RemotePad> GetRemoteUsbDevices()
+        {
+            var count = Call(Remote.TFunctionID.FNC_EnumerateDevicesStart).Bind(UInt32).IfNone(0);
+            var pads = Seq<RemotePad>();
+            for (var i = 0; i < count; i++)
+                Call(Remote.TFunctionID.FNC_EnumerateDevicesNext).Bind(UInt32).Iter(h => pads = pads.Add(RemotePad.Of(h, this)));
+            return pads;
+        }
+
+        internal LanguageExt.Option<int> GetVendorID(uint handle) =>
+            Call(Remote.TFunctionID.FNC_GetVendorId, handle).Bind(UInt32).Map(x => (int)x);
+
+        internal LanguageExt.Option<int> GetProductID(uint handle) =>
+            Call(Remote.TFunctionID.FNC_GetProductId, handle, 0).Bind(UInt32).Map(x => (int)x);
+
+        internal LanguageExt.Option<string> GetSerialNumber(uint handle) =>
+            Call(Remote.TFunctionID.FNC_GetSerialNumber, handle).Map(x => System.Text.Encoding.ASCII.GetString(x));
+
+        internal LanguageExt.Option<byte[]> GetFeature(RemotePad pad, uint endpoint) =>
+            Call(Remote.TFunctionID.FNC_GetFeature, pad.handle, endpoint);
+
+        internal bool SetFeature(RemotePad pad, byte[] report) =>
+            Call(Request.Of(Remote.TFunctionID.FNC_SetFeature).With(pad.handle, 0).With(report)).IsSome;
+
+        internal bool WriteFileBuffer(RemotePad pad, byte[] buffer) =>
+            Call(Request.Of(Remote.TFunctionID.FNC_WriteFileBuffer).With(pad.handle, 1).With(buffer)).IsSome;
+
+        internal bool SendSspMessage(RemotePad pad, byte[] message) =>
+            Call(Request.Of(Remote.TFunctionID.FNC_SendSspMessage).With(pad.handle, 0).With(message)).IsSome;
+
+        internal LanguageExt.Option<byte[]> ReceiveSspMessage(RemotePad pad) =>
+            Call(Remote.TFunctionID.FNC_ReceiveSspMessage, pad.handle, 0, (uint)timeout.TotalMilliseconds).Filter(x => 0 < x.Length);
+
+        internal LanguageExt.Option<byte[]> SendAndReceiveSspMessage(RemotePad pad, byte[] message) =>
+            SendSspMessage(pad, message) ? ReceiveSspMessage(pad) : None;
+
+        internal LanguageExt.Option<uint> GetDataPacketsAvailablecount(uint handle, int endpoint) =>
+            Call(Remote.TFunctionID.FNC_GetDataPacketsAvailable, handle, (uint)endpoint).Bind(UInt32);
+
+        internal Unit SetOnDeviceRemoved(RemotePad pad, Action callback)
+        {
+            removedCallbacks = removedCallbacks.AddOrUpdate(pad.handle, callback);
+            return unit;
+        }
+
+        internal static void InvokeDeviceRemoved() => removedCallbacks.Values.Iter(x => x());
+
+        /// <summary>
+        /// Switches the pad's input reports on and hands them to the receiver until the token is
+        /// cancelled.
+        /// </summary>
+        internal StartReceiver StartReceiver() => (device, received, token) =>
+        {
+            if (device is not RemotePad pad) return false;
+
+            DataReceived mine = payload =>
+            {
+                if (8 <= payload.Length && BitConverter.ToUInt32(payload, 0) == pad.handle)
+                    received(payload.Skip(8).Take((int)BitConverter.ToUInt32(payload, 4)).ToArray());
+            };
+            receiving = mine;
+            setDataReceived(Some(mine));
+            token.Register(() =>
+            {
+                send(Request.Of(Remote.TFunctionID.FNC_SetDataReceivingEnabled).With(pad.handle, 0, 0));
+                if (receiving == mine) setDataReceived(None);
+            });
+            return Call(Remote.TFunctionID.FNC_SetDataReceivingEnabled, pad.handle, 0, 1).IsSome;
+        };
+    }
+
+    /// <summary>
+    /// Capture events of the remote host. This driver starts no capture there, so they are logged.
+    /// </summary>
+    static class CaptureService
+    {
+        static readonly NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
+
+        internal static void HandleCaptureEvents(ReceviedData x) =>
+            logger.Info("Capture event {id}: {text}", (Remote.TFunctionID)(x.Header.ulMessageID & 0xFF),
+                System.Text.Encoding.UTF8.GetString(x.PayLoad.ToArray()));
     }
 }

@@ -48,7 +48,7 @@ namespace Sig.DeviceAPI.Internal
 
             // Only these three modes are accepted; any other returns IncorrectModeValue before the
             // pad lock is taken.
-            if (mode != PadMode.SignaturePainting && mode != PadMode.DocSign && mode != PadMode.SimpleDialog)
+            if (mode != PadMode.Signature && mode != PadMode.DocSign && mode != PadMode.SimpleDialog)
             {
                 return Error.IncorrectModeValue;
             }

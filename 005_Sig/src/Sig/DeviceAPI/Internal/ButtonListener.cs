@@ -29,7 +29,7 @@ internal static class ButtonListener
             // Any missing piece (no display component, mode index or state) short-circuits to
             // None.
             var buttonState =
-                from componentIndex in device.ComponentIndex(TComponentType.eComponentType_Display)
+                from componentIndex in device.ComponentIndex(TComponentType.CT_DISPLAY)
                 from modeIndex in device.SignPadModeIndex(mode)
                 from state in TWelrarenComSSPCommander.GetButtonStateByMode(device, componentIndex, modeIndex, mode)
                 select state;

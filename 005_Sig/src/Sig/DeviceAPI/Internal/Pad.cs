@@ -12,7 +12,7 @@ using Sig.CustomExtensions;
 using Sig.Crypto;
 using Sig.Crypto.BioBlocks;
 using ProcessBioFrame = System.Action<Sig.Crypto.BioBlocks.BioBlock, int>;
-using ProcessReport3Image = System.Action<THIDReport03>;
+using ProcessReport3Image = System.Action<Sig.DeviceAPI.Internal.THIDReport03>;
 using ProcessReport2Image = System.Action<Sig.Crypto.BioBlocks.BioBlock>;
 using System.Linq;
 using SkiaSharp;
@@ -285,18 +285,6 @@ internal static class PromoScreen {
         }
     }
 
-}
-
-internal static class SspSupport {
-    /// <summary>
-    /// If you're not interested in the exact gen values, use this
-    /// </summary>
-    internal static LanguageExt.Option<bool> IsSspMessagingSupported(Sig.DeviceCom.Pad device) {
-        // Both the firmware version and the generation must be known, otherwise the result is
-        // None; support requires major version 5 or higher and generation 12 or 13.
-        return device.FirmwareVersion().Map(x => x.Major >= 5).SelectMany(firmwareIsFiveOrHigher => device.Generation(),
-            (firmwareIsFiveOrHigher, gen) => firmwareIsFiveOrHigher && (gen == 12 || gen == 13));
-    }
 }
 
 internal struct BioBlockFT {

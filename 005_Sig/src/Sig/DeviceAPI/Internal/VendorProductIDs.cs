@@ -18,65 +18,65 @@ namespace Sig.DeviceAPI.Internal
         /// <param name="deviceFilter">filter for product identifiers</param>
         /// <returns>product ids filtered by <paramref name="deviceFilter"/></returns>
         internal static Seq<int> GetProductIds(FilterDeviceKind deviceFilter) {
-            // Only StepOver filters yield product ids; a Topaz filter or any other kind gives an
+            // Only PriraVo filters yield product ids; a Topaz filter or any other kind gives an
             // empty sequence here, even though GetVendorIds does return vendor ids for Topaz.
-            if (!IsStepOverFilter(deviceFilter)) {
+            if (!IsPriraVoFilter(deviceFilter)) {
                 return Seq<int>();
             }
             
-            // Each StepOver filter maps to at most one product id, except dkStepOver, which
-            // returns every StepOver product id.
-            return FilterStepOverProductIDs(deviceFilter);
+            // Each PriraVo filter maps to at most one product id, except dkPriraVo, which
+            // returns every PriraVo product id.
+            return FilterPriraVoProductIDs(deviceFilter);
         }
 
         /// <summary>
         /// The int is cast to ProductId without a range check, so an unknown id simply gives false.
         /// </summary>
-        internal static bool IsStepOverGrayScreenPad(int  productId) {
-            return IsStepOverGrayScreenPad((ProductId) productId);
+        internal static bool IsPriraVoGrayScreenPad(int  productId) {
+            return IsPriraVoGrayScreenPad((ProductId) productId);
         }
 
         /// <summary>
         /// The duraSign mobile pads are in neither the gray nor the color list, so both checks
         /// return false for them.
         /// </summary>
-        internal static bool IsStepOverGrayScreenPad(ProductId stepOverProductID) {
-            return StepOverGrayScreenPads().Contains(stepOverProductID);
+        internal static bool IsPriraVoGrayScreenPad(ProductId stepOverProductID) {
+            return PriraVoGrayScreenPads().Contains(stepOverProductID);
         }
         
-        internal static bool IsStepOverColorScreenPad(int  productId) {
-            return IsStepOverColorScreenPad((ProductId) productId);
+        internal static bool IsPriraVoColorScreenPad(int  productId) {
+            return IsPriraVoColorScreenPad((ProductId) productId);
         }
 
-        internal static bool IsStepOverColorScreenPad(ProductId stepOverProductID) {
-            return StepOverColorScreenPads().Contains(stepOverProductID);
+        internal static bool IsPriraVoColorScreenPad(ProductId stepOverProductID) {
+            return PriraVoColorScreenPads().Contains(stepOverProductID);
         }
         
         /// <summary>
-        /// Many StepOver devices are identical but using different vendor ids because of secure/unsecure encrypt. This function evaluates for a given filter
+        /// Many PriraVo devices are identical but using different vendor ids because of secure/unsecure encrypt. This function evaluates for a given filter
         /// with FilterDeviceKind to corresponsing vendor ID.
         /// </summary>
         /// <param name="deviceFilter">The filter to be evaluated</param>
         /// <returns>a sequence of vendor ID corresponding to the device kind filter</returns>
         internal static Seq<VendorId> GetVendorIds(FilterDeviceKind deviceFilter) {
-            // StepOver filters are checked first, so any filter that matched both would return
-            // StepOver vendors.
-            if (IsStepOverFilter(deviceFilter)) {
-                return StepOverVendorIDs.ToSeq();
+            // PriraVo filters are checked first, so any filter that matched both would return
+            // PriraVo vendors.
+            if (IsPriraVoFilter(deviceFilter)) {
+                return PriraVoVendorIDs.ToSeq();
             }
             if (IsTopazFilter(deviceFilter)) {
                 return TopazVendorIDs.ToSeq();
             }
-            // Any filter that is neither StepOver nor Topaz gets an empty sequence, not an error.
+            // Any filter that is neither PriraVo nor Topaz gets an empty sequence, not an error.
             return Seq<VendorId>();
         }
 
         /// <summary>
-        /// The list is rebuilt on every call. A new StepOver filter kind must be added here, or
+        /// The list is rebuilt on every call. A new PriraVo filter kind must be added here, or
         /// GetProductIds and GetVendorIds will treat it as unknown and return empty.
         /// </summary>
-        static ImmutableList<FilterDeviceKind> AllStepOverFilters() {
-            return ImmutableList.Create(FilterDeviceKind.dkStepOver, FilterDeviceKind.dkNaturaSignV1,
+        static ImmutableList<FilterDeviceKind> AllPriraVoFilters() {
+            return ImmutableList.Create(FilterDeviceKind.dkPriraVo, FilterDeviceKind.dkNaturaSignV1,
                 FilterDeviceKind.dkNaturaSignV3, FilterDeviceKind.dkNaturaSignColour,
                 FilterDeviceKind.dkNaturaSignColourM, FilterDeviceKind.dkNaturaSignColourM2,
                 FilterDeviceKind.dkNaturaSignMobile, FilterDeviceKind.dkNaturaSignFlawless,
@@ -89,8 +89,8 @@ namespace Sig.DeviceAPI.Internal
                 FilterDeviceKind.dkDuraSignGen15Biometric);
         }
 
-        static bool IsStepOverFilter(FilterDeviceKind deviceFilter) {
-            return AllStepOverFilters().Contains(deviceFilter);
+        static bool IsPriraVoFilter(FilterDeviceKind deviceFilter) {
+            return AllPriraVoFilters().Contains(deviceFilter);
         }
 
         static bool IsTopazFilter(FilterDeviceKind deviceFilter) {
@@ -98,10 +98,10 @@ namespace Sig.DeviceAPI.Internal
         }
         
         /// <summary>
-        /// Membership in this list decides IsStepOverGrayScreenPad. It is also the first block in
-        /// AllStepOverProductIDs.
+        /// Membership in this list decides IsPriraVoGrayScreenPad. It is also the first block in
+        /// AllPriraVoProductIDs.
         /// </summary>
-        static ImmutableList<ProductId> StepOverGrayScreenPads() {
+        static ImmutableList<ProductId> PriraVoGrayScreenPads() {
             return ImmutableList.Create(ProductId.naturaSign_Standard_1,
                 ProductId.naturaSign_Standard_2, ProductId.naturaSign_Mobile,
                 ProductId.naturaSign_Biometric_4_5, ProductId.naturaSign_Comfort,
@@ -110,16 +110,16 @@ namespace Sig.DeviceAPI.Internal
         }
         
         /// <summary>
-        /// Membership in this list decides IsStepOverColorScreenPad. It is also the second block in
-        /// AllStepOverProductIDs.
+        /// Membership in this list decides IsPriraVoColorScreenPad. It is also the second block in
+        /// AllPriraVoProductIDs.
         /// </summary>
-        static ImmutableList<ProductId> StepOverColorScreenPads() {
+        static ImmutableList<ProductId> PriraVoColorScreenPads() {
             return ImmutableList.Create(ProductId.naturaSign_Colour, ProductId.naturaSign_Biometric_5_6,
                 ProductId.duraSign_Universal, ProductId.duraSign_Brilliance, ProductId.duraSign_Biometric_5_0,
                 ProductId.duraSign_10_0, ProductId.duraSign_Biometric_10_0);
         }
 
-        static ImmutableList<ProductId> StepOverDuraSignMobilePad() {
+        static ImmutableList<ProductId> PriraVoDuraSignMobilePad() {
             return ImmutableList.Create(ProductId.duraSign_Mobile, ProductId.duraSign_Mobile_Biometric);
         }
 
@@ -128,36 +128,36 @@ namespace Sig.DeviceAPI.Internal
         /// </summary>
         /// <param name="deviceFilter">the filter for product ids</param>
         /// <returns>the corresponding product ids to the device filter</returns>
-        static Seq<int> FilterStepOverProductIDs(FilterDeviceKind deviceFilter) {
-            // A StepOver filter with no entry in the map, such as dkStepOver itself, would give an
+        static Seq<int> FilterPriraVoProductIDs(FilterDeviceKind deviceFilter) {
+            // A PriraVo filter with no entry in the map, such as dkPriraVo itself, would give an
             // empty sequence if it reached the Where branch.
-            if (FilterDeviceKind.dkStepOver != deviceFilter) {
+            if (FilterDeviceKind.dkPriraVo != deviceFilter) {
                 // The dictionary has unique keys, so this yields zero or one id. Several filters
                 // share naturaSign_Colour, so different filters can return the same id.
-                return MapStepOverDeviceFilterToProductID()
+                return MapPriraVoDeviceFilterToProductID()
                     .Where(x => deviceFilter == x.Key)
                     .Select(x => x.Value)
                     .Cast<int>().ToSeq();
             }
             // if there is no device kind specified, default to ALL
-            return AllStepOverProductIDs().Cast<int>().ToSeq();
+            return AllPriraVoProductIDs().Cast<int>().ToSeq();
         }
 
         /// <summary>
-        /// List of product ids for StepOver devices.
+        /// List of product ids for PriraVo devices.
         /// Order is:
         /// 1. gray scale devices
         /// 2. color devices (incl. naturaSign colourPad - previously biometric)
         /// 3. duraSign mobile devices.
         /// </summary>
-        /// <returns>all product ids for StepOver Pads</returns>
-        static Seq<ProductId> AllStepOverProductIDs() {
+        /// <returns>all product ids for PriraVo Pads</returns>
+        static Seq<ProductId> AllPriraVoProductIDs() {
             // The order of the concatenation is the order of the result.
-            // naturaSign_Colour_OldNotSold is in none of the lists, so dkStepOver never returns
+            // naturaSign_Colour_OldNotSold is in none of the lists, so dkPriraVo never returns
             // it.
-            return StepOverGrayScreenPads()
-                .Concat(StepOverColorScreenPads())
-                .Concat(StepOverDuraSignMobilePad())
+            return PriraVoGrayScreenPads()
+                .Concat(PriraVoColorScreenPads())
+                .Concat(PriraVoDuraSignMobilePad())
                 .ToSeq();
         }
 
@@ -165,7 +165,7 @@ namespace Sig.DeviceAPI.Internal
         /// Map of Stepover device kind to product id
         /// </summary>
         /// <returns>a mapping to map device kind filter to product id</returns>
-        static IDictionary<FilterDeviceKind, ProductId> MapStepOverDeviceFilterToProductID() {
+        static IDictionary<FilterDeviceKind, ProductId> MapPriraVoDeviceFilterToProductID() {
             // A new dictionary is built on every call. Adding the same key twice would throw
             // ArgumentException when it is initialised.
             return new Dictionary<FilterDeviceKind, ProductId>() {
@@ -217,7 +217,7 @@ namespace Sig.DeviceAPI.Internal
         /// Several product ids share one driver name, e.g. Standard_2, Classic and Biometric_4_0
         /// all give "NaturaSign V3". Lookups for ids not listed find nothing.
         /// </summary>
-        static internal Map<ProductId, string> MapStepOverProductIDToDriverCertProductName() {
+        static internal Map<ProductId, string> MapPriraVoProductIDToDriverCertProductName() {
             //product names for the inf-files
             return Map(
                 (ProductId.naturaSign_Standard_1, "NaturaSign V1"),
@@ -242,12 +242,12 @@ namespace Sig.DeviceAPI.Internal
         }
 
         /// <summary>
-        /// These are all vendor ids returned for a StepOver filter, so the same pad is found under
+        /// These are all vendor ids returned for a PriraVo filter, so the same pad is found under
         /// any of them.
         /// </summary>
-        static readonly VendorId[] StepOverVendorIDs = {
-            VendorId.StepOver, VendorId.StepOverOldUnEncryptedPad,
-            VendorId.StepOverInternational,
+        static readonly VendorId[] PriraVoVendorIDs = {
+            VendorId.PriraVo, VendorId.PriraVoOldUnEncryptedPad,
+            VendorId.PriraVoInternational,
         };
 
         static readonly VendorId[] TopazVendorIDs = {VendorId.Topaz};
@@ -257,7 +257,7 @@ namespace Sig.DeviceAPI.Internal
         /// Map of Stepover product id to its name
         /// </summary>
         /// <returns>a mapping from product id to its name</returns>
-        static internal Map<ProductId, string> StepOverProductNames() {
+        static internal Map<ProductId, string> PriraVoProductNames() {
             // The names are kept exactly as written, including a case that differs between
             // entries. duraSign_Universal and naturaSign_Classic share one name.
             return Map(
@@ -285,7 +285,7 @@ namespace Sig.DeviceAPI.Internal
         /// Map of Stepover international product id to its name
         /// </summary>
         /// <returns>a mapping from product id to its name</returns>
-        static internal Map<ProductId, string> StepOverInternationalProductNames() {
+        static internal Map<ProductId, string> PriraVoInternationalProductNames() {
             // Some names start with a space, and that space is part of the returned string. This
             // vendor has no Standard_1 or Standard_2 entry.
             return Map(
@@ -323,24 +323,24 @@ namespace Sig.DeviceAPI.Internal
         /// </summary>
         /// <returns>a mapping for vendor id to its name</returns>
         static internal Map<VendorId, string> MapVendorIDToVendorName() {
-            // StepOverInternational has no entry here, so a lookup for it finds nothing.
+            // PriraVoInternational has no entry here, so a lookup for it finds nothing.
             return Map(
-                (VendorId.StepOver, "StepOver GmbH"),
-                (VendorId.StepOverOldUnEncryptedPad, "StepOver GmbH"),
+                (VendorId.PriraVo, "PriraVo GmbH"),
+                (VendorId.PriraVoOldUnEncryptedPad, "PriraVo GmbH"),
                 (VendorId.Topaz, "Topaz, Inc."),
                 (VendorId.Xyzmo, "XYZMO")
             );
         }
         
         /// <summary>
-        /// Topaz has no entry, so product names can only be resolved for StepOver and Xyzmo vendor
+        /// Topaz has no entry, so product names can only be resolved for PriraVo and Xyzmo vendor
         /// ids.
         /// </summary>
         static internal Map<VendorId, Map<ProductId, string>> MapProductIDToProductName() {
             return Map(
-                (VendorId.StepOver, StepOverProductNames()),
-                (VendorId.StepOverOldUnEncryptedPad, StepOverProductNames()),
-                (VendorId.StepOverInternational, StepOverInternationalProductNames()),
+                (VendorId.PriraVo, PriraVoProductNames()),
+                (VendorId.PriraVoOldUnEncryptedPad, PriraVoProductNames()),
+                (VendorId.PriraVoInternational, PriraVoInternationalProductNames()),
                 (VendorId.Xyzmo, XyzmoProductNames())
             );
         }

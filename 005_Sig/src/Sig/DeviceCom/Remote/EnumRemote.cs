@@ -84,6 +84,11 @@ namespace Sig.DeviceCom.Remote
     FNC_SetFeatureAndWaitForResponse     = 53,
     FNC_SetFeatureAndWaitForModeState    = 54,
     FNC_SendAndReceiveSspMessage         = 55,
-    FNC_CopyAndReadFromTransferRam       = 56
+    FNC_CopyAndReadFromTransferRam       = 56,
+    FNC_OnCaptureResult                  = 57,
+    FNC_OnCaptureErrorStr                = 58,
+    FNC_OnCaptureResultWithScore         = 59,
+    FNC_RemoteInterface_RemoteConnect    = 60,
+    FNC_RemoteInterface_RemoteDisconnect = 61
   }
 }

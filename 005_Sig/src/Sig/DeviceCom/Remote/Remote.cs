@@ -27,6 +27,11 @@ namespace Sig.DeviceCom.Remote
 
         internal int packLen => (int)uPackLen;
         /// <summary>
+        /// The packet type and the function id of an event, as the Citrix channel reports them.
+        /// </summary>
+        internal UInt16 dwEvent_Type => utype;
+        internal UInt32 dwEvent_Mask => ulMessageID & 0xFF;
+        /// <summary>
         /// Four timestamps follow the fixed fields, so the header is 2+2+4+4+4+2+16 = 34 bytes.
         /// </summary>
         internal UInt32[] ulTimeStamps = new UInt32[4];
@@ -189,7 +194,7 @@ namespace Sig.DeviceCom.Remote
                     new MemoryStream(),
                     (MemoryStream s, byte[] next) =>
                         {
-                            s.Write(next);
+                            s.Write(next, 0, next.Length);
 
                             return s;
                         });
@@ -243,7 +248,7 @@ namespace Sig.DeviceCom.Remote
         /// <summary>
         /// Bytes of an incomplete frame kept from the last receive and prepended to the next one.
         /// </summary>
-        private byte[] tail = Array.Empty<byte>();
+        private byte[] tail = System.Array.Empty<byte>();
 
         private Duplex(IPEndPoint endPoint)
         {
@@ -253,6 +258,14 @@ namespace Sig.DeviceCom.Remote
                 SocketType.Stream,
                 ProtocolType.Tcp);
         }
+
+        /// <summary>
+        /// For a subclass that owns its connection: requests go out through send.
+        /// </summary>
+        protected Duplex(Send send) : this(new IPEndPoint(IPAddress.Loopback, 8888))
+            => this.send = send;
+
+        private readonly Send? send;
 
         internal static Duplex Of()
             => Of(new IPEndPoint(IPAddress.Loopback, 8888));
@@ -267,6 +280,7 @@ namespace Sig.DeviceCom.Remote
 
         internal bool Send(Request request)
         {
+            if (send != null) return send(request);
             // A send on an unconnected socket returns false instead of throwing.
             if (!socket.Connected) return false;
 
@@ -383,11 +397,10 @@ namespace Sig.DeviceCom.Remote
             {
                 // Payload layout: bytes 4 to 7 hold the data length, and the data starts at byte
                 // 8.
-                var x = reply.payload
+                var x = BitConverter.ToInt32(reply.payload
                     .Skip(4)
                     .Take(4)
-                    .ToArray()
-                    .ToInt32();
+                    .ToArray(), 0);
                 var data = reply.payload
                     .Skip(8)
                     .Take(x)

@@ -29,7 +29,7 @@ internal static class SocketReceiveLoop
         int bytes = s.Receive(x);
         var data = new byte[bytes];
         // A zero-byte receive gives an empty array that is still passed on.
-        Array.Copy(x, 0, data, 0, bytes);
+        System.Array.Copy(x, 0, data, 0, bytes);
         return (data);
     }).ToOption();
 }

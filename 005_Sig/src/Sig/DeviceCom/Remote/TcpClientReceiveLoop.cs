@@ -34,7 +34,7 @@ internal static class TcpClientReceiveLoop
         var data = new byte[bytes];
         // Copies only the bytes actually read, so the handler never sees stale buffer contents
         // past the read count.
-        Array.Copy(x, 0, data, 0, bytes);
+        System.Array.Copy(x, 0, data, 0, bytes);
         return (data);
     }).ToOption();
 }

@@ -31,7 +31,7 @@ namespace Sig.DeviceAPI.Internal.Pad
     internal static Option<int> QueryVersion(this Device devInfo, FeatureId featureId)
     {
       var x = Query(devInfo, featureId);
-      return x.Map(x => x.Version);
+      return x.Map(x => (int)x.Version);
     }
   }
 }

@@ -33,7 +33,7 @@ namespace Sig.DeviceAPI.Internal.Pad
         internal static Either<Error, PadMode> GetMode(Device device) =>
             from x in GetState(device)
             from r in x.Result is 0 && x.SubStatus is 14
-                    ? PadMode.UncertainState
+                    ? PadMode.Unknown
                     : ParsePadMode(x.Mode).ToEither(Error.GENERAL_FAILURE)
                     
             select r;

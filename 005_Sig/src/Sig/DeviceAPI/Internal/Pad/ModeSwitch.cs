@@ -63,7 +63,7 @@ namespace Sig.DeviceAPI.Internal.Pad
             // is skipped only when the mode read back from the pad equals the target. A failed
             // mode read counts as not in the target mode.
             bool IsSignatureMode(MG a) => 
-                new[] {NotSpecified, NormalMode, SignatureNoBitmaps}.Contains(a);
+                new[] {Unknown, Signature, Signature}.Contains(a);
             
             bool IsAlreadyIn(Device d, MG e) => 
                 GetModeOpt(d).Map(x => e == x).Match(identity, false);

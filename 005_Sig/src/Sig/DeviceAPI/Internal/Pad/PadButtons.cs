@@ -30,7 +30,7 @@ namespace Sig.DeviceAPI.Internal.Pad
         {
             lock (device.GetLock())
             {
-                device.ComponentIndex(TComponentType.SignPad)
+                device.ComponentIndex(TComponentType.CT_SIGNPAD)
                     .SelectMany(
                         signPadComponentIndex =>
                             device.SignPadModeIndex(mode),

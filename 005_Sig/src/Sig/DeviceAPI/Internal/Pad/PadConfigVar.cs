@@ -17,7 +17,7 @@ namespace Sig.DeviceAPI.Internal.Pad
         static Option<uint> GetConfigurationHandlerComponentId(Sig.DeviceCom.Device device)
         {
             return device
-                .Lock(() => device.ComponentIndex(TComponentType.SSPConfigurationHandler));
+                .Lock(() => device.ComponentIndex(TComponentType.CT_CONFIGURATION_HANDLER));
         }
 
         /// <summary>
