@@ -4,7 +4,7 @@
 // level (SimulatedPad.cs: 65-byte feature reports, transfer RAM, files, SSP components, input reports).
 // Start:  mono stubs/PadHost/bin/Debug/net48/PadHost.exe [--port 8888] [--product grey|colour]
 //                 [--points FILE] [--serial TEXT] [--admin-key KEY]
-//   grey = a gen-9 pad without SSP (product 0x0901), colour = a gen-12 SSP pad (0x0C01), vendor 0x22C9.
+//   grey = a gen-9 pad without SSP (product 0x0901), colour = a gen-13 SSP pad (0x0D01), vendor 0x22C9.
 //   FILE: lines "x y pressure", an empty line lifts the pen; streamed as input reports 03 once the driver
 //   has switched the pad to a signature mode and enabled data receiving, then the OK button is pressed.
 // Tests may call PadHost.Start(port, product, points) in their own process and Dispose() it.

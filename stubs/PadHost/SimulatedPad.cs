@@ -41,7 +41,7 @@ namespace Sig.Stubs
         readonly SecureRandom random = new();
 
         internal string Serial { get; }
-        internal int ProductId => colour ? 0x0C01 : 0x0901;
+        internal int ProductId => colour ? 0x0D01 : 0x0901;
 
         byte[] reply = new byte[Size];
         byte mode = 1, modeParameter, rotated, brightness = 80, buttonEvent, confirmButton, rsaSignStatus = 1;
@@ -70,7 +70,7 @@ namespace Sig.Stubs
             Serial = serial;
             this.adminKey = adminKey;
             locked = adminKey != null;
-            display = colour ? (800, 480, 8000, 4800) : (320, 160, 3200, 1600);
+            display = colour ? (1280, 800, 12800, 8000) : (320, 160, 3200, 1600);
             ramSize = colour ? 8 << 20 : 1 << 20;
             if (pointsFile != null) ReadPoints(pointsFile);
 

@@ -19,7 +19,7 @@ namespace Sig.Tests.DeviceCom
             try
             {
                 var pad = Assert.Single(wrapper.GetRemoteUsbDevices());
-                Assert.Equal((0x22C9, 0x0C01, "SN4711"), (pad.VendorId().IfNone(0), pad.ProductId().IfNone(0), pad.SerialNumber().IfNone("")));
+                Assert.Equal((0x22C9, 0x0D01, "SN4711"), (pad.VendorId().IfNone(0), pad.ProductId().IfNone(0), pad.SerialNumber().IfNone("")));
                 Assert.Equal(6u, pad.FirmwareVersion().Map(v => v.Major).IfNone(0));
                 Assert.Equal(1, pad.QueryVersion(FeatureId.COLOR_DEVICE_SUPPORT).IfNone(0));
                 Assert.Equal((byte)PadMode.CustomerLogo, HidCommander.GetPadStatus(pad).Map(s => s.Mode).IfNone(0xFF));
