@@ -68,7 +68,7 @@ namespace Sig.Stubs
             {
                 HttpListenerContext context;
                 try { context = listener.GetContext(); }
-                catch (Exception) when (!listener.IsListening) { return; }
+                catch (HttpListenerException) { return; } // the listener was closed
                 try
                 {
                     var body = new MemoryStream();
