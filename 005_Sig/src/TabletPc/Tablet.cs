@@ -16,6 +16,15 @@ namespace TabletPc
     Mouse = 0x00000002,
     Touch = 0x00000004
   }
+  /// <summary>
+  /// None: the pen moved while it stays down.
+  /// </summary>
+  internal enum TabletPenUpDown
+  {
+    None,
+    Down,
+    Up
+  }
   internal delegate void Draw(Point3 firstPoint, Point3 secondPoint);
   internal delegate void Invoke(int lineNumber, Point3 firstPoint, Point3 secondPoint);
 
