@@ -5,8 +5,10 @@
 // Start:  mono stubs/PadHost/bin/Debug/net48/PadHost.exe [--port 8888] [--product grey|colour]
 //                 [--points FILE] [--serial TEXT] [--admin-key KEY]
 //   grey = a gen-9 pad without SSP (product 0x0901), colour = a gen-13 SSP pad (0x0D01), vendor 0x22C9.
-//   FILE: lines "x y pressure", an empty line lifts the pen; streamed as input reports 03 once the driver
-//   has switched the pad to a signature mode and enabled data receiving, then the OK button is pressed.
+//   FILE: lines "x y pressure" in touch coordinates (grey 3200x1600, colour 12800x8000), an empty line
+//   lifts the pen; streamed as input reports 03 (two samples and the signature-bitmap bytes their strokes
+//   set; the bitmap is grey 320x160, colour 640x400) once the driver has switched the pad to a signature
+//   mode and enabled data receiving; a second after the last report the OK button is pressed.
 // Tests may call PadHost.Start(port, product, points) in their own process and Dispose() it.
 // Frames: TPackageHead (34 bytes: UInt16 type 0 command / 1 event / 2 result, UInt16 version 10001,
 // UInt32 message id = sequence << 8 | function id, UInt32 header+payload length, UInt32 frame length,

@@ -33,6 +33,14 @@ namespace Sig.Stubs
 
         readonly bool colour;
         readonly (int w, int h, int touchW, int touchH) display;
+        /// <summary>
+        /// The signature bitmap the pad sends with its pen reports: 1 bit per pixel, each byte one
+        /// column of 8 rows (byte (y / 8) * width + x, bit y % 8); addresses fit a UInt16.
+        /// </summary>
+        readonly (int w, int h) bitmap;
+        byte[] ink = new byte[0];
+        readonly SortedSet<int> newInk = new();
+        (int x, int y, ushort line)? lastPixel;
         readonly int ramSize;
         readonly List<(ushort line, ushort x, ushort y, ushort z)> samples = new();
         readonly string? adminKey;
@@ -71,6 +79,7 @@ namespace Sig.Stubs
             this.adminKey = adminKey;
             locked = adminKey != null;
             display = colour ? (1280, 800, 12800, 8000) : (320, 160, 3200, 1600);
+            bitmap = colour ? (640, 400) : (320, 160);
             ramSize = colour ? 8 << 20 : 1 << 20;
             if (pointsFile != null) ReadPoints(pointsFile);
 
@@ -164,7 +173,7 @@ namespace Sig.Stubs
                 case 0x04: SoftRestart(); return Ok;
                 case 0x0A: if (3 < r[2]) return InvalidValue; rotated = r[2]; return Ok;
                 case 0x0B:
-                    Put(a, 3, (ushort)display.w, (ushort)display.h, (ushort)display.w, (ushort)display.h, (ushort)display.touchW, (ushort)display.touchH);
+                    Put(a, 3, (ushort)bitmap.w, (ushort)bitmap.h, (ushort)display.w, (ushort)display.h, (ushort)display.touchW, (ushort)display.touchH);
                     return Ok;
                 case 0x0C:
                     var now = DateTime.Now;
@@ -483,30 +492,44 @@ namespace Sig.Stubs
         }
 
         /// <summary>
-        /// Once per signature mode, with receiving on: the points as input reports 03, two samples
-        /// each, then the OK button.
+        /// Once per signature mode, with receiving on: the points (touch coordinates) as input
+        /// reports 03, two samples each with the bitmap bytes their strokes changed (at most 40,
+        /// a 0 and a count skip bytes; bytes left over follow in reports without samples), then,
+        /// a second after the last report, the OK button.
         /// </summary>
         void StreamIfDue()
         {
             if (input == null || !InSignatureMode || streamed || samples.Count == 0) return;
             streamed = true;
-            for (var i = 0; i < samples.Count; i += 2)
+            (ink, lastPixel) = (new byte[bitmap.w * bitmap.h / 8], null);
+            newInk.Clear();
+            for (var i = 0; i < samples.Count || 0 < newInk.Count; i += 2)
             {
                 var report = new byte[Size];
-                var second = samples[Math.Min(i + 1, samples.Count - 1)];
-                if (i + 1 == samples.Count) second.z = 0;
-                Put(report, 1, (byte)3, packetCounter++, samples[i].line, samples[i].x, samples[i].y, samples[i].z,
-                    second.line, second.x, second.y, second.z);
-                report[62] = 1;
+                if (i < samples.Count)
+                {
+                    var second = samples[Math.Min(i + 1, samples.Count - 1)];
+                    if (i + 1 == samples.Count) second.z = 0;
+                    Ink(samples[i]);
+                    Ink(second);
+                    Put(report, 1, (byte)3, packetCounter, samples[i].line, samples[i].x, samples[i].y, samples[i].z,
+                        second.line, second.x, second.y, second.z);
+                    report[62] = 1;
+                }
+                else Put(report, 1, (byte)3, packetCounter);
+                packetCounter++;
+                var (address, data) = TakeInk();
+                Put(report, 19, address, (byte)data.Length, data);
                 reports.Enqueue(report);
             }
             var sink = input;
             var entered = mode;
+            var pressed = false;
             new Thread(() =>
             {
                 while (true)
                 {
-                    byte[] next;
+                    byte[]? next;
                     lock (this)
                     {
                         if (mode != entered || input != sink)
@@ -514,18 +537,63 @@ namespace Sig.Stubs
                             reports.Clear();
                             return;
                         }
-                        if (reports.Count == 0)
+                        if (reports.Count == 0 && pressed)
                         {
                             buttonEvent = 1;
                             return;
                         }
-                        next = reports.Peek();
+                        next = reports.Count == 0 ? null : reports.Peek();
+                    }
+                    if (next == null)
+                    {
+                        Thread.Sleep(1000);
+                        pressed = true;
+                        continue;
                     }
                     sink(next);
                     lock (this) reports.Dequeue();
                     Thread.Sleep(2);
                 }
             }) { IsBackground = true }.Start();
+        }
+
+        void Ink((ushort line, ushort x, ushort y, ushort z) sample)
+        {
+            if (sample.z == 0)
+            {
+                lastPixel = null;
+                return;
+            }
+            var (x, y) = (sample.x * bitmap.w / display.touchW, sample.y * bitmap.h / display.touchH);
+            var (x0, y0) = lastPixel is { } last && last.line == sample.line ? (last.x, last.y) : (x, y);
+            var n = Math.Max(1, Math.Max(Math.Abs(x - x0), Math.Abs(y - y0)));
+            for (var k = 0; k <= n; k++)
+            {
+                var (px, py) = (x0 + (x - x0) * k / n, y0 + (y - y0) * k / n);
+                if (px < 0 || py < 0 || bitmap.w <= px || bitmap.h <= py || (ink[py / 8 * bitmap.w + px] & 1 << py % 8) != 0) continue;
+                ink[py / 8 * bitmap.w + px] |= (byte)(1 << py % 8);
+                newInk.Add(py / 8 * bitmap.w + px);
+            }
+            lastPixel = (x, y, sample.line);
+        }
+
+        (ushort address, byte[] data) TakeInk()
+        {
+            var data = new List<byte>();
+            var at = newInk.Count == 0 ? 0 : newInk.Min;
+            var address = (ushort)at;
+            foreach (var index in newInk.ToList())
+            {
+                var skip = new List<byte>();
+                for (var gap = index - at; 0 < gap; gap -= Math.Min(gap, 255))
+                    skip.AddRange(new[] { (byte)0, (byte)Math.Min(gap, 255) });
+                if (40 < data.Count + skip.Count + 1) break;
+                data.AddRange(skip);
+                data.Add(ink[index]);
+                at = index + 1;
+                newInk.Remove(index);
+            }
+            return (address, data.ToArray());
         }
     }
 }

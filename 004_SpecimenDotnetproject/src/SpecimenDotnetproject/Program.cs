@@ -1,4 +1,6 @@
 using System.Windows.Forms;
+using Sig.DeviceAPI;
+using Sig.DeviceCom;
 
 namespace SpecimenDotnetproject
 {
@@ -9,7 +11,17 @@ namespace SpecimenDotnetproject
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new Form1());
+            // A config.ini beside the executable may choose another transport (TCPIP, ip=, port=).
+            var driver = Driver.FromCommunicationType(CommunicationType.USB);
+            Form1.driverInterface = driver;
+            try
+            {
+                Application.Run(new Form1());
+            }
+            finally
+            {
+                driver?.Dispose();
+            }
         }
     }
 }

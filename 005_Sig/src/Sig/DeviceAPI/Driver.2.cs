@@ -354,7 +354,7 @@ namespace Sig.DeviceAPI
                 var optFileListSeq =
                         eitDevice
                         .Map(d => ConfigMode.RunInConfigMode(d, () => FileSystem.GetFileList(d)))
-                        .Map(s => s.Map(fileItem => new PadFileInfo(fileItem)));
+                        .Map(ToPadFileInfos());
 
                 // The pad is sent back to the customer-logo screen whether or not listing
                 // succeeded. The result of this switch is ignored.
@@ -562,7 +562,7 @@ namespace Sig.DeviceAPI
             }
 
             // Hex without separators, lower case, for example bytes 0A 1B become "0a1b".
-            pubKey = bytes?.ToHexString().Replace("-", "").ToLower();
+            pubKey = bytes == null ? null : ArrayOfByteExtensions.ToHexString(bytes).Replace("-", "").ToLower();
 
             logger.Debug(
                 "Returns {return}({asInt} and {pubKey})",
@@ -592,7 +592,7 @@ namespace Sig.DeviceAPI
 
                 logger.Debug(
                "Returns {return}({asInt}) and {pubKey}",
-               ret, (int)ret, pubKey?.ToHexString().Replace("-", "").ToLower() ?? "null"
+               ret, (int)ret, (pubKey == null ? "null" : ArrayOfByteExtensions.ToHexString(pubKey).Replace("-", "").ToLower())
                );
 
                 return ret;

@@ -41,7 +41,7 @@ namespace Sig.DeviceAPI;
 public partial class Driver : IDriver, IDisposable
 {
     public Error ResetDevice() => 
-        eitDevice.Map(SigPad.PadReset.Start).IfRight(Error.SUCCESS);
+        eitDevice.Map(SigPad.PadReset.Start).Match(identity, identity);
 
     public Error ResetDevice(ResetStrategy strategy)
     {
@@ -65,7 +65,7 @@ public partial class Driver : IDriver, IDisposable
         // counts as supported, so it is skipped. The result of setting the bar is discarded.
         optDevice
             .Filter(d => !d.IsSspMessagingSupported().IfNone(true))
-            .SelectMany(nonSspPad => getCachedButtonBar(mode), (nonSspPad, bar) => SigPad.PadButtons.SetButtonBar(nonSspPad, bar, persistent: false)); // Throws away result.
+            .SelectMany(nonSspPad => getCachedButtonBar(mode), (nonSspPad, bar) => SigPad.PadButtons.SetButtonBar(nonSspPad, bar, persist: false)); // Throws away result.
         return unit;
     }
 

@@ -20,7 +20,7 @@ namespace Sig.DeviceCom
 /// <summary>
 /// Only support Device methods - i.e., stuff that should be general to all pads.
 /// </summary>
-internal static class DeviceEx
+internal static partial class DeviceEx
 {
     internal static object LockOf(string x)
     {

@@ -61,6 +61,16 @@ internal static class HidCommander
         Query<T, TPadResponseData>(device, command);
 
     /// <summary>
+    /// Sends a command and gives the pad's result as an Error; GENERAL_FAILURE when no reply came.
+    /// </summary>
+    internal static Sig.DeviceAPI.Error SendAndGetError<T>(Device device, T command) where T : struct
+    {
+        var error = SendAndWaitForCommandResponse(device, command).Map(r => (Sig.DeviceAPI.Error)r.CmdParam).IfNone(Sig.DeviceAPI.Error.GENERAL_FAILURE);
+        if (error != Sig.DeviceAPI.Error.SUCCESS) logger.Error("Command {command} failed: {error}.", typeof(T).Name, error);
+        return error;
+    }
+
+    /// <summary>
     /// Sends a mode change (byte 2 = the mode) and, once the pad has accepted it, waits until the
     /// mode state shows that mode. Gives the reply to the command; None if the mode never shows.
     /// </summary>

@@ -23,7 +23,7 @@ internal class DeviceStatus : IStatus
     /// <summary>
     /// A failed clock read gives null rather than a sentinel date.
     /// </summary>
-    public DateTime? ClockValue => ReadClock(this.device)
+    public DateTime? ClockValue => this.device.ReadClock()
             .MatchUnsafe(x => x, _ => (DateTime?)null, null);
 
     public DisplayOrientation DisplayOrientation
@@ -43,7 +43,7 @@ internal class DeviceStatus : IStatus
                         return;
                     }
 
-                    if (Error.SUCCESS != SetOrientation(device, value))
+                    if (Error.SUCCESS != device.SetOrientation(value))
                     {
                         DeviceStatus.logger.Error("Could not set the orientation.");
                     }

@@ -551,6 +551,34 @@ namespace Sig.DeviceAPI.Internal
             _tabletSignatureImage
             .Map(SkiaSharp.Views.Desktop.Extensions.ToSKImage);
 
+        int reportCounter;
+
+        /// <summary>
+        /// Stores the report's two frames (BioData: line, x, y, pressure of each) and draws the
+        /// segment between them when the pen touches; the image grows to hold the new point.
+        /// </summary>
+        internal Error Draw(BioDataFrames frames, TabletPc.BioMatrix matrix)
+        {
+            var b = matrix.BioData;
+            frames.ProcessBiometricFrames(new BioBlock(b[0], b[1], b[2], b[3], b[4], b[5], b[6], b[7]), reportCounter++);
+            if (b[3] <= 0 && b[7] <= 0)
+                return Error.SUCCESS;
+            Bitmap image;
+            lock (signatureBitmapLock)
+            {
+                var old = _tabletSignatureImage.IfNoneUnsafe(() => null!);
+                var (width, height) = (Math.Max(Math.Max(b[1], b[5]) + 2, old?.Width ?? 1), Math.Max(Math.Max(b[2], b[6]) + 2, old?.Height ?? 1));
+                image = old != null && old.Width == width && old.Height == height ? old : new Bitmap(width, height);
+                using var g = Graphics.FromImage(image);
+                if (old != null && image != old)
+                    g.DrawImageUnscaled(old, 0, 0);
+                using var pen = new Pen(Color.Blue, 2);
+                g.DrawLine(pen, b[1], b[2], b[5], b[6]);
+            }
+            SetSignatureImageAndRaiseEvents(image);
+            return Error.SUCCESS;
+        }
+
         void RaiseEvents()
         {
             newPoints();

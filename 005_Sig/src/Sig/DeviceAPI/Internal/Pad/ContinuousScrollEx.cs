@@ -52,7 +52,7 @@ internal class ContinuousScrollParameters {
 	}
 }
 
-internal static class ContinuousScrollEx {
+internal static partial class ContinuousScrollEx {
 
 	static readonly Logger logger = LogManager.GetCurrentClassLogger();
 

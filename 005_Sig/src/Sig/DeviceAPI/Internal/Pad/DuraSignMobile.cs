@@ -100,7 +100,7 @@ namespace Sig.DeviceAPI.Internal.Pad
             }
             // The signing rectangle stops at x = 425, so pen input meant for the button bar is
             // kept out of the signature.
-            Option<SetSignRectangle> sig = Some(new SetSignRectangle(x: 0, y: 0, width: 425, height: 271, border: false, borderLineWidth: 0, border1X: 0, option: SignRectOption.ScrollXCenterY, scrollCorrect: SignRectScrollCorrect.FromTop));
+            Option<SetSignRectangle> sig = Some(new SetSignRectangle(0, 0, 425, 271, false, 0, 0, SignRectOption.ScrollXCenterY, SignRectScrollCorrect.FromTop));
             err = SignatureDevice.EnterSignatureMode(device, PadMode.SimpleDialog, sig, None, None);
             logger.Info("SimpleDialog.EnterSignatureMode returned Error = {err}", err.ToString());
             // Pen events have to reach DoPenevents before the display is shown, so that taps on

@@ -272,7 +272,7 @@ namespace Sig.DeviceAPI.Internal.Pad
 
         private static async Task<Option<byte[]>> GetResource(Func<string, bool> resourcePathPred)
         {
-            return await GetResourceStream(resourcePathPred).MapAsync(ReadAllBytes);
+            return await GetResourceStream(resourcePathPred).MapAsync(ReadAllBytes).ToOption();
         }
 
         private static byte[] ReadAllBytesSync(Stream stream)
@@ -304,7 +304,8 @@ namespace Sig.DeviceAPI.Internal.Pad
                FileSystem
                .GetSignInfoFgEmbeddedResourceName(device)
                .BindAsync(name => GetResource(x => x.EndsWith(name)).ToAsync())
-               .Map(x => LoadSignInfoFg(device, x));
+               .Map(x => LoadSignInfoFg(device, x))
+               .IfNone(unit);
         }
 
         internal static Unit LoadSignInfoFgFromDownloadedResource(Device device)

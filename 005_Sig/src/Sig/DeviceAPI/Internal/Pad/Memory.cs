@@ -26,7 +26,7 @@ namespace Sig.DeviceAPI.Internal.Pad
             }
         }
         
-        internal static Error Free(Device devInfo)
+        internal static Error Free(this Device devInfo)
         {
             // Allocating 0 bytes releases the buffer.
             return Allocate(devInfo, 0);
@@ -59,7 +59,7 @@ namespace Sig.DeviceAPI.Internal.Pad
             return EstimateFree(device, 1024 * 1024, 2 * 1024 * 1024, 512 * 1024);
         }
 
-        internal static Error Write(Device devInfo, byte[] buffer)
+        internal static Error Write(this Device devInfo, byte[] buffer)
         {
             if (!devInfo.WriteFileBuffer(buffer))
             {

@@ -50,7 +50,7 @@ namespace Sig.DeviceAPI.Internal.Pad
 
         internal static Error ToSimpleDialog(this Device devInfo)
         {
-            return ToMode(devInfo, SimpleDialog, 0);
+            return ToMode(devInfo, MG.SimpleDialog, 0);
         }
 
         /// <summary>
