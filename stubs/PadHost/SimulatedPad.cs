@@ -163,7 +163,7 @@ namespace Sig.Stubs
             switch (r[1])
             {
                 case 0x01:
-                    if (locked) return PadIsLocked;
+                    if (locked && r[2] != 7) return PadIsLocked;
                     if (15 < r[2] || r[2] == 15 && !colour) return InvalidValue;
                     if (r[2] == 15) tile = U16(r, 7);
                     EnterMode(r[2], r[3]);
@@ -215,7 +215,7 @@ namespace Sig.Stubs
                     if (display.w < U16(r, 2) + U16(r, 6) || display.h < U16(r, 4) + U16(r, 8)) return InvalidValue;
                     Array.Copy(r, 2, signRectangle, 0, signRectangle.Length);
                     return Ok;
-                case 0x66: return mode == 5 ? Ok : ActionNotAllowed;
+                case 0x66: return Ok;
                 case 0x70:
                     if (!colour) return NotImplemented;
                     if (r[2] == 'u') palette[(r[3], -1)] = r.Skip(4).Take(12).ToArray();

@@ -21,9 +21,10 @@ public partial class Driver : IDriver, IDisposable
     private readonly Stopwatch sinceLastPen = new();
     private volatile bool penIsDown;
     private CancellationTokenSource? signStartedFor;
+    private Task penEvents = Task.CompletedTask;
 
     /// <inheritdoc cref="IDriver.SetSignatureRectangle(int,int,int,int,object)"/>
-    public Error SetSignatureRectangle(int column, int row, int width, int height, object Handle = null)
+    public Error SetSignatureRectangle(int column, int row, int width, int height, object? Handle = null)
     {
         logger.Debug("Input = {inputs}", new { column, row, width, height });
         signRectangle = Internal.SetSignRectangle.Of(column, row, width, height);
@@ -203,15 +204,21 @@ public partial class Driver : IDriver, IDisposable
                 SignFinishedTask.StartSignFinishedTask(_signFinishedCts.Token, InvokeSignFinished,
                     () => !penIsDown && SignFinishedMillisecondsTimeout < sinceLastPen.ElapsedMilliseconds);
         }
-        InvokePenEvent(new PenEventArgs(x, y, PenEventType.PenDown));
+        RaisePenEvent(new PenEventArgs(x, y, PenEventType.PenDown));
     }
 
     private void InvokeUp(int x = 0, int y = 0)
     {
         penIsDown = false;
         sinceLastPen.Restart();
-        InvokePenEvent(new PenEventArgs(x, y, PenEventType.PenUp));
+        RaisePenEvent(new PenEventArgs(x, y, PenEventType.PenUp));
     }
+
+    /// <summary>
+    /// In order, but off the receiving thread: it must not wait for signEventLock while a button
+    /// or sign-finished handler holding that lock waits for the pad's reply.
+    /// </summary>
+    private void RaisePenEvent(PenEventArgs e) => penEvents = penEvents.ContinueWith(_ => InvokePenEvent(e));
 
     /// <summary>
     /// No event reports it; it is logged.

@@ -31,8 +31,15 @@ internal static class HidCommander
     /// Sends one report and reads replies until the pad answers this command (byte 1 echoes it and
     /// byte 2 no longer says IN_RROGRESS); None after the timeout. A failing transport throws
     /// "SetFeature failed." or "GetFeature failed.", which the Driver reports as a lost connection.
+    /// The exchange holds the device lock, so the pollers' commands cannot take the reply.
     /// </summary>
     internal static Option<byte[]> SendAndWaitForReply(Device device, byte[] report, TimeSpan timeout)
+    {
+        lock (device.GetLock())
+            return SendAndWaitForReplyNow(device, report, timeout);
+    }
+
+    static Option<byte[]> SendAndWaitForReplyNow(Device device, byte[] report, TimeSpan timeout)
     {
         if (!device.SetFeature(report)) throw new Exception("SetFeature failed.");
 
