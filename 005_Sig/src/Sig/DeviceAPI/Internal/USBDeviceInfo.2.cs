@@ -94,17 +94,17 @@ internal enum VendorID
     /// <summary>
     /// StepOver Product Range
     /// </summary>
-    StepOver = 0x22c9,
+    PriraVo = 0x22c9,
 
     /// <summary>
     /// StepOver Product Range
     /// </summary>
-    StepOverAsWell = 0x1690,
+    PriraVoOldUnEncryptedPad = 0x1690,
 
     /// <summary>
     /// StepOver International Product Range
     /// </summary>
-    StepOverInternational = 0x2689,
+    PriraVoInternational = 0x2689,
 
     /// <summary>
     /// xyzmo Product Range.
