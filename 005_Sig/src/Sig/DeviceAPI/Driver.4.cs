@@ -364,6 +364,10 @@ public partial class Driver : IDriver, IDisposable
                 {
                     Debug.Assert(x.theFrames != null);
 
+                    _signFinishedCts = new CancellationTokenSource();
+                    _timerCts = new CancellationTokenSource();
+                    penIsDown = false;
+                    StartTimeout();
                     runSig();
 
                     // The start reports SUCCESS only when a tablet runner exists, even though
