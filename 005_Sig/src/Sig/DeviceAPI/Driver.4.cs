@@ -316,10 +316,10 @@ public partial class Driver : IDriver, IDisposable
             switch (args.UpDown)
             {
                 case TabletPenUpDown.Down:
-                    InvokeDown();
+                    InvokeDown(args.X2, args.Y2);
                     break;
                 case TabletPenUpDown.Up:
-                    InvokeUp();
+                    InvokeUp(args.X2, args.Y2);
                     break;
                 default:
                     break;
