@@ -59,6 +59,8 @@ namespace TabletPc
           form.Shown += delegate { shown.Set(); };
           runner.Form = form;
           Application.Run(form);
+          // Under Mono the closed window stays on screen until its X request queue is flushed.
+          Application.DoEvents();
         }
         catch (Exception e)
         {
