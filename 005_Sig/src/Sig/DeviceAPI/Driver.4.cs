@@ -316,10 +316,10 @@ public partial class Driver : IDriver, IDisposable
             switch (args.UpDown)
             {
                 case TabletPenUpDown.Down:
-                    InvokeDown();
+                    InvokeDown(args.X2, args.Y2);
                     break;
                 case TabletPenUpDown.Up:
-                    InvokeUp();
+                    InvokeUp(args.X2, args.Y2);
                     break;
                 default:
                     break;
@@ -364,6 +364,10 @@ public partial class Driver : IDriver, IDisposable
                 {
                     Debug.Assert(x.theFrames != null);
 
+                    _signFinishedCts = new CancellationTokenSource();
+                    _timerCts = new CancellationTokenSource();
+                    penIsDown = false;
+                    StartTimeout();
                     runSig();
 
                     // The start reports SUCCESS only when a tablet runner exists, even though
