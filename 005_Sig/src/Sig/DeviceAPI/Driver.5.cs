@@ -530,7 +530,7 @@ namespace Sig.DeviceAPI
         }
 
         static bool SaveImage(SKImage image, SKEncodedImageFormat format, string imageFile) =>
-            Try(() =>
+            format == SKEncodedImageFormat.Bmp ? image.SaveTo(format, imageFile) : Try(() =>
             {
                 using var fs = new FileStream(imageFile, FileMode.Create);
                 // Encoding uses quality 50, which matters for JPEG; FileMode.Create overwrites an
