@@ -58,9 +58,13 @@ static int load(void *use)
             domain = jit_init_version(dnne_assembly, "v4.0.30319");
             domain_set_config(domain, dir, "");
         }
-        void *assembly = NULL;
-        if (domain && thread_attach(domain)) assembly = domain_assembly_open(domain, path);
-        image = assembly ? assembly_get_image(assembly) : NULL;
+        image = NULL;
+        if (domain) {
+            void *stack, *cookie = enter_gc_unsafe(&stack), *assembly = NULL;
+            if (thread_attach(domain)) assembly = domain_assembly_open(domain, path);
+            image = assembly ? assembly_get_image(assembly) : NULL;
+            exit_gc_unsafe(cookie, &stack);
+        }
     }
     if (!image) fprintf(stderr, "dnne: cannot load Mono (libmonosgen-2.0.so.1) or %s\n", dnne_assembly);
     pthread_mutex_unlock(&lock);
@@ -69,19 +73,22 @@ static int load(void *use)
 
 typedef struct { void *thunk, *domain; } dnne_slot;
 
-/* The thunk of ns.type::name with argc parameters, cached in slot; attaches the calling thread. */
+/* The thunk of ns.type::name with argc parameters, cached in slot; attaches the calling thread.
+ * A managed caller (DllImport) arrives GC-safe: the runtime is called from a GC-unsafe region, as
+ * Mono's hybrid suspend requires (else a contended runtime lock aborts the process). */
 static void *dnne_thunk(dnne_slot *slot, const char *ns, const char *type, const char *name, int argc)
 {
     if (!load(NULL)) return NULL;
+    void *stack, *cookie = enter_gc_unsafe(&stack);
     thread_attach(domain);
     if (slot->domain != domain) {
         void *klass = class_from_name(image, ns, type);
         void *method = klass ? class_get_method_from_name(klass, name, argc) : NULL;
-        if (!method) { fprintf(stderr, "dnne: no method %s.%s::%s\n", ns, type, name); return NULL; }
-        slot->thunk = method_get_unmanaged_thunk(method);
-        slot->domain = domain;
+        if (method) slot->thunk = method_get_unmanaged_thunk(method), slot->domain = domain;
+        else fprintf(stderr, "dnne: no method %s.%s::%s\n", ns, type, name);
     }
-    return slot->thunk;
+    exit_gc_unsafe(cookie, &stack);
+    return slot->domain == domain ? slot->thunk : NULL;
 }
 
 /* 1 when no exception was thrown; else prints it (ToString runs managed code: the thread leaves
