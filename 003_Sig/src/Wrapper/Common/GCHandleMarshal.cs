@@ -10,7 +10,7 @@ namespace Sig.Wrapper.Common
         /// <summary>
         /// None for a zero or freed handle, a null target, or a target not exactly of type T.
         /// </summary>
-        public static Option<T> GetInstance<T>(IntPtr handle) where T : class =>
+        public static Option<T> GetInstance<T>(IntPtr handle) =>
             Some(handle)
                 .Filter(x => x != IntPtr.Zero)
                 .Map(x => GCHandle.FromIntPtr(x))

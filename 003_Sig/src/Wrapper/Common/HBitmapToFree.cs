@@ -17,12 +17,12 @@ namespace Sig.Wrapper.Common
             new(pointer);
         private protected override void FreeThis()
         {
-            // A zero handle is skipped; otherwise the handle is wrapped in a Bitmap, which is then
-            // disposed.
+            // A zero handle is skipped; otherwise GDI deletes the handle.
             Some(toFree)
                 .Filter(ptr => ptr != IntPtr.Zero)
-                .Map(bitmap => Bitmap.FromHbitmap(bitmap))
-                .Iter(bitmap => bitmap.Dispose());
+                .Iter(bitmap => _ = Environment.OSVersion.Platform == PlatformID.Win32NT
+                    ? InvokeGDIOnWin.DeleteObject(bitmap)
+                    : InvokeGDIOnUnix.DeleteObject(bitmap));
         }
     }
 }

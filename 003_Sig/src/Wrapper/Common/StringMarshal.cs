@@ -17,7 +17,7 @@ namespace Sig.Wrapper.Common
 
         public static Option<string> ToManagedString(IntPtr ptr) =>
             Optional(ptr).Filter(x => x != IntPtr.Zero)
-                .Filter(x => Marshal.ReadInt64(x) != 0)
+                .Filter(x => Marshal.ReadInt16(x) != 0)
                 .Map(x => Marshal.PtrToStringBSTR(x));
     }
 }
