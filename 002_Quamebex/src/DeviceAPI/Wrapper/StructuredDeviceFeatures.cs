@@ -25,4 +25,11 @@ public struct StructuredDeviceFeatures
     public readonly int OpenStateDetection;
     public readonly int BrightnessChange;
     public readonly int InternalCLK;
+
+    internal StructuredDeviceFeatures(IFeatures f) =>
+        (ColorDevice, PortraitMode, Empen, EmpenUpdate, ConfigPromoScreenDelay, SimpleDialog, ContinuousScrolling,
+            SOIFormat, VCom, TouchConfig, EnhancedCryptoId, OpenStateDetection, BrightnessChange, InternalCLK, Reserved) =
+        (f.ColorDeviceSupport, f.PortraitModeSupport, f.EmpenSupport, f.EmpenUpdateSupport, f.ConfigPromoscreenDelaySupport,
+            f.SimpleDialogSupport, f.ContinuousScrollingSupport, f.SOIFormatSupport, f.VCOMSupport, f.TouchConfigSupport,
+            f.EnhancedCryptoIdSupport, f.OpenStateDetectionSupport, f.BrightnessChangeSupport, f.InternalCLKSupport, 0);
 }

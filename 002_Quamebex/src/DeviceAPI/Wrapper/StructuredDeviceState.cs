@@ -28,4 +28,17 @@ public struct StructuredDeviceState
     public readonly int UserScriptExecutionState;
     public readonly int ConfigurationState;
     public readonly int ErrorFlags;
+
+    /// <summary>
+    /// IStatus has no button event: it stays 0. IsValid tells whether the state was read (IStatus
+    /// gives 0xFF for a field it could not read).
+    /// </summary>
+    internal StructuredDeviceState(IStatus s)
+    {
+        Mode = (int)s.Mode;
+        IsValid = s.PadLocked != byte.MaxValue ? 1 : 0;
+        (PadLocked, AdminKeySet, PreDocHashSet, FinalDocHashSet, AesContextSet) = (s.PadLocked, s.AdminKeySet, s.PreDocHashSet, s.FinalDocHashSet, s.AesContextSet);
+        (Rotated, RsaSignStatus, ButtonEvent, BatteryState, RotationButtonVisible) = ((int)s.DisplayOrientation, s.RsaSignStatus, 0, s.BatteryState, s.RotationButtonVisible);
+        (Brightness, OpenState, UserScriptExecutionState, ConfigurationState, ErrorFlags) = (s.Brightness, s.OpenState, s.UserScriptExecutionState, s.ConfigurationState, s.ErrorFlags);
+    }
 }

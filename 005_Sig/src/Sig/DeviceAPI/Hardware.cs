@@ -52,6 +52,9 @@ public class Hardware : IHardware
     public int FreeRAMSize =>
         freeRamSize().IfLeft(0);
     
+    public int VendorId => vendorId.IfNone(0);
+    public int ProductId => productId.IfNone(0);
+
     public string SerialNumber => serialNumber.IfNoneUnsafe(() => null!);
     public string VendorName => vendorName.IfNoneUnsafe(() => null!);
     public string ProductName => productName.IfNoneUnsafe(() => null!);
