@@ -83,10 +83,10 @@ namespace Sig.DeviceCom
             try {
                 logger.Debug("Attempting to Disconnect and close the Socket");
                 if (senderSocket != null) {
-                    senderSocket.Disconnect(false);
                     // The two-second pause gives queued sends time to finish before shutdown.
                     Thread.Sleep(2000);
                     senderSocket.Shutdown(SocketShutdown.Both);
+                    senderSocket.Disconnect(false);
                     senderSocket.Close();
                     senderSocket.Dispose();
                 }
