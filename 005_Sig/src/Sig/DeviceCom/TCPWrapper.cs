@@ -189,6 +189,8 @@ namespace Sig.DeviceCom
                     // Blocks until data arrives; TCP can split or join packages, so bytes pile up
                     // in allReceivedData and are framed by their header below.
                     var receiveBytes = senderSocket.Receive(receivedata);
+                    // No bytes: the host closed the connection; reading on would only spin.
+                    if (receiveBytes == 0) break;
                     for (var i = 0; i < receiveBytes; i++) {
                         allReceivedData.Add(receivedata[i]);
                     }
