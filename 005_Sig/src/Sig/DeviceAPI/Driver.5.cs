@@ -413,7 +413,8 @@ namespace Sig.DeviceAPI
                 return;
 
             GC.SuppressFinalize(this);
-            StopEverything();
+            // A pad that is gone makes its commands throw; the transport is still released below.
+            try { StopEverything(); } catch (Exception ex) { logger.Error(ex, ExceptionCaughtLogMessage); }
             // Only a painter that was actually created is disposed.
             _padImagePainter.Do(x => x.Dispose());
 
