@@ -22,7 +22,8 @@
 //   46 SendSspMessage (h, e, SSP message) ->       47 ReceiveSspMessage (h, e, timeout ms) -> SSP message
 //   22 SetDataReceivingEnabled (h, e, 1/0) ->      23 GetDataPacketsAvailable (h, e) -> reports still to send
 // Event 39 OnDataReceivedHandler: (h, length, 65-byte input report [0, 3, counter, 2 x (line, x, y, z),
-// ..., IsValid = 1 at byte 62]). The pad commands and reply layouts are those of TPadCommand
+// ..., IsValid = 1 at byte 62]); event 42 OnDeviceRemovedHandler (h) when PadHost stops (Dispose, Ctrl-C).
+// The pad commands and reply layouts are those of TPadCommand
 // (005_Sig/src/Sig/DeviceCom/PadCommand.cs); SSP messages: [component id, UInt16 length, payload].
 using System.Net;
 using System.Net.Sockets;
@@ -38,6 +39,7 @@ namespace Sig.Stubs
 
         readonly TcpListener listener;
         readonly SimulatedPad pad;
+        readonly List<Action> stops = new();
         int enumerated;
 
         PadHost(TcpListener listener, SimulatedPad pad)
@@ -56,8 +58,9 @@ namespace Sig.Stubs
 
             var port = int.Parse(Arg("--port", "8888"));
             var adminKey = Arg("--admin-key", "");
-            Start(port, Arg("--product", "colour"), Arg("--points", "") is var p && p != "" ? p : null,
+            var host = Start(port, Arg("--product", "colour"), Arg("--points", "") is var p && p != "" ? p : null,
                 Arg("--serial", "PH0000" + port), adminKey == "" ? null : adminKey);
+            Console.CancelKeyPress += (_, _) => host.Dispose();
             Console.WriteLine($"PadHost listening on 127.0.0.1:{port}");
             Thread.Sleep(Timeout.Infinite);
         }
@@ -72,7 +75,14 @@ namespace Sig.Stubs
             return host;
         }
 
-        public void Dispose() => listener.Stop();
+        /// <summary>
+        /// Stops listening; each joined driver is told the pad is removed (event 42) and let go.
+        /// </summary>
+        public void Dispose()
+        {
+            listener.Stop();
+            lock (stops) stops.ForEach(stop => stop());
+        }
 
         void Accept()
         {
@@ -90,6 +100,7 @@ namespace Sig.Stubs
             var stream = client.GetStream();
             var buffered = new List<byte>();
             var chunk = new byte[4096];
+            lock (stops) stops.Add(() => { try { Send(1, 42, BitConverter.GetBytes(Handle)); } catch (Exception) { } client.Close(); });
             void Send(ushort type, uint id, byte[] payload)
             {
                 var frame = new byte[HeadSize + payload.Length];

@@ -317,7 +317,7 @@ namespace Sig.Stubs
             infos[0] = 1;
             infos[1] = 1;
             Encoding.ASCII.GetBytes("PadHost RSA 2048").CopyTo(infos, 2);
-            Put(infos, 64, (ushort)2048, (ushort)2048);
+            Put(infos, 64, (ushort)256, (ushort)256);
             return infos;
         }
 
