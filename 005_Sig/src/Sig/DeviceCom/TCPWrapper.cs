@@ -82,6 +82,10 @@ namespace Sig.DeviceCom
 
             try {
                 logger.Debug("Attempting to Disconnect and close the Socket");
+                // Cancelled first, so the receive loop takes the end of the connection as ours.
+                if (receiveCts != null) {
+                    receiveCts.Cancel();
+                }
                 if (senderSocket != null) {
                     // The two-second pause gives queued sends time to finish before shutdown.
                     Thread.Sleep(2000);
@@ -91,9 +95,6 @@ namespace Sig.DeviceCom
                     senderSocket.Dispose();
                 }
 
-                if (receiveCts != null) {
-                    receiveCts.Cancel();
-                }
                 logger.Debug("Successfully Disconnected and disposed the Socket");
                 IsSocketDisconnected = true;
                 
@@ -189,8 +190,12 @@ namespace Sig.DeviceCom
                     // Blocks until data arrives; TCP can split or join packages, so bytes pile up
                     // in allReceivedData and are framed by their header below.
                     var receiveBytes = senderSocket.Receive(receivedata);
-                    // No bytes: the host closed the connection; reading on would only spin.
-                    if (receiveBytes == 0) break;
+                    // No bytes: the connection has ended. If the host ended it, ours is closed too, so
+                    // sends fail at once instead of waiting for replies that cannot come.
+                    if (receiveBytes == 0) {
+                        if (!Token.IsCancellationRequested) senderSocket.Close();
+                        break;
+                    }
                     for (var i = 0; i < receiveBytes; i++) {
                         allReceivedData.Add(receivedata[i]);
                     }
