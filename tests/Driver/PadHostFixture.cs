@@ -16,12 +16,13 @@ namespace Sig.Tests.Driver
     {
         public readonly PadHost Host;
         public readonly Sig.DeviceAPI.Driver Driver;
+        public readonly int Port;
 
         public PadHostFixture(string product = "grey", string? pointsFile = null, string? adminKey = null)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var port = Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             Host = PadHost.Start(port, product, pointsFile, adminKey: adminKey);
             Driver = Sig.DeviceAPI.Driver.FromCommunicationType(CommunicationType.TCPIP, "127.0.0.1", port.ToString());
