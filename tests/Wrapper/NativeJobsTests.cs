@@ -123,10 +123,18 @@ namespace Sig.Tests.Wrapper
             }
             Assert.Contains("x1600y1600", bio);
 
-            var png = Native.GetSignatureImageAsPng(640, 400);
-            var image = SKBitmap.Decode(NativePad.Bytes(png));
             // Touch x / 20 is the image's x: the first stroke spans 80..280, the second rises from 360 to 560.
+            // The image is painted after the bio data, so it is read until the last stroke is in it.
+            IntPtr png = IntPtr.Zero;
+            SKBitmap image = null!;
             int InkY(int x) => Enumerable.Range(0, image.Height).FirstOrDefault(y => image.GetPixel(x, y) is var c && 150 < c.Blue && c.Red < 100 && 150 < c.Alpha);
+            for (var i = 0; i < 50 && (image == null || InkY(540) == 0); i++)
+            {
+                Thread.Sleep(100);
+                if (png != IntPtr.Zero) Common.Free(png);
+                png = Native.GetSignatureImageAsPng(640, 400);
+                image = SKBitmap.Decode(NativePad.Bytes(png));
+            }
             Assert.True(0 < InkY(180) && InkY(320) == 0 && InkY(400) > InkY(540) && 0 < InkY(540));
             Assert.Equal(1, Common.Free(png));
             Assert.True(MemoryTree.FindAdressableNode(png).IsNone);
