@@ -129,10 +129,11 @@ public partial class Driver : IDriver, IDisposable
         if (error != Error.SUCCESS)
             return error;
 
-        SignatureDevice.StartReceiver(device, processor, _receiveCts.Token, tcpWrapper);
-        StartTimeout();
+        // The listener's new token lets pen events through; the first report may come at once.
         if (!duraSignMobile)
             SetTimer(TimerListener.StartButtonListener(device, padMode, InvokeButtonEvent));
+        SignatureDevice.StartReceiver(device, processor, _receiveCts.Token, tcpWrapper);
+        StartTimeout();
         return Error.SUCCESS;
     }
 
