@@ -8,7 +8,9 @@
 //   FILE: lines "x y pressure" in touch coordinates (grey 3200x1600, colour 12800x8000), an empty line
 //   lifts the pen; streamed as input reports 03 (two samples and the signature-bitmap bytes their strokes
 //   set; the bitmap is grey 320x160, colour 640x400) once the driver has switched the pad to a signature
-//   mode and enabled data receiving; a second after the last report the OK button is pressed.
+//   mode and enabled data receiving; a second after the last report the OK button is pressed. Once a
+//   preliminary hash has given the pad its AES session key, the pad encrypts the 16 sample bytes of each
+//   report with it (AES-ECB); the key goes out RSA-encrypted after AES-ECB wrapping with that hash.
 // Tests may call PadHost.Start(port, product, points) in their own process and Dispose() it.
 // Frames: TPackageHead (34 bytes: UInt16 type 0 command / 1 event / 2 result, UInt16 version 10001,
 // UInt32 message id = sequence << 8 | function id, UInt32 header+payload length, UInt32 frame length,
@@ -73,6 +75,11 @@ namespace Sig.Stubs
         }
 
         public void Dispose() => listener.Stop();
+
+        /// <summary>
+        /// The simulated pad's private key (tests only): it decrypts the pad's encrypted AES key.
+        /// </summary>
+        public System.Security.Cryptography.RSAParameters PadKey => pad.PrivateKey;
 
         void Accept()
         {

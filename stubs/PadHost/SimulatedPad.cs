@@ -50,12 +50,13 @@ namespace Sig.Stubs
 
         internal string Serial { get; }
         internal int ProductId => colour ? 0x0D01 : 0x0901;
+        internal System.Security.Cryptography.RSAParameters PrivateKey => DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)keys.Private);
 
         byte[] reply = new byte[Size];
         byte mode = 1, modeParameter, rotated, brightness = 80, buttonEvent, confirmButton, rsaSignStatus = 1;
         bool locked, preHashSet, finalHashSet, penDrawing = true;
         byte[] transferRam = new byte[0];
-        byte[]? encryptedAesKey, signedHash;
+        byte[]? encryptedAesKey, signedHash, sessionKey;
         readonly Dictionary<string, byte[]> files = new(), ramResources = new();
         readonly Dictionary<string, string> variables = new(), persisted = new();
         readonly Dictionary<int, bool> d4Buttons = new();
@@ -265,7 +266,7 @@ namespace Sig.Stubs
         byte SetPreliminaryHash(byte[] r)
         {
             if (U16(r, 5) != 32) return InvalidValue;
-            var aesKey = new byte[32];
+            var aesKey = sessionKey = new byte[32];
             random.NextBytes(aesKey);
             var aes = CipherUtilities.GetCipher("AES/ECB/NoPadding");
             aes.Init(true, new KeyParameter(r, 7, 32));
@@ -502,6 +503,8 @@ namespace Sig.Stubs
             if (input == null || !InSignatureMode || streamed || samples.Count == 0) return;
             streamed = true;
             (ink, lastPixel) = (new byte[bitmap.w * bitmap.h / 8], null);
+            var aes = CipherUtilities.GetCipher("AES/ECB/NoPadding");
+            if (sessionKey != null) aes.Init(true, new KeyParameter(sessionKey));
             newInk.Clear();
             for (var i = 0; i < samples.Count || 0 < newInk.Count; i += 2)
             {
@@ -514,6 +517,7 @@ namespace Sig.Stubs
                     Ink(second);
                     Put(report, 1, (byte)3, packetCounter, samples[i].line, samples[i].x, samples[i].y, samples[i].z,
                         second.line, second.x, second.y, second.z);
+                    if (preHashSet && sessionKey != null) Put(report, 3, aes.DoFinal(report, 3, 16));
                     report[62] = 1;
                 }
                 else Put(report, 1, (byte)3, packetCounter);
