@@ -248,13 +248,7 @@ internal static class CertHelper
         try
         {
             using RSA kp = RSA.Create(RSAKeySize);
-            CertificateRequest req = new CertificateRequest(subjectName, kp, HashAlgorithm, RSASigPadding);
-
-            using X509Certificate2 cert = req.Create(
-                engarde,
-                DateTimeOffset.Now.AddDays(-1),
-                DateTimeOffset.Now.AddYears(10),
-                new byte[] {1});
+            using X509Certificate2 cert = CreateSigned(subjectName, kp, engarde);
 
             // Req.Create returns a certificate without a private key; the new key pair is attached
             // here, and the RSA copy keeps the result independent of the disposed key object.
@@ -268,6 +262,20 @@ internal static class CertHelper
             logger.Error(e);
             return null;
         }
+    }
+
+    /// <summary>
+    /// Apart, so that a runtime without CertificateRequest (Mono) fails inside the caller's try.
+    /// </summary>
+    private static X509Certificate2 CreateSigned(string subjectName, RSA kp, X509Certificate2 engarde)
+    {
+        CertificateRequest req = new CertificateRequest(subjectName, kp, HashAlgorithm, RSASigPadding);
+
+        return req.Create(
+            engarde,
+            DateTimeOffset.Now.AddDays(-1),
+            DateTimeOffset.Now.AddYears(10),
+            new byte[] {1});
     }
 
     private static string CreateFileNameForSubjectName(string subjectName)
