@@ -207,6 +207,8 @@ public partial class Driver : IDriver, IDisposable
         StopEverything();
         _hashDialogCts.Cancel();
         _hashDialogCts = new CancellationTokenSource();
+        // The hash dialog is the running session: its button is not a stale event.
+        _timerCts = new CancellationTokenSource();
 
         // An invalid hash never reaches the pad. It produces a result that carries the validation
         // error and a signed-hash getter that yields None.
