@@ -68,7 +68,7 @@ namespace Sig.Stubs
         readonly byte[] signRectangle = new byte[18];
         readonly Queue<byte[]> sspReplies = new();
         Action<byte[]>? input;
-        readonly Queue<byte[]> reports = new();
+        Queue<byte[]> reports = new();
         readonly Queue<(ushort x, ushort y, byte z)> touches = new();
         bool streamed;
         byte packetCounter;
@@ -502,6 +502,7 @@ namespace Sig.Stubs
         {
             if (input == null || !InSignatureMode || streamed || samples.Count == 0) return;
             streamed = true;
+            var queue = reports = new Queue<byte[]>();
             (ink, lastPixel) = (new byte[bitmap.w * bitmap.h / 8], null);
             var aes = CipherUtilities.GetCipher("AES/ECB/NoPadding");
             if (sessionKey != null) aes.Init(true, new KeyParameter(sessionKey));
@@ -524,7 +525,7 @@ namespace Sig.Stubs
                 packetCounter++;
                 var (address, data) = TakeInk();
                 Put(report, 19, address, (byte)data.Length, data);
-                reports.Enqueue(report);
+                queue.Enqueue(report);
             }
             var sink = input;
             var entered = mode;
@@ -536,17 +537,17 @@ namespace Sig.Stubs
                     byte[]? next;
                     lock (this)
                     {
-                        if (mode != entered || input != sink)
+                        if (mode != entered || input != sink || reports != queue)
                         {
-                            reports.Clear();
+                            queue.Clear();
                             return;
                         }
-                        if (reports.Count == 0 && pressed)
+                        if (queue.Count == 0 && pressed)
                         {
                             buttonEvent = 1;
                             return;
                         }
-                        next = reports.Count == 0 ? null : reports.Peek();
+                        next = queue.Count == 0 ? null : queue.Peek();
                     }
                     if (next == null)
                     {
@@ -555,7 +556,7 @@ namespace Sig.Stubs
                         continue;
                     }
                     sink(next);
-                    lock (this) reports.Dequeue();
+                    lock (this) queue.Dequeue();
                     Thread.Sleep(2);
                 }
             }) { IsBackground = true }.Start();
