@@ -11,7 +11,8 @@ namespace SpecimenDotnetproject
         public ButtonConfigForm()
         {
             InitializeComponent();
-            if (Form1.Call(d => d.GetButtonConfig(out buttonBar)))
+            // The bar of the signing screen: between signings the pad shows its logo screen, which has none.
+            if (Form1.Call(d => d.GetButtonConfig(out buttonBar, ButtonBarMode.Signature)))
                 kindComboBox.Items.AddRange(buttonBar!.Configs.Keys.Cast<object>().ToArray());
             if (kindComboBox.Items.Count > 0)
                 kindComboBox.SelectedIndex = 0;
