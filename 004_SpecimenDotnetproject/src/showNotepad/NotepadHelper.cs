@@ -45,7 +45,8 @@ namespace showNotepad
             // afterwards even if the start failed.
             try {
                 // Start Notepad and wait for it to finish.
-                Process.Start(new ProcessStartInfo(fileName) { WindowStyle = ProcessWindowStyle.Maximized, UseShellExecute = true }).WaitForExit();
+                // Mono hands no file to xdg-open (it tries to run it), so xdg-open is started itself there.
+                Process.Start(Environment.OSVersion.Platform == PlatformID.Unix ? new ProcessStartInfo("xdg-open", $"\"{fileName}\"") { UseShellExecute = false } : new ProcessStartInfo(fileName) { WindowStyle = ProcessWindowStyle.Maximized, UseShellExecute = true }).WaitForExit();
             }
             catch(Exception ex) {
                 MessageBox.Show(ex.Message);
