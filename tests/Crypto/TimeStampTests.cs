@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using Org.BouncyCastle.Cms;
@@ -17,7 +15,7 @@ namespace Sig.Tests.Crypto
         {
             var keys = TestPki.NewKeys();
             var signedCms = TestPki.Sign(new byte[] { 1, 2, 3 }, TestPki.NewCertificate("CN=Signer", keys.Public, null, keys.Private), keys.Private);
-            var port = FreePort();
+            var port = Sig.Tests.Driver.PadHostFixture.FreePort();
             SignedCms? stamped;
             using (TsaServer.Start(port))
             {
@@ -28,16 +26,8 @@ namespace Sig.Tests.Crypto
             Assert.Equal("1.2.840.113549.1.9.16.2.14", attribute.Oid.Value);
             var token = new TimeStampToken(new CmsSignedData(attribute.Values[0].RawData));
             Assert.Equal(TestPki.Sha256(signedCms.SignerInfos[0].GetSignature()), token.TimeStampInfo.GetMessageImprintDigest());
-            Assert.Null(await TimeStamper.StampFirstSignerInfoAsync(signedCms, HashAlgorithmName.SHA256, $"http://127.0.0.1:{FreePort()}/tsa/"));
+            Assert.Null(await TimeStamper.StampFirstSignerInfoAsync(signedCms, HashAlgorithmName.SHA256, $"http://127.0.0.1:{Sig.Tests.Driver.PadHostFixture.FreePort()}/tsa/"));
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
     }
 }

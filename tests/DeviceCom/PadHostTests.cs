@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using Sig.DeviceAPI.Internal.Pad;
 using Sig.DeviceCom;
 using Sig.Stubs;
@@ -12,7 +11,7 @@ namespace Sig.Tests.DeviceCom
         [Fact]
         public void A_remote_pad_answers_identity_firmware_features_and_mode_state()
         {
-            var port = FreePort();
+            var port = Sig.Tests.Driver.PadHostFixture.FreePort();
             using var host = PadHost.Start(port, "colour", serial: "SN4711");
             var wrapper = new TCPWrapper { IPAddr = "127.0.0.1", PortNo = port.ToString() };
             Assert.True(wrapper.Initialize());
@@ -41,13 +40,5 @@ namespace Sig.Tests.DeviceCom
             }
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
     }
 }

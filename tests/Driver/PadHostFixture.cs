@@ -20,12 +20,21 @@ namespace Sig.Tests.Driver
 
         public PadHostFixture(string product = "grey", string? pointsFile = null, string? adminKey = null)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = Port = FreePort();
             Host = PadHost.Start(port, product, pointsFile, adminKey: adminKey);
             Driver = Sig.DeviceAPI.Driver.FromCommunicationType(CommunicationType.TCPIP, "127.0.0.1", port.ToString());
+        }
+
+        /// <summary>
+        /// A port on 127.0.0.1 that nothing listens on now.
+        /// </summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         /// <summary>

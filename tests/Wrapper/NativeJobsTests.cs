@@ -1,7 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Sig.DeviceAPI;
@@ -23,7 +21,7 @@ namespace Sig.Tests.Wrapper
     public sealed class NativePad : IDisposable
     {
         public readonly PadHost Host;
-        public readonly int Port = FreePort();
+        public readonly int Port = PadHostFixture.FreePort();
         public string Name = "";
 
         public NativePad()
@@ -33,14 +31,6 @@ namespace Sig.Tests.Wrapper
             Connect();
         }
 
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         /// <summary>
         /// A new driver on PadHost; its one pad selected.
@@ -79,7 +69,7 @@ namespace Sig.Tests.Wrapper
             Assert.Equal(0, Native.CleanUp());
             Assert.Equal(IntPtr.Zero, Native.GetDeviceState());
             Assert.Equal((int)Error.DeviceNotConnected, LastError());
-            Assert.Equal((int)Error.ConnectionLost, Native.SetCommunicationType((int)CommunicationType.TCPIP, "127.0.0.1", NativePad.FreePort()));
+            Assert.Equal((int)Error.ConnectionLost, Native.SetCommunicationType((int)CommunicationType.TCPIP, "127.0.0.1", PadHostFixture.FreePort()));
             pad.Connect();
             Assert.StartsWith("PriraVo GmbH - duraSign 10.0", pad.Name);
             Assert.Equal(1, Native.CheckConnectedDevice(pad.Name));
