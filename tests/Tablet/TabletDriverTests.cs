@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using System.Reflection;
 using System.Windows.Forms;
 using Sig.DeviceAPI;
 using SkiaSharp;
@@ -27,9 +26,7 @@ namespace Sig.Tests.Tablet
             {
                 Assert.Equal(Error.SUCCESS, driver.StartSignatureMode(SignMode.StandardSign));
                 var form = Sig.DeviceAPI.Driver._tabletRunner.Map(r => r.Form!).IfNone(() => throw new Exception("no form"));
-                void Mouse(string handler, int x, int y) => form.Invoke(new Action(() =>
-                    typeof(SignatureRectangleForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)!
-                        .Invoke(form, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) })));
+                void Mouse(string handler, int x, int y) => TabletTests.RaiseMouse(form, handler, x, y);
                 Mouse("OnMouseDown", 5, 50);
                 Mouse("OnMouseMove", 60, 50);
                 Mouse("OnMouseUp", 100, 50);

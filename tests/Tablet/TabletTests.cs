@@ -9,6 +9,13 @@ namespace Sig.Tests.Tablet
 {
     public class TabletTests
     {
+        /// <summary>
+        /// Calls the form's own mouse handler (OnMouseDown, OnMouseMove, OnMouseUp) on the form's thread.
+        /// </summary>
+        internal static void RaiseMouse(SignatureRectangleForm form, string handler, int x, int y) => form.Invoke(new Action(() =>
+            typeof(SignatureRectangleForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)!
+                .Invoke(form, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) })));
+
         [Fact]
         public async Task Strokes_on_the_form_reach_the_poller_with_line_numbers_and_pressure_until_Exit()
         {
@@ -17,9 +24,7 @@ namespace Sig.Tests.Tablet
             var form = runner.Form!;
             var reports = new BlockingCollection<TabletPenArgs>();
             var polling = runner.StartPolling(CancellationToken.None, reports.Add);
-            void Mouse(string handler, int x, int y) => form.Invoke(new Action(() =>
-                typeof(SignatureRectangleForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)!
-                    .Invoke(form, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) })));
+            void Mouse(string handler, int x, int y) => RaiseMouse(form, handler, x, y);
 
             Mouse("OnMouseMove", 1, 1);
             Mouse("OnMouseDown", 5, 6);
