@@ -5,10 +5,12 @@
 // Start:  mono stubs/PadHost/bin/Debug/net48/PadHost.exe [--port 8888] [--product grey|colour]
 //                 [--points FILE] [--serial TEXT] [--admin-key KEY]
 //   grey = a gen-9 pad without SSP (product 0x0901), colour = a gen-13 SSP pad (0x0D01), vendor 0x22C9.
-//   FILE: lines "x y pressure" in touch coordinates (grey 3200x1600, colour 12800x8000), an empty line
-//   lifts the pen; streamed as input reports 03 (two samples and the signature-bitmap bytes their strokes
-//   set; the bitmap is grey 320x160, colour 640x400) once the driver has switched the pad to a signature
-//   mode and enabled data receiving; a second after the last report the OK button is pressed. Once a
+//   FILE: lines "x y pressure" in touch coordinates (grey 3200x1600 on a 320x160 display, colour
+//   21780x12780 on 1024x600), an empty line lifts the pen; streamed as input reports 03 (two samples and
+//   the signature-bitmap bytes their strokes set; the bitmap has the size of the signature rectangle at the
+//   last GetBitmapParameters, and the pad maps its current rectangle onto it; the rectangle is grey the whole
+//   display, colour at first 866x276 at 40,290) once the driver has switched the pad to a signature mode and
+//   enabled data receiving; a second after the last report the OK button is pressed. Once a
 //   preliminary hash has given the pad its AES session key, the pad encrypts the 16 sample bytes of each
 //   report with it (AES-ECB); the key goes out RSA-encrypted after AES-ECB wrapping with that hash.
 // Tests may call PadHost.Start(port, product, points) in their own process and Dispose() it.

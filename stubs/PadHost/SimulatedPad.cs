@@ -34,10 +34,11 @@ namespace Sig.Stubs
         readonly bool colour;
         readonly (int w, int h, int touchW, int touchH) display;
         /// <summary>
-        /// The signature bitmap the pad sends with its pen reports: 1 bit per pixel, each byte one
-        /// column of 8 rows (byte (y / 8) * width + x, bit y % 8); addresses fit a UInt16.
+        /// The signature bitmap the pad sends with its pen reports: the size of the signature rectangle at
+        /// the last GetBitmapParameters, onto which the pad maps its current rectangle; 1 bit per pixel, each
+        /// byte one column of 8 rows (byte (y / 8) * width + x, bit y % 8); addresses fit a UInt16.
         /// </summary>
-        readonly (int w, int h) bitmap;
+        (int w, int h) bitmap;
         byte[] ink = new byte[0];
         readonly SortedSet<int> newInk = new();
         (int x, int y, ushort line)? lastPixel;
@@ -79,8 +80,9 @@ namespace Sig.Stubs
             Serial = serial;
             this.adminKey = adminKey;
             locked = adminKey != null;
-            display = colour ? (1280, 800, 12800, 8000) : (320, 160, 3200, 1600);
-            bitmap = colour ? (640, 400) : (320, 160);
+            display = colour ? (1024, 600, 21780, 12780) : (320, 160, 3200, 1600);
+            if (colour) Put(signRectangle, 0, (ushort)40, (ushort)290, (ushort)866, (ushort)276);
+            bitmap = (SignArea.w, SignArea.h);
             ramSize = colour ? 8 << 20 : 1 << 20;
             if (pointsFile != null) ReadPoints(pointsFile);
 
@@ -146,6 +148,14 @@ namespace Sig.Stubs
 
         bool InSignatureMode => SignatureModes.Contains(mode);
 
+        /// <summary>
+        /// The signature rectangle in display pixels; a zero width or height is the whole display. The
+        /// colour pad starts with its standard landscape rectangle.
+        /// </summary>
+        (int x, int y, int w, int h) SignArea => U16(signRectangle, 4) == 0 || U16(signRectangle, 6) == 0
+            ? (0, 0, display.w, display.h)
+            : (U16(signRectangle, 0), U16(signRectangle, 2), U16(signRectangle, 4), U16(signRectangle, 6));
+
         void EnterMode(byte newMode, byte parameter)
         {
             mode = newMode;
@@ -174,6 +184,7 @@ namespace Sig.Stubs
                 case 0x04: SoftRestart(); return Ok;
                 case 0x0A: if (3 < r[2]) return InvalidValue; rotated = r[2]; return Ok;
                 case 0x0B:
+                    bitmap = (SignArea.w, SignArea.h);
                     Put(a, 3, (ushort)bitmap.w, (ushort)bitmap.h, (ushort)display.w, (ushort)display.h, (ushort)display.touchW, (ushort)display.touchH);
                     return Ok;
                 case 0x0C:
@@ -503,7 +514,7 @@ namespace Sig.Stubs
             if (input == null || !InSignatureMode || streamed || samples.Count == 0) return;
             streamed = true;
             var queue = reports = new Queue<byte[]>();
-            (ink, lastPixel) = (new byte[bitmap.w * bitmap.h / 8], null);
+            (ink, lastPixel) = (new byte[(bitmap.h + 7) / 8 * bitmap.w], null);
             var aes = CipherUtilities.GetCipher("AES/ECB/NoPadding");
             if (sessionKey != null) aes.Init(true, new KeyParameter(sessionKey));
             newInk.Clear();
@@ -569,7 +580,9 @@ namespace Sig.Stubs
                 lastPixel = null;
                 return;
             }
-            var (x, y) = (sample.x * bitmap.w / display.touchW, sample.y * bitmap.h / display.touchH);
+            var area = SignArea;
+            var (x, y) = ((sample.x * display.w / display.touchW - area.x) * bitmap.w / area.w,
+                (sample.y * display.h / display.touchH - area.y) * bitmap.h / area.h);
             var (x0, y0) = lastPixel is { } last && last.line == sample.line ? (last.x, last.y) : (x, y);
             var n = Math.Max(1, Math.Max(Math.Abs(x - x0), Math.Abs(y - y0)));
             for (var k = 0; k <= n; k++)

@@ -25,7 +25,7 @@ namespace Sig.Tests.Driver
     public class JobsSigningTests
     {
         private static readonly (int x, int y, int pressure)[][] ColourStrokes =
-            { PadHostFixture.Stroke((1600, 1600), (5600, 2400)), PadHostFixture.Stroke((7200, 4800), (11200, 1200)) };
+            { PadHostFixture.Stroke((3000, 7400), (9000, 8000)), PadHostFixture.Stroke((11200, 9700), (17000, 7100)) };
 
         private static PadHostFixture Pad(string product = "colour", bool points = true)
         {
@@ -131,7 +131,7 @@ namespace Sig.Tests.Driver
             Assert.Equal(TimeSpan.FromMilliseconds(50), d.SignImgChangedThrottle);
             d.SignTimeout = TimeSpan.FromMilliseconds(200);
             d.SignFinishedMillisecondsTimeout = 300;
-            Assert.Equal(Error.SUCCESS, d.SetSignatureRectangle(100, 200, 1000, 500));
+            Assert.Equal(Error.SUCCESS, d.SetSignatureRectangle(10, 50, 1000, 500));
             Assert.Equal(Error.SUCCESS, d.SetSignText("Please sign here", 20));
 
             Assert.Equal(Error.SUCCESS, d.StartSignatureMode(SignMode.ColorPad));

@@ -114,12 +114,11 @@ namespace Sig.Tests.Forms
             using var form = Shown(new PromoScreenForm());
             var png = Path.GetTempFileName() + ".png";
             using (var image = new Bitmap(100, 100)) image.Save(png, System.Drawing.Imaging.ImageFormat.Png);
-            Ui.Get<NumericUpDown>(form, "numberUpDown").Value = 3;
 
             Assert.Empty(Ui.Answering(png, Ui.Get<Button>(form, "uploadButton").PerformClick));
-            Assert.Contains("PromoScreen3L.soi", PadFiles(pad));
+            Assert.Contains("PromoScreen1L.soi", PadFiles(pad));
             Assert.Empty(Ui.Answering(null, Ui.Get<Button>(form, "removeButton").PerformClick));
-            Assert.DoesNotContain("PromoScreen3L.soi", PadFiles(pad));
+            Assert.DoesNotContain("PromoScreen1L.soi", PadFiles(pad));
         }
 
         [Fact]
@@ -139,7 +138,7 @@ namespace Sig.Tests.Forms
         [Fact]
         public void Form1_shows_the_error_of_a_failed_action_and_the_signature_drawn_on_the_pad()
         {
-            var points = PadHostFixture.PointsFile(PadHostFixture.Stroke((2000, 2000), (10000, 6000)));
+            var points = PadHostFixture.PointsFile(PadHostFixture.Stroke((2100, 6600), (18300, 11700)));
             using var pad = Pad(points);
             Form1.SignrectSet = false;
             using var form = Shown(new Form1());
@@ -158,12 +157,16 @@ namespace Sig.Tests.Forms
             Assert.True(finished.IsSet);
             Assert.Empty(Ui.Answering(null, Ui.Get<Button>(form, "showImageButton").PerformClick));
 
-            // The picture shows the pad's 12800x8000 touch area: ink on the stroke, none beside it.
+            // The picture shows the pad's 866x276 signature rectangle at display pixel 40,290 (21.27 touch units a
+            // pixel), fitted and centred: ink on the stroke, none beside it.
             var image = (Bitmap)picture.Image;
-            bool Ink(int x, int y) => Enumerable.Range(0, 81).Any(d => image.GetPixel(x * image.Width / 12800 + d % 9 - 4, y * image.Height / 8000 + d / 9 - 4) is var c && c.B > 150 && c.R < 100);
-            Assert.True(Ink(4000, 3000));
-            Assert.True(Ink(8000, 5000));
-            Assert.False(Ink(4000, 6000));
+            var scale = Math.Min(image.Width / 866.0, image.Height / 276.0);
+            int X(int touch) => (int)((touch / 21.27 - 40) * scale + (image.Width - 866 * scale) / 2);
+            int Y(int touch) => (int)((touch / 21.27 - 290) * scale + (image.Height - 276 * scale) / 2);
+            bool Ink(int x, int y) => Enumerable.Range(0, 81).Any(d => image.GetPixel(X(x) + d % 9 - 4, Y(y) + d / 9 - 4) is var c && c.B > 150 && c.R < 100);
+            Assert.True(Ink(6150, 7875));
+            Assert.True(Ink(14250, 10425));
+            Assert.False(Ink(6150, 10425));
         }
     }
 }

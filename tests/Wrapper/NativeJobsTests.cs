@@ -26,8 +26,8 @@ namespace Sig.Tests.Wrapper
 
         public NativePad()
         {
-            Host = PadHost.Start(Port, "colour", PadHostFixture.PointsFile(PadHostFixture.Stroke((1600, 1600), (5600, 2400)),
-                PadHostFixture.Stroke((7200, 4800), (11200, 1200))), "PH-NATIVE");
+            Host = PadHost.Start(Port, "colour", PadHostFixture.PointsFile(PadHostFixture.Stroke((3000, 7400), (9000, 8000)),
+                PadHostFixture.Stroke((11200, 9700), (17000, 7100))), "PH-NATIVE");
             Connect();
         }
 
@@ -111,9 +111,10 @@ namespace Sig.Tests.Wrapper
                 Thread.Sleep(100);
                 bio = NativePad.Bstr(Native.GetBioData(0));
             }
-            Assert.Contains("x1600y1600", bio);
+            Assert.Contains("x3000y7400", bio);
 
-            // Touch x / 20 is the image's x: the first stroke spans 80..280, the second rises from 360 to 560.
+            // The image is the pad's 866x276 signature rectangle (from display x 40; 21.27 touch units a pixel) fitted to 640
+            // wide: the first stroke spans 75..283, the second rises from 360 to 561.
             // The image is painted after the bio data, so it is read until the last stroke is in it.
             IntPtr png = IntPtr.Zero;
             SKBitmap image = null!;

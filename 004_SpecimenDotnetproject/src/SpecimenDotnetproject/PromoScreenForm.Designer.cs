@@ -25,6 +25,8 @@ namespace SpecimenDotnetproject {
             this.label1.Size = new System.Drawing.Size(300, 18);
             this.label1.Text = "Slot number, orientation, screen time (s)";
             this.numberUpDown.Location = new System.Drawing.Point(12, 30);
+            this.numberUpDown.Maximum = new decimal(new int[] { 10, 0, 0, 0 });
+            this.numberUpDown.Minimum = new decimal(new int[] { 1, 0, 0, 0 });
             this.numberUpDown.Name = "numberUpDown";
             this.numberUpDown.Size = new System.Drawing.Size(60, 20);
             this.orientationComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
