@@ -14,19 +14,6 @@ namespace Sig.Tests.Driver
 {
     public class JobsDisplayTests
     {
-        private static string Png(string path, int width, int height)
-        {
-            using var bitmap = new SKBitmap(width, height);
-            using (var canvas = new SKCanvas(bitmap))
-            {
-                canvas.Clear(SKColors.White);
-                canvas.DrawRect(width / 4, height / 4, width / 3, height / 5, new SKPaint { Color = new SKColor(200, 40, 90) });
-                canvas.DrawCircle(width * 2 / 3, height / 2, height / 5, new SKPaint { Color = SKColors.Teal, IsAntialias = true });
-            }
-            File.WriteAllBytes(path, SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100).ToArray());
-            return path;
-        }
-
         [Fact]
         public void Simple_dialog_draws_on_the_colour_pad_and_reports_the_pen_points()
         {
@@ -38,7 +25,7 @@ namespace Sig.Tests.Driver
 
             Assert.Equal(Error.SUCCESS, pad.Driver.SetSimpleDialogMode());
             Assert.Equal(DeviceMode.SimpleDialogSign, pad.Driver.DeviceProperties.Status.Mode);
-            var image = File.ReadAllBytes(Png(Path.GetTempFileName(), 120, 60));
+            var image = File.ReadAllBytes(TestImages.Png(SKColors.White, 120, 60));
             Assert.Equal(Error.SUCCESS, pad.Driver.SetSimpleDialogResourceImage(image, 10, 20, SelectBuf.ShadowBuffer));
             Assert.Equal(Error.SUCCESS, pad.Driver.SetSimpleDialogClearDisplay(SelectBufClearOption.CurrentBuffer));
             Assert.Equal(Error.SUCCESS, pad.Driver.CreateSimpleDialogText("Please sign", 10, 100, Color.White, Color.Black));
@@ -61,7 +48,7 @@ namespace Sig.Tests.Driver
             pad.Driver.ScrollEvent += (_, e) => scrolls.Add(e);
 
             Assert.Equal(Error.SUCCESS, pad.Driver.SetContinuousScrollMode(1, 4, 1, 0, "Sign", 640));
-            var tile = Png(Path.GetTempFileName(), 640, 702);
+            var tile = TestImages.Png(SKColors.White, 640, 702);
             Assert.Equal(Error.SUCCESS, pad.Driver.UploadContinuousScrollTile(tile, 1, 1, 4));
             Assert.Equal(Error.SUCCESS, pad.Driver.UploadContinuousScrollTile(File.ReadAllBytes(tile), 2, 1, 4));
             Assert.Equal(Error.SUCCESS, pad.Driver.UploadContinuousScrollTile(new Bitmap(tile), 3, 1, 4));
@@ -79,7 +66,7 @@ namespace Sig.Tests.Driver
         {
             using var pad = new PadHostFixture("colour");
             Assert.Equal(Error.SUCCESS, pad.Driver.SetDevice(pad.PadName()));
-            var page = Png(Path.GetTempFileName(), 800, 1100);
+            var page = TestImages.Png(SKColors.White, 800, 1100);
 
             Assert.Equal(Error.SUCCESS, pad.Driver.SetDocumentViewing(page, 1, 3));
             Assert.Equal(DeviceMode.DocumentView, pad.Driver.DeviceProperties.Status.Mode);
@@ -132,18 +119,14 @@ namespace Sig.Tests.Driver
             Assert.Equal(Error.SUCCESS, pad.Driver.ReadSignatureImage(640, 400, out byte[] png));
             Assert.True(DriverInfo.MayDemoStamp());
             var image = SKBitmap.Decode(png);
-            var red = 0;
-            for (var y = 0; y < 100; y++)
-                for (var x = 0; x < 640; x++)
-                    if (image.GetPixel(x, y) is var c && 200 < c.Red && c.Green < 90 && c.Blue < 90) red++;
-            Assert.True(500 < red);
+            Assert.True(500 < TestImages.RedPixels(image, 100));
         }
 
         [Fact]
         public void An_image_converted_to_soi_and_back_is_the_same_picture()
         {
             var driver = new Sig.DeviceAPI.Driver();
-            var source = Png(Path.GetTempFileName() + ".png", 301, 157);
+            var source = TestImages.Png(SKColors.White, 301, 157);
             var soi = Path.GetTempFileName();
             Assert.Equal(Error.SUCCESS, driver.ConvertImageToSoi(source, soi));
             var original = SKBitmap.Decode(source);

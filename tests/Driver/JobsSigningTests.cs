@@ -19,7 +19,7 @@ using Xunit;
 namespace Sig.Tests.Driver
 {
     /// <summary>
-    /// Jobs 6 to 11 (promo screens, button bars, capture, image, biometric data, document hash)
+    /// Promo screens, button bars, capture, image, biometric data and document hash
     /// against PadHost; the grey pad's plain capture is in SigningTests.
     /// </summary>
     public class JobsSigningTests
@@ -52,15 +52,6 @@ namespace Sig.Tests.Driver
 
         private static string TempFile(string extension) => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
 
-        private static string Png(SKColor colour)
-        {
-            var path = TempFile(".png");
-            using var bitmap = new SKBitmap(64, 32);
-            bitmap.Erase(colour);
-            File.WriteAllBytes(path, SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100).ToArray());
-            return path;
-        }
-
         private static int Count(SKBitmap image, Func<SKColor, bool> colour) =>
             Enumerable.Range(0, image.Width * image.Height).Count(i => colour(image.GetPixel(i % image.Width, i / image.Width)));
 
@@ -72,7 +63,7 @@ namespace Sig.Tests.Driver
         {
             using var pad = Pad(points: false);
             var d = pad.Driver;
-            Assert.Equal(Error.SUCCESS, d.UploadPromoScreen(Png(SKColors.Red), 2, DisplayOrientation.DEG_90, 700));
+            Assert.Equal(Error.SUCCESS, d.UploadPromoScreen(TestImages.Png(SKColors.Red), 2, DisplayOrientation.DEG_90, 700));
 
             var config = TempFile(".cfg");
             Assert.Equal(Error.SUCCESS, d.CopyFileFromDevice("PromoScreen.cfg", config));
@@ -174,7 +165,7 @@ namespace Sig.Tests.Driver
             Assert.Equal(0, Count(after, Ink));
             Assert.True(2 * Count(before, Ink) < Count(after, Green));
             Assert.Equal(SKColors.Yellow, after.GetPixel(320, 300));
-            Assert.True(500 < Count(after, c => 200 < c.Red && c.Green < 90 && c.Blue < 90));
+            Assert.True(500 < TestImages.RedPixels(after, after.Height));
 
             var jpeg = TempFile(".jpg");
             Assert.Equal(Error.SUCCESS, d.ReadSignatureImage(300, 150, jpeg));
@@ -287,7 +278,7 @@ namespace Sig.Tests.Driver
             Assert.Equal(Error.SUCCESS, d.SetSignatureRectangle(0, 0, 4000, 4000));
             Assert.Equal(Error.GENERAL_FAILURE, d.StartSignatureMode(SignMode.StandardSign));
             Assert.Equal(Error.ArgumentOutOfRange, d.SetFinalDocumentHashBlocking(new byte[16], false).Error);
-            Assert.Equal(Error.INVALID_VALUE, d.UploadPromoScreen(Png(SKColors.Red), 11, DisplayOrientation.DEG_0, 5));
+            Assert.Equal(Error.INVALID_VALUE, d.UploadPromoScreen(TestImages.Png(SKColors.Red), 11, DisplayOrientation.DEG_0, 5));
             Assert.Equal(Error.FileNotFound, d.SetSignBackground(TempFile(".png")));
         }
     }

@@ -35,11 +35,7 @@ namespace Sig.Tests.Driver
             Assert.True(Near(image, 180, 100, Ink));
             Assert.True(Near(image, 460, 150, Ink));
             Assert.False(Near(image, 150, 250, Ink));
-            var red = 0;
-            for (var y = 0; y < 80; y++)
-                for (var x = 0; x < 640; x++)
-                    if (image.GetPixel(x, y) is var c && 200 < c.Red && c.Green < 90 && c.Blue < 90) red++;
-            Assert.True(500 < red);
+            Assert.True(500 < TestImages.RedPixels(image, 80));
         }
     }
 }

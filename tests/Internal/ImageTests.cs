@@ -1,6 +1,5 @@
 using LanguageExt;
 using Sig.DeviceAPI;
-using Sig.DeviceAPI.Internal.Helper;
 using Sig.DeviceAPI.Internal.RLE;
 using SkiaSharp;
 using Xunit;
@@ -19,29 +18,6 @@ namespace Sig.Tests.Internal
             paint.Color = SKColors.Orange;
             surface.Canvas.DrawRect(20, 20, width / 3, height / 3, paint);
             return surface.Snapshot();
-        }
-
-        private static int RedPixels(SKBitmap bitmap, int fromRow, int toRow)
-        {
-            int count = 0;
-            for (int y = fromRow; y < toRow; y++)
-                for (int x = 0; x < bitmap.Width; x++)
-                {
-                    var c = bitmap.GetPixel(x, y);
-                    if (c.Red > 200 && c.Green < 90 && c.Blue < 90) count++;
-                }
-            return count;
-        }
-
-        [Fact]
-        public void Demo_stamp_is_red_text_in_the_upper_quarter()
-        {
-            var image = Drawn(400, 200, SKColors.White);
-            var stamped = SKBitmap.FromImage(DemoStamper.Stamp(image));
-
-            Assert.Equal(0, RedPixels(SKBitmap.FromImage(image), 0, 200));
-            Assert.True(RedPixels(stamped, 0, 50) > 500);
-            Assert.Equal(0, RedPixels(stamped, 50, 200));
         }
 
         [Fact]

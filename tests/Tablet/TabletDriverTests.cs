@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Reflection;
 using System.Windows.Forms;
 using Sig.DeviceAPI;
 using SkiaSharp;
@@ -9,6 +10,13 @@ namespace Sig.Tests.Tablet
 {
     public class TabletDriverTests
     {
+        /// <summary>
+        /// Calls the form's own mouse handler (OnMouseDown, OnMouseMove, OnMouseUp) on the form's thread.
+        /// </summary>
+        private static void RaiseMouse(SignatureRectangleForm form, string handler, int x, int y) => form.Invoke(new Action(() =>
+            typeof(SignatureRectangleForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)!
+                .Invoke(form, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) })));
+
         [Fact]
         public void Each_capture_on_the_Tablet_PC_form_raises_the_pad_events_and_gives_a_stamped_image_of_its_strokes()
         {
@@ -26,7 +34,7 @@ namespace Sig.Tests.Tablet
             {
                 Assert.Equal(Error.SUCCESS, driver.StartSignatureMode(SignMode.StandardSign));
                 var form = Sig.DeviceAPI.Driver._tabletRunner.Map(r => r.Form!).IfNone(() => throw new Exception("no form"));
-                void Mouse(string handler, int x, int y) => TabletTests.RaiseMouse(form, handler, x, y);
+                void Mouse(string handler, int x, int y) => RaiseMouse(form, handler, x, y);
                 Mouse("OnMouseDown", 5, 50);
                 Mouse("OnMouseMove", 60, 50);
                 Mouse("OnMouseUp", 100, 50);
@@ -42,11 +50,7 @@ namespace Sig.Tests.Tablet
                 bool Ink(int x, int y) => image.GetPixel(x, y) is var c && 150 < c.Alpha && 150 < c.Blue && c.Red < 100;
                 Assert.True(Ink(60, 50) && Ink(174, 59));
                 Assert.False(Ink(60, 80));
-                var red = 0;
-                for (var y = 0; y < 25; y++)
-                    for (var x = 0; x < 200; x++)
-                        if (image.GetPixel(x, y) is var c && 200 < c.Red && c.Green < 90 && c.Blue < 90) red++;
-                Assert.True(50 < red);
+                Assert.True(50 < TestImages.RedPixels(image, 25));
             }
         }
     }

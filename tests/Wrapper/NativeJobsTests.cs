@@ -55,7 +55,7 @@ namespace Sig.Tests.Wrapper
         }
     }
 
-    // The jobs of design §7 through 001's imports, the native shim and the wrapper's exports.
+    // The driver's jobs through 001's imports, the native shim and the wrapper's exports.
     public class NativeJobsTests : IClassFixture<NativePad>
     {
         private readonly NativePad pad;
@@ -173,15 +173,6 @@ namespace Sig.Tests.Wrapper
 
         private static string[] Files() => NativePad.Pointers(Native.GetFileInfos()).Select(i => NativePad.Bstr(Native.GetFileInfoName(i))).ToArray();
 
-        private static string Png(SKColor colour)
-        {
-            var path = Path.GetTempFileName() + ".png";
-            using var bitmap = new SKBitmap(200, 100);
-            bitmap.Erase(colour);
-            File.WriteAllBytes(path, bitmap.Encode(SKEncodedImageFormat.Png, 100).ToArray());
-            return path;
-        }
-
         [Fact]
         public void Simple_dialog_continuous_scroll_document_view_and_palette_switch_the_pad()
         {
@@ -193,7 +184,7 @@ namespace Sig.Tests.Wrapper
             Assert.Equal((int)Error.ACTION_NOT_ALLOWED, LastError());
             Assert.Equal(0, Native.SetContinuousScrollMode(2, 4, 0, 0, "Sign", 640, 702));
             Assert.Equal(15, Mode());
-            var png = File.ReadAllBytes(Png(SKColors.Yellow));
+            var png = File.ReadAllBytes(TestImages.Png(SKColors.Yellow));
             var image = Marshal.AllocHGlobal(4 + png.Length);
             Marshal.WriteInt32(image, png.Length);
             Marshal.Copy(png, 0, image + 4, png.Length);
@@ -208,7 +199,7 @@ namespace Sig.Tests.Wrapper
         [Fact]
         public void Promo_screens_are_uploaded_to_and_removed_from_the_pad()
         {
-            Assert.Equal(0, Native.SetPromoScreenFromPath(Png(SKColors.Green), 1, (int)DisplayOrientation.DEG_0, 5));
+            Assert.Equal(0, Native.SetPromoScreenFromPath(TestImages.Png(SKColors.Green), 1, (int)DisplayOrientation.DEG_0, 5));
             Assert.Contains("PromoScreen1L.soi", Files());
             Assert.Equal(0, Native.DeletePromoScreen(1, (int)DisplayOrientation.DEG_0));
             Assert.DoesNotContain("PromoScreen1L.soi", Files());
@@ -244,7 +235,7 @@ namespace Sig.Tests.Wrapper
             Assert.Equal((int)Error.GENERAL_FAILURE, Native.SetDriverXmlCertificateFromPath(cert));
             Assert.Equal(File.ReadAllBytes(cert), NativePad.Bytes(Native.GetDriverXmlCertificate()));
             string soi = Path.GetTempFileName() + ".soi", back = Path.GetTempFileName() + ".png";
-            Assert.Equal(0, Native.ConvertImageToSoi(Png(SKColors.Blue), soi));
+            Assert.Equal(0, Native.ConvertImageToSoi(TestImages.Png(SKColors.Blue), soi));
             Assert.Equal(0, Native.ConvertSoiToImage(soi, back));
             using var image = SKBitmap.Decode(back);
             Assert.Equal((200, 100), (image.Width, image.Height));

@@ -1,7 +1,7 @@
 namespace System.Runtime.InteropServices
 {
     /// <summary>
-    /// net48 has no UnmanagedCallersOnlyAttribute; the compiler accepts this declaration (design §5),
+    /// net48 has no UnmanagedCallersOnlyAttribute; the compiler accepts this declaration,
     /// and stubs/dnne finds the exports by it.
     /// </summary>
     [AttributeUsage(AttributeTargets.Method, Inherited = false)]

@@ -460,7 +460,7 @@ namespace Sig.DeviceAPI
 
         /// <summary>
         /// Appends fixed segments after the frame text: a "p" section, then "g" with the pad clock
-        /// as "hh:mm:ss dd.MM.yyyy", then "d" with the display size. The clock and size sections
+        /// as "HH:mm:ss dd.MM.yyyy" (24-hour), then "d" with the display size. The clock and size sections
         /// are omitted individually when their device query fails, so consumers must treat them as
         /// optional.
         /// </summary>
@@ -482,7 +482,7 @@ namespace Sig.DeviceAPI
 
                         builder.Append(
                             Convert.ToDateTime(time)
-                            .ToString("hh:mm:ss dd.MM.yyyy")
+                            .ToString("HH:mm:ss dd.MM.yyyy")
                         );
                     });
 

@@ -5,8 +5,7 @@ internal static class DocuSign
     internal static class StopAtFirstPage
     {
         /// <summary>
-        /// Whether capture in this mode ends after the first page. No mode does: the first commit
-        /// names no setting that asks for it.
+        /// Whether capture in this mode ends after the first page. No mode does.
         /// </summary>
         internal static bool Is(SignMode mode) => false;
     }
