@@ -153,8 +153,14 @@ namespace Sig.Stubs
         /// colour pad starts with its standard landscape rectangle.
         /// </summary>
         (int x, int y, int w, int h) SignArea => U16(signRectangle, 4) == 0 || U16(signRectangle, 6) == 0
-            ? (0, 0, display.w, display.h)
+            ? (0, 0, Frame.w, Frame.h)
             : (U16(signRectangle, 0), U16(signRectangle, 2), U16(signRectangle, 4), U16(signRectangle, 6));
+
+        /// <summary>
+        /// The display and touch area of signature rectangles and pen data: turned while the pad is rotated
+        /// by 90 or 270 degrees (rotation 2 or 3).
+        /// </summary>
+        (int w, int h, int touchW, int touchH) Frame => 2 <= rotated ? (display.h, display.w, display.touchH, display.touchW) : display;
 
         void EnterMode(byte newMode, byte parameter)
         {
@@ -224,7 +230,7 @@ namespace Sig.Stubs
                     (r[30] == 1 ? ramResources : files)[Name(r, 10, 20)] = transferRam.Skip(start).Take(length).ToArray();
                     return Ok;
                 case 0x65:
-                    if (display.w < U16(r, 2) + U16(r, 6) || display.h < U16(r, 4) + U16(r, 8)) return InvalidValue;
+                    if (Frame.w < U16(r, 2) + U16(r, 6) || Frame.h < U16(r, 4) + U16(r, 8)) return InvalidValue;
                     Array.Copy(r, 2, signRectangle, 0, signRectangle.Length);
                     return Ok;
                 case 0x66: return Ok;
@@ -581,8 +587,8 @@ namespace Sig.Stubs
                 return;
             }
             var area = SignArea;
-            var (x, y) = ((sample.x * display.w / display.touchW - area.x) * bitmap.w / area.w,
-                (sample.y * display.h / display.touchH - area.y) * bitmap.h / area.h);
+            var (x, y) = ((sample.x * Frame.w / Frame.touchW - area.x) * bitmap.w / area.w,
+                (sample.y * Frame.h / Frame.touchH - area.y) * bitmap.h / area.h);
             var (x0, y0) = lastPixel is { } last && last.line == sample.line ? (last.x, last.y) : (x, y);
             var n = Math.Max(1, Math.Max(Math.Abs(x - x0), Math.Abs(y - y0)));
             for (var k = 0; k <= n; k++)

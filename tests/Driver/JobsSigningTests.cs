@@ -122,7 +122,7 @@ namespace Sig.Tests.Driver
             Assert.Equal(TimeSpan.FromMilliseconds(50), d.SignImgChangedThrottle);
             d.SignTimeout = TimeSpan.FromMilliseconds(200);
             d.SignFinishedMillisecondsTimeout = 300;
-            Assert.Equal(Error.SUCCESS, d.SetSignatureRectangle(10, 50, 1000, 500));
+            Assert.Equal(Error.SUCCESS, d.SetSignatureRectangle(100, 300, 800, 200));
             Assert.Equal(Error.SUCCESS, d.SetSignText("Please sign here", 20));
 
             Assert.Equal(Error.SUCCESS, d.StartSignatureMode(SignMode.ColorPad));
@@ -131,9 +131,11 @@ namespace Sig.Tests.Driver
             Assert.Equal((1, 2, 2, 1), (started, down, up, timedOut));
             Assert.True(0 < images);
             Assert.Equal(Error.SUCCESS, d.ReadSignatureImage(out Bitmap raw));
-            Assert.Equal(new Size(1000, 500), raw.Size);
+            Assert.Equal(new Size(800, 200), raw.Size);
 
-            // A capture stopped at its start ends: neither SignFinished nor the pad's later OK arrive.
+            // A capture stopped at its start, here in portrait, ends: neither SignFinished nor the pad's later OK arrive.
+            d.DeviceProperties.Status.DisplayOrientation = DisplayOrientation.DEG_90;
+            Assert.Equal(Error.SUCCESS, d.SetSignatureRectangle());
             d.SignTimeout = TimeSpan.Zero;
             finished.Reset();
             var restarted = new ManualResetEventSlim();

@@ -95,6 +95,16 @@ public partial class Driver : IDriver, IDisposable
         if (!duraSignMobile && device.IsColorPad())
             LoadColourBackground(device, padMode, image);
 
+        PenDrawing.Enable(device);
+        var error = duraSignMobile
+            ? StartDuraSignMobile(device, image)
+            : SignatureDevice.EnterSignatureMode(device, padMode, signRectangle, resizeFactors, DisplayHelper.GetDisplaySizeOpt(this).Map(ToSKSize));
+        if (error == Error.SUCCESS && !duraSignMobile && !device.IsColorPad() && image != null)
+            error = BlackAndWhitePad.StartBwSignature(device, image)();
+        if (error != Error.SUCCESS)
+            return error;
+
+        // The pad reports the bitmap of the rectangle and mode it now holds.
         var painting =
             from size in device.QueryBitmapSize().ToOption()
             from points in PointSmoother.Of(size.Width, size.Height)
@@ -119,15 +129,6 @@ public partial class Driver : IDriver, IDisposable
                 new BioBlock(r.LineNum1, r.XPos1, r.YPos1, r.ZPressure1, r.LineNum2, r.XPos2, r.YPos2, r.ZPressure2)),
             block => OnPenReport(smoother, smoother.DrawDecryptedBioBlock(block), block));
         _reportProcessor = processor;
-
-        PenDrawing.Enable(device);
-        var error = duraSignMobile
-            ? StartDuraSignMobile(device, image)
-            : SignatureDevice.EnterSignatureMode(device, padMode, signRectangle, resizeFactors, DisplayHelper.GetDisplaySizeOpt(this).Map(ToSKSize));
-        if (error == Error.SUCCESS && !duraSignMobile && !device.IsColorPad() && image != null)
-            error = BlackAndWhitePad.StartBwSignature(device, image)();
-        if (error != Error.SUCCESS)
-            return error;
 
         // The listener's new token lets pen events through; the first report may come at once.
         if (!duraSignMobile)
