@@ -7,13 +7,14 @@
 //   grey = a gen-9 pad without SSP (product 0x0901), colour = a gen-13 SSP pad (0x0D01), vendor 0x22C9.
 //   FILE: lines "x y pressure" in touch coordinates (grey 3200x1600 on a 320x160 display, colour
 //   21780x12780 on 1024x600; while the pad is rotated by 90 or 270 degrees, signature rectangles and these
-//   lines are in the turned frame, colour 12780x21780 on 600x1024), an empty line lifts the pen; streamed as input reports 03 (two samples and
-//   the signature-bitmap bytes their strokes set; the bitmap has the size of the signature rectangle at the
-//   last GetBitmapParameters, and the pad maps its current rectangle onto it; the rectangle is grey the whole
-//   display, colour at first 866x276 at 40,290) once the driver has switched the pad to a signature mode and
-//   enabled data receiving; a second after the last report the OK button is pressed. Once a
-//   preliminary hash has given the pad its AES session key, the pad encrypts the 16 sample bytes of each
-//   report with it (AES-ECB); the key goes out RSA-encrypted after AES-ECB wrapping with that hash.
+//   lines are in the turned frame, colour 12780x21780 on 600x1024), an empty line lifts the pen; streamed
+//   as input reports 03 (two samples and the signature-bitmap bytes their strokes set; the bitmap has the
+//   size of the signature rectangle at the last GetBitmapParameters, and the pad maps its current rectangle
+//   onto it; the rectangle is grey the whole display, colour at first 866x276 at 40,290) once the driver
+//   has switched the pad to a signature mode and enabled data receiving; a second after the last report
+//   the OK button is pressed. Once a preliminary hash has given the pad its AES session key, the pad
+//   encrypts the 16 sample bytes of each report with it (AES-ECB); the key goes out RSA-encrypted after
+//   AES-ECB wrapping with that hash.
 // Tests may call PadHost.Start(port, product, points) in their own process and Dispose() it.
 // Frames: TPackageHead (34 bytes: UInt16 type 0 command / 1 event / 2 result, UInt16 version 10001,
 // UInt32 message id = sequence << 8 | function id, UInt32 header+payload length, UInt32 frame length,
