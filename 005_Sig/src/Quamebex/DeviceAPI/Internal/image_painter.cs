@@ -55,10 +55,10 @@ namespace Sig.DeviceAPI.Internal
         private readonly PadImageSizes sizes;
         private readonly double radialFactor = 1.5;
         /// <summary>
-        /// The dot radius grows with the larger scale, so strokes keep a similar look after
-        /// scaling.
+        /// The dot radius is in pad coordinates; the canvas transform scales it, so strokes keep
+        /// a similar look after scaling.
         /// </summary>
-        private float radius => (float)(radialFactor * sizes.MaxXYScale);
+        private float radius => (float)radialFactor;
         private readonly object signatureBitmapLock = new object();
         private readonly SKImageInfo info;
         private readonly SKSurface surface;
@@ -124,8 +124,8 @@ namespace Sig.DeviceAPI.Internal
                     });
             }
 
-            // When the lock is busy for 100 ms, drawing is skipped and the last snapshot is
-            // returned.
+            // When the lock is busy for 100 ms, drawing is skipped and a snapshot of what is
+            // drawn so far is returned.
             if (Monitor.TryEnter(signatureBitmapLock, TimeSpan.FromMilliseconds(100)))
             {
                 try
@@ -138,7 +138,10 @@ namespace Sig.DeviceAPI.Internal
                 }
             }
 
-            return GetSKImage();
+            lock (signatureBitmapLock)
+            {
+                return GetSKImage();
+            }
         }
 
         public void Dispose()
