@@ -56,9 +56,8 @@ namespace Sig.CustomExtensions
 
         public static void WriteByte(this byte[] array, int startIndex, byte value)
         {
-            // Writes two bytes, the value and a zero byte after it on little-endian hosts, so
-            // startIndex + 1 must also be in range.
-            System.BitConverter.GetBytes((short)value).CopyTo(array, startIndex);
+            // Writes the single byte value at startIndex.
+            array[startIndex] = value;
         }
 
         internal static void WriteUInt16(this byte[] array, int startIndex, ushort value)
