@@ -186,9 +186,8 @@ internal static class ByteArrayEx
 
     public static void WriteByte(this byte[] array, int startIndex, byte value)
     {
-        // The byte overload of GetBytes is resolved as a widened integer, so more than one byte is
-        // written from startIndex, and the array must have room for all of them.
-        BitConverter.GetBytes(value).CopyTo(array, startIndex);
+        // Exactly one byte is written, at startIndex.
+        array[startIndex] = value;
     }
 
     internal static void WriteUInt16(this byte[] array, int startIndex, ushort value)
