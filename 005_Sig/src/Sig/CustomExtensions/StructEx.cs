@@ -19,9 +19,9 @@ internal static class StructEx
             // attributes on T shape the layout.
             var size = Marshal.SizeOf(typeof(T));
             buffer = Marshal.AllocHGlobal(size);
-            // Passing true releases any unmanaged data the block might hold before the structure
-            // is written.
-            Marshal.StructureToPtr(structure, buffer.Value, true);
+            // Passing false writes the structure without releasing prior contents, since the
+            // freshly allocated block holds none.
+            Marshal.StructureToPtr(structure, buffer.Value, false);
             var bytes = new byte[size];
             Marshal.Copy(buffer.Value, bytes, 0, size);
             return bytes;
