@@ -305,14 +305,14 @@ namespace Sig.DeviceAPI
                     throw;
                 }
 
-                // Because the blocks were updated in place above, this logs decrypted values, two
-                // samples per block.
+                // Because the blocks were updated in place above, they hold decrypted values, so
+                // only the block number is logged.
                 for (var i = 0; i < bioBlockFTs.Count; i++)
                 {
                     var b = bioBlockFTs[i].biodata;
 
                     logger.Debug(
-                        $"{b.LineNumber1}\t{b.X1}\t{b.Y1}\t{b.Z1}\t{b.LineNumber2}\t{b.X2}\t{b.Y2}\t{b.Z2}"
+                        "Decrypted block {index}", i
                     );
                 }
 
@@ -321,8 +321,8 @@ namespace Sig.DeviceAPI
                 ret = Error.SUCCESS;
 
                 logger.Debug(
-                    "Returns {return}({asInt} and decrypted biodata = {text})",
-                    ret, (int)ret, bioDataXYZFLT);
+                    "Returns {return}({asInt} and decrypted biodata length = {length})",
+                    ret, (int)ret, bioDataXYZFLT.Length);
 
                 return ret;
             }
