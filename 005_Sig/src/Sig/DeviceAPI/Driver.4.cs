@@ -254,6 +254,7 @@ public partial class Driver : IDriver, IDisposable
         // from an earlier capture sees cancellation and never fires a stale timeout.
         _signTimeoutCts.Cancel();
         _signTimeoutCts = new CancellationTokenSource();
+        var token = _signTimeoutCts.Token;
 
         // A zero or negative SignTimeout means no timeout; the old source is still cancelled and
         // replaced first.
@@ -272,10 +273,9 @@ public partial class Driver : IDriver, IDisposable
             // new start that cancels the token cannot interleave with raising the event.
             lock (signEventLock)
             {
-                // This reads the field, not a captured token, so after a restart it checks the
-                // newest source; if that one is still active, an older delay task can raise the
-                // timeout too.
-                if (_signTimeoutCts.IsCancellationRequested == false)
+                // This checks the token captured for this start, so after a restart an older delay
+                // task sees its own cancelled token and does not raise the timeout.
+                if (token.IsCancellationRequested == false)
                     InvokeTimeout();
             }
         }, _signTimeoutCts.Token);
