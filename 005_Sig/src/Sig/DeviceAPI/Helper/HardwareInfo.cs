@@ -17,7 +17,7 @@ public static class HardwareInfo
         var devices = drfinder.finder.Find()
             .Filter(d => d.Description().Map(x => deviceDescriptor == x).IfNone(false));
 
-        return devices.Map(d => Hardware.Of(d)).LastOrNone().IfNone(() => null);
+        return devices.Map(d => Hardware.Of(d)).LastOrNone().IfNoneUnsafe(() => null);
     }
 
     public static Hardware Retrieve()
