@@ -54,7 +54,8 @@ internal static class Impersonation
         }
         finally
         {
-            NT.CloseHandle(Token);
+            if (safeToken == null)
+                NT.CloseHandle(Token);
 
             safeToken?.Dispose();
         }
