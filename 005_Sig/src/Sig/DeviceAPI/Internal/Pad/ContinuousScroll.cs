@@ -141,7 +141,10 @@ namespace Sig.DeviceAPI.Internal.Pad
                 }
             );
 
-            return UploadTile(new Bitmap(path), ResourceName, TileNo, PageNo, MaxTileNo);
+            using (var bitmap = new Bitmap(path))
+            {
+                return UploadTile(bitmap, ResourceName, TileNo, PageNo, MaxTileNo);
+            }
         }
 
         internal static Error UploadTile(Bitmap bitmap, string ResourceName, ushort TileNo, ushort PageNo,
