@@ -70,6 +70,9 @@ internal static class DocView {
 		// This keeps shrinking while the image is known to exceed the limit. A failed size
 		// calculation (None) stops the loop.
 		while (over.IfNone(false)) {
+			if (image.Width <= 1 || image.Height <= 1) {
+				return None;
+			}
 			image = ShrinkedBitmap(image);
 			over = exceedsFreeMemory(image);
 		}
@@ -169,10 +172,14 @@ internal static class DocView {
 					var totalSize = (UInt32)encoded.Length;
 
 					var stopwatch = Stopwatch.StartNew();
-					// The result of the write is ignored, so the reload is attempted even if the
-					// write failed.
-					WriteToRam(device, encoded);
+					// The result of the write is checked, so the reload is attempted only if the
+					// write succeeded.
+					var writeErr = WriteToRam(device, encoded);
 					LogThe.TransferSpeed(stopwatch, totalSize, resourceName);
+					if (writeErr != Error.SUCCESS) {
+						logger.Error("WriteToRam returned with error {value} ", writeErr);
+						return writeErr;
+					}
 					
 					// Add new bitmap resource to the parsing tree.
 					var error =
