@@ -94,7 +94,7 @@ namespace Sig.DeviceAPI.Internal.Pad
                     16, 3, 31, 12,
                     16, 3, 31, 12
                 });
-            if (ButtonsRendered.Count() > 0)
+            if (ButtonsRendered.Count() > 0 && paletteSwitchindex > -1)
             {
                 _ = Palette.SetPalette(device, SelectBuf.Both, (ushort)ButtonsRendered.ElementAt(paletteSwitchindex).Y, 271, 425, 479);
             }
