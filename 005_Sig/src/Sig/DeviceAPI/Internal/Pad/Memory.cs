@@ -48,7 +48,7 @@ namespace Sig.DeviceAPI.Internal.Pad
                 case SUCCESS:
                     return EstimateFree(devInfo, size + step, step, 512 * 1024);
                 case OUT_OF_MEMORY:
-                    return EstimateFree(devInfo, size - step, step / 2, 512 * 1024);
+                    return EstimateFree(devInfo, size >= step ? size - step : 0, step / 2, 512 * 1024);
                 default:
                     return size;
             }
