@@ -33,7 +33,7 @@ namespace Sig.DeviceAPI.Internal.Pad
             device.Generation()
                 .Bind(gen => gen switch
                 {
-                    6 => Some(SetSignRectangle.Of(0, 0, 640, 170)),
+                    6 => Some(SetSignRectangle.Of(0, 310, 640, 170)),
                     12 => Some(SetSignRectangle.Of(0, 272, 730, 208)),
                     13 => from orientation in device.GetOrientation()
                           select DisplayHelper.IsPortraitOrientation(orientation)
