@@ -184,6 +184,10 @@ namespace Sig.DeviceAPI.Internal.RLE
             }
 
             void writeExplicitPrevPixels(ushort repetitions, ushort prevPixel) {
+                if (prevPixel == 0xcafe) {
+                    writeRepeatedPrevPixel(repetitions, prevPixel);
+                    return;
+                }
                 for (int r = 0; r < repetitions; ++r)
                     writeShort(prevPixel);
             }
