@@ -35,7 +35,7 @@ namespace Sig.DeviceAPI.Internal.RLE
 
         /// <summary>
         /// Same run rules as BitmapRLEEncoding: 1 to 3 repeats are written as literals, 4 or more
-        /// as a 0xcafe record, and runs are capped at 65535.
+        /// (or any run of the 0xcafe colour itself) as a 0xcafe record, and runs are capped at 65535.
         /// </summary>
         private static void RunLengthEncodeBitmap(
             ref List<byte> result,
@@ -60,7 +60,7 @@ namespace Sig.DeviceAPI.Internal.RLE
                         currentColor = nextColor;
                     }
                     // The current color has just changed and there are less than 4 repetitions of the same color
-                    else if (currentColor.Value != nextColor && colorCount < 4)
+                    else if (currentColor.Value != nextColor && colorCount < 4 && currentColor.Value != 0xcafe)
                     {
                         for (var i = 0; i < colorCount; i++)
                         {
@@ -73,7 +73,7 @@ namespace Sig.DeviceAPI.Internal.RLE
                     }
                     // The current color has been repeted 65535s 
                     // or the current color has just changed and there are more than 4 repetitions of the same color
-                    else if (colorCount >= UInt16.MaxValue || (currentColor.Value != nextColor && colorCount >= 4))
+                    else if (colorCount >= UInt16.MaxValue || (currentColor.Value != nextColor && (colorCount >= 4 || currentColor.Value == 0xcafe)))
                     {
                         result.AddRange(BitConverter.GetBytes((UInt16)0xcafe));
                         result.AddRange(BitConverter.GetBytes((UInt16)colorCount));
