@@ -182,13 +182,15 @@ internal static class SOILoResBPP {
 			// The first pixel goes in the lowest two bits of each output byte.
 			tPixel |= (index << tBitPos);
 			tBitPos += 2;
-			// A trailing group of fewer than four pixels is never flushed, so the pixels after the
-			// last full byte are dropped.
+			// A full byte is written once four pixels have been packed.
 			if (tBitPos >= MaxPixelBitPos) {
 				outBytes.Add((byte)(tPixel));
 				tPixel = 0;
 				tBitPos = 0;
 			}
+		}
+		if (tBitPos > 0) {
+			outBytes.Add((byte)(tPixel));
 		}
 		return outBytes.ToArray();
 	}
