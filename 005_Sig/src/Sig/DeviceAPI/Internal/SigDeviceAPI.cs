@@ -372,11 +372,11 @@ namespace Sig.DeviceAPI.Internal
 
         internal void SmoothPointList(bool completely)
         {
-            // With completely false the start index equals the current count, so no point gets new
-            // neighbour links; smoothing still runs over every point.
+            // With completely false only points added since the previous call get new neighbour
+            // links; smoothing still runs over every point.
             previousSmoothingIndex = completely
                 ? 0
-                : Count;
+                : previousSmoothingIndex;
 
             #region Find closest neighbors for each point
             var updates =
@@ -407,6 +407,7 @@ namespace Sig.DeviceAPI.Internal
 
                             return unit;
                         });
+            previousSmoothingIndex = Count;
             #endregion
 
             var numIterations = GLOBAL_SMOOTHING_ITERATIONS;
