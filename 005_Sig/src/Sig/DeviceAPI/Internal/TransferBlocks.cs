@@ -16,7 +16,7 @@ namespace Sig.DeviceAPI.Internal
         /// </summary>
         private const int maxBlockPayload = blockSize - 0x06;
         private const int addressOffset = 0x02;
-        private const int lengthOffset = 0x03;
+        private const int lengthOffset = 0x05;
 
         private static long GetRemaining(MemoryStream stream)
         {
