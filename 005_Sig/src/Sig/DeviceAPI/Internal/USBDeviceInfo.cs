@@ -114,7 +114,7 @@ namespace Sig.DeviceAPI.Internal
 
             // The product ID is cast back to 32 bits so that a wrapper result of uint.MaxValue,
             // which reads as -1, matches Failure.
-            if (productID.HasValue && Failure != (ulong) (int) productID)
+            if (productID.HasValue && Failure != (uint) (int) productID)
                 return new USBDeviceInfo
                 {
                     DeviceHandle = deviceHandle,
