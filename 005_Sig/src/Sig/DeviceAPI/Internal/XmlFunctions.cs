@@ -28,10 +28,10 @@ internal static class XmlFunctions
         return Collect(predicate, LanguageExt.Seq.empty<XElement>(), Some(node).ToSeq());
 
         // Works level by level: it keeps the matches of the current set and recurses on all their
-        // descendants. It stops once a level is empty, so a leaf element ends the walk.
+        // children. It stops once a level is empty, so a leaf element ends the walk.
         Seq<XElement> Collect(Func<XElement, bool> predicate, Seq<XElement> acc, Seq<XElement> elements)
         {
-            var descendants = elements.Descendants().ToSeq();
+            var descendants = elements.Elements().ToSeq();
             if (elements.IsEmpty)
                 return acc;
 
