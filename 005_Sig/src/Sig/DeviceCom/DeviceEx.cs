@@ -245,7 +245,7 @@ internal static partial class DeviceEx
     }
 
     /// <summary>
-    /// Index 0 and a missing component both give None, because ToUInt only accepts positive values.
+    /// A missing component gives None, because ToUInt rejects negative values.
     /// </summary>
     internal static Option<uint> ComponentIndex(this Device device, TComponentType c)
     {
@@ -279,9 +279,9 @@ internal static partial class DeviceEx
     }
 
     /// <summary>
-    /// Zero and negatives, including -1 from a failed IndexOf, map to None.
+    /// Negatives, including -1 from a failed IndexOf, map to None.
     /// </summary>
-    internal static Option<uint> ToUInt(this int x) => 0 < x ? Some<uint>((uint)x) : None;
+    internal static Option<uint> ToUInt(this int x) => 0 <= x ? Some<uint>((uint)x) : None;
 
     /// <summary>
     /// The high byte of the product id, for example 0x0203 gives generation 2.
@@ -335,7 +335,7 @@ internal static partial class DeviceEx
 
     internal static bool SoftReset(this Device device, uint strategy)
     {
-        // Without an SSPCommander component, or when it sits at index 0, no reset is sent and the
+        // Without an SSPCommander component no reset is sent and the
         // result is false.
         bool go(Pad p, uint d)
         {
