@@ -11,14 +11,18 @@ namespace Sig.DeviceCom
     internal static class DeviceLock<T> 
     {
         static Map<T, object> _memo = Map<T, object>();
+        static readonly object _memoSync = new object();
 
         internal static object GetLock( T key )
         {
-            // The read and write of the memo are not atomic; two first calls for one key at the
-            // same moment can get different objects.
-            var (memo, lockObject) = _memo.FindOrAdd(key, new object());
-            _memo = memo;
-            return lockObject;
+            // The read and write of the memo happen under one lock, so calls for one key at the
+            // same moment get the same object.
+            lock (_memoSync)
+            {
+                var (memo, lockObject) = _memo.FindOrAdd(key, new object());
+                _memo = memo;
+                return lockObject;
+            }
         }
     }
 }
