@@ -54,6 +54,11 @@ namespace Sig.DeviceCom
             return ToString().GetHashCode();
         }
 
+        public override bool Equals(object? obj)
+        {
+            return obj is LocalPad other && ToString() == other.ToString();
+        }
+
         /// <summary>
         /// A null other compares as a null string, which String.CompareTo places before any
         /// instance, so this pad sorts after it.
