@@ -132,7 +132,9 @@ namespace Sig.DeviceCom.Remote
         internal static Reply Of(TPackageHead head, Seq<byte> payload) =>
             new Reply(head, payload);
 
-        internal static Seq<Reply> Of(byte[] many)
+        internal static Seq<Reply> Of(byte[] many) => Of(many, out _);
+
+        private static Seq<Reply> Of(byte[] many, out int consumed)
         {
             Seq<byte> copy = many.ToSeq();
             Seq<Reply> acc = Seq<Reply>();
@@ -174,6 +176,7 @@ namespace Sig.DeviceCom.Remote
                     break;
             }
 
+            consumed = many.Length - copy.Length;
             return acc;
         }
 
@@ -199,11 +202,10 @@ namespace Sig.DeviceCom.Remote
                             return s;
                         });
 
-            var rr = Of(m.ToArray());
-            var rrBytes = rr.Fold(0, (a, n) => (a + n.Size));
+            var rr = Of(m.ToArray(), out var rrBytes);
 
-            // Everything after the consumed replies becomes the tail, and bytes skipped during
-            // resync are counted into it too.
+            // Everything after the consumed replies becomes the tail; bytes skipped during
+            // resync are counted as consumed.
             var tail_sz = (int)(m.Length - rrBytes);
             m.Seek(rrBytes, SeekOrigin.Begin);
             byte[] tail = new byte[tail_sz];
@@ -480,8 +482,11 @@ namespace Sig.DeviceCom.Remote
             cts.Cancel();
 
             // Shutdown and Disconnect throw if the socket is not connected.
-            socket.Shutdown(SocketShutdown.Both);
-            socket.Disconnect(false);
+            if (socket.Connected)
+            {
+                socket.Shutdown(SocketShutdown.Both);
+                socket.Disconnect(false);
+            }
 
             // Waits two seconds before closing so that pending traffic can finish.
             Thread.Sleep(2000);
