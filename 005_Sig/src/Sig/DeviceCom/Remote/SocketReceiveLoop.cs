@@ -18,17 +18,18 @@ internal static class SocketReceiveLoop
     {
         var receive = Receive(socket);
 
-        // Read exceptions become None and are skipped, so one failed receive does not end the
-        // loop.
-        return ReceiveLoop.Of(() => receive().Map(x => onReceive(x)).IfNone(unit), t);
+        // Read exceptions become None, and None ends the loop with an exception so the caller
+        // learns the link failed.
+        return ReceiveLoop.Of(() => receive().Map(x => onReceive(x)).IfNone(() => throw new SocketException((int)SocketError.ConnectionReset)), t);
     }
 
     internal static ReceiveRaw Receive(Socket s) => () => Try(() =>
     {
         var x = new byte[receiveBufferSize];
         int bytes = s.Receive(x);
+        // A zero-byte receive means the remote side closed the connection.
+        if (bytes == 0) throw new SocketException((int)SocketError.ConnectionReset);
         var data = new byte[bytes];
-        // A zero-byte receive gives an empty array that is still passed on.
         System.Array.Copy(x, 0, data, 0, bytes);
         return (data);
     }).ToOption();
