@@ -22,15 +22,18 @@ internal static class TcpClientReceiveLoop
     {
         var receive = Receive(tcpClient);
         
-        // A failed read yields None and is dropped as unit, so the loop keeps running instead of
-        // faulting.
-        return ReceiveLoop.Of(() => receive().Map(x => onReceive(x)).IfNone(unit), t);
+        // A failed read yields None and faults the loop, so the failure is reported instead of
+        // the loop running on.
+        return ReceiveLoop.Of(() => receive().Map(x => onReceive(x)).IfNone(ReceiveFailed), t);
     }
+
+    static Unit ReceiveFailed() => throw new IOException("Receiving from the TCP connection failed.");
 
     internal static ReceiveRaw Receive(TcpClient s) => () => Try(() =>
     {
         var x = new byte[receiveBufferSize];
         int bytes = s.GetStream().Read(x, 0, x.Length);
+        if (bytes == 0) throw new IOException("The TCP connection was closed by the remote end.");
         var data = new byte[bytes];
         // Copies only the bytes actually read, so the handler never sees stale buffer contents
         // past the read count.
