@@ -151,11 +151,13 @@ namespace Sig.DeviceCom {
             var buffer = new byte[3 + msg.Length * 3];
             GenerateAction(SSP_TOKEN_START_OF_FRAME, ref buffer, 0, buffer.Length);
             // Writing starts at 3 because the frame start takes the first three bytes; unused
-            // space at the end of the buffer stays zero.
-            Generate(ref msg, 0, ref buffer, 3, ref MessageIndex);
+            // space at the end of the buffer is cut off before returning, all but two zero bytes:
+            // the parser holds back a message's last token byte until the bytes after it arrive.
+            var written = Generate(ref msg, 0, ref buffer, 3, ref MessageIndex);
 
             if ((int)MessageIndex != msg.Length)
                 throw new ArgumentException(@"TSspBuilder.GenerateMessageBytes: not enough space");
+            Array.Resize(ref buffer, 3 + written + 2);
             return buffer;
         }
 
