@@ -65,11 +65,11 @@ namespace Sig.DeviceCom
             dllLoadUtils = isLinux ? (IWelrarenComAssemblyInterface)new WelrarenComAssemblyLinux() : new WelrarenComAssemblyWindows();
 
             string dllFile;
-            // Both branches use the first entry of LOAD_ASSEMBLIES, so the second entry is not
-            // used by this code; the subfolder picks the platform build.
+            // Each branch uses the LOAD_ASSEMBLIES entry for its platform; the subfolder picks the
+            // platform build.
             if (isLinux == true)
             {
-                dllFile = $"{sourceDir}./linux-x64/{LOAD_ASSEMBLIES[0]}";
+                dllFile = $"{sourceDir}/linux-x64/{LOAD_ASSEMBLIES[1]}";
             }
             else
             {
@@ -400,15 +400,14 @@ namespace Sig.DeviceCom
             uint usbError = 0;
             uint bytesOut = 0;
             // A feature report is always sent as 65 bytes, for example 64 data bytes after a
-            // one-byte report ID. Marshal.Copy throws ArgumentOutOfRangeException if managedArray
-            // is longer than 65. If it is shorter, the tail of the unmanaged buffer is not cleared
-            // and is sent as it stands.
+            // one-byte report ID. Only the first 65 bytes of managedArray are sent. If it is
+            // shorter, the tail of the unmanaged buffer is not cleared and is sent as it stands.
             UInt32 size = 65;
 
             IntPtr bufptr = Marshal.AllocHGlobal((int)size);
             try
             {
-                Marshal.Copy(managedArray, 0, bufptr, managedArray.Length);
+                Marshal.Copy(managedArray, 0, bufptr, Math.Min(managedArray.Length, (int)size));
                 usbError = dllLoadUtils.SetFeature(dHandle, endPointId, bufptr, size, ref bytesOut);
 
             }
@@ -457,8 +456,8 @@ namespace Sig.DeviceCom
             try
             {
                 // The cleared array is copied into native memory first so the library starts from
-                // a zeroed buffer; an array longer than 65 bytes throws here.
-                Marshal.Copy(managedArray, 0, bufptr, managedArray.Length);
+                // a zeroed buffer; only the first 65 bytes of the array are copied.
+                Marshal.Copy(managedArray, 0, bufptr, (int)size);
                 usbError = dllLoadUtils.GetFeature(dHandle, endPointId, bufptr, size, ref bytesOut);
 
                 // Data is copied back only on a full 65-byte report. A short read still returns
