@@ -23,7 +23,7 @@ namespace Sig.Driver
             if (signImgChangedTask == null || signImgChangedTask.IsCompleted)
                 signImgChangedTask = Task.Run(invokeAction);
             else
-                signImgChangedTask.ContinueWith((_) => invokeAction);
+                signImgChangedTask.ContinueWith((_) => invokeAction());
         }
 
         internal static event EventHandler NewPointsAssigned;
