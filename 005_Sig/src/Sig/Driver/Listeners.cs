@@ -230,7 +230,14 @@ namespace Sig.Driver
             cancellationTokenSource.Cancel();
             // Waits for the loop to end, so the wait can last up to one poll interval; calling
             // this from inside a listener task would deadlock.
-            listenTask?.Wait();
+            try
+            {
+                listenTask?.Wait();
+            }
+            catch (AggregateException ex)
+            {
+                logger.Error(ex, name + " ended with an error.");
+            }
             logger.Debug(name + " stopped listening.");
         }
     }
