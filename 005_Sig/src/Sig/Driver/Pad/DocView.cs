@@ -176,9 +176,12 @@ namespace Sig.Driver.Pad
 
                 Stopwatch sw = Stopwatch.StartNew();
 
-                // The error from the write is overwritten by the reload result, so a failed write
-                // is not returned on its own.
+                // A failed write is returned before the reload is started.
                 err = WriteToRam(encoded);
+                if (err != SUCCESS)
+                {
+                    return err;
+                }
 
                 LogThe.TransferSpeed(sw, length, ResourceName);
                 
