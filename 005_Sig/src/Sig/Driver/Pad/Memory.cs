@@ -100,7 +100,7 @@ namespace Sig.Driver.Pad
                     case Error.SUCCESS:
                         return EstimateFree(size + step, step, smallestStep);
                     case Error.OUT_OF_MEMORY:
-                        return EstimateFree(size - step, step / 2, smallestStep);
+                        return EstimateFree(size >= step ? size - step : 0U, step / 2, smallestStep);
                     default:
                         return size;
                 }
@@ -161,6 +161,7 @@ namespace Sig.Driver.Pad
             {
                 Error writeBufFail = Error.WriteBufFail;
                 logger.Error("Writing to buffer failed: {error}", writeBufFail);
+                return writeBufFail;
             }
             return Error.SUCCESS;
         }
