@@ -56,9 +56,11 @@ namespace Sig.Driver.Pad
             }
 
             var reader = new WelrarenComBinaryReader(DevInfo.DeviceHandle, DevInfo.IsTRAMAddressingSupported, cryptoId);
-            // The read result is not checked, so a failed read can still yield an array instead of
-            // null.
-            reader.ReadData((byte) DataRequestType.CryptoIDInfo);
+            // A failed read returns null instead of an array.
+            if (reader.ReadData((byte) DataRequestType.CryptoIDInfo) <= 0)
+            {
+                return null;
+            }
             return reader.ToArray();
         }
 
