@@ -94,10 +94,12 @@ namespace Sig.Driver
 
                     if (number > propertyString.Length)
                     {
-                        // Growing the array leaves the new slots null, and string.Join writes
-                        // those as empty fields. For example, "L:5,7" with number 4 and time 30
-                        // becomes "L:5,7,,30".
+                        // Growing the array fills the new slots with "1", the smallest allowed
+                        // time. For example, "L:5,7" with number 4 and time 30
+                        // becomes "L:5,7,1,30".
+                        int oldLength = propertyString.Length;
                         Array.Resize(ref propertyString, number);
+                        Array.Fill(propertyString, 1.ToString(), oldLength, number - oldLength);
                     }
                     propertyString[number - 1] = screenTime.ToString(); ;
                     listOfString[i] = string.Concat(findChar, ':', string.Join(",", propertyString));
