@@ -36,7 +36,7 @@ namespace Sig.Driver.RLE
                         prevpixel = curpixel;
                         continue;
                     }
-                    if (prevpixel != curpixel && repetitions < 4)
+                    if (prevpixel != curpixel && repetitions < 4 && prevpixel != 51966)
                     {
                         for (int i = 0; i < repetitions; i++) 
                             AddRaw();
@@ -44,7 +44,7 @@ namespace Sig.Driver.RLE
                         prevpixel = curpixel;
                         continue;
                     }
-                    if (repetitions >= 0xFFFF || (prevpixel != curpixel && repetitions >= 4))
+                    if (repetitions >= 0xFFFF || (prevpixel != curpixel && (repetitions >= 4 || prevpixel == 51966)))
                     {
                         AddRLEHeader();
                         AddReps();
