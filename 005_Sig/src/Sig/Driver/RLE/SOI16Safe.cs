@@ -52,7 +52,8 @@ namespace Sig.Driver.RLE
                     }
                     else if (prevpixel != curpixel && repetitions < 4)
                     {
-                        for (int i = 0; i < repetitions; i++) AddRaw();
+                        if (prevpixel == 51966) { AddRLEHeader(); AddReps(); AddRaw(); }
+                        else for (int i = 0; i < repetitions; i++) AddRaw();
                         repetitions = 1;
                         prevpixel = curpixel;
                     }
