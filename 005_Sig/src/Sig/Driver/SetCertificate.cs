@@ -111,10 +111,8 @@ namespace Sig.Driver
             try
             {
                 RSAParameters parameters = PemHelper.ParseRSAPrivateKey(path);
-                // The returned error code is ignored, so this reports SUCCESS even when
-                // FromRSAParameters returned ExceptionCaught.
-                this.FromRSAParameters(parameters);
-                var ret = Error.SUCCESS;
+                // The error code from FromRSAParameters is passed back to the caller.
+                var ret = this.FromRSAParameters(parameters);
                 logger.Debug("Returns {return}({asInt})", ret, (int)ret);
                 return ret;
             }
