@@ -232,7 +232,7 @@ namespace Sig.Driver
 
             // GetSignedDocHash reads this flag later to decide whether to return the locally
             // computed signature or to read the signature from the pad.
-            State.SwSign = swSign;
+            State.SwSign = swSign || (DevInfo?.CannotEncrypt() ?? false);
 
             if (swSign || (DevInfo?.CannotEncrypt() ?? false))
             {   // using device no advanved signature feature
