@@ -194,7 +194,7 @@ namespace Sig.Driver
 				endPointCount = 0;
 			}
 
-			if (productID.HasValue && (Failure!=productID))
+			if (productID.HasValue && (unchecked((int) Failure)!=productID))
 			{
 				var deviceInfo = new USBDeviceInfo
 				{
