@@ -298,6 +298,7 @@ namespace Sig.Driver
 				(ProductID.naturaSign_Comfort              , "naturaSign Pad Comfort"       ),
 				(ProductID.naturaSign_Flawless             , "Pad Flawless"                 ),
 				(ProductID.duraSign_Universal              , "naturaSign Pad Classic"       ),
+				(ProductID.naturaSign_Classic              , "naturaSign Pad Classic"       ),
 				(ProductID.naturaSign_Biometric_4_0        , "naturaSign Pad Biometric 4.0" ),
 				(ProductID.duraSign_Brilliance             , "duraSign Pad Brilliance"      ),
 				(ProductID.duraSign_Biometric_5_0          , "duraSign Pad Biometric 5.0"   ),
