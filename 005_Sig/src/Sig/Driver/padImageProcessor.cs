@@ -161,7 +161,7 @@ namespace Sig.Driver
             }
             else
             {
-                redrawTask.ContinueWith(_ => SmoothThenDraw(false));
+                redrawTask = redrawTask.ContinueWith(_ => SmoothThenDraw(false));
             }
 
             // Returns 0 on every path, including when decompression adds no new points.
