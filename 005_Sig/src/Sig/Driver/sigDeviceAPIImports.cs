@@ -307,7 +307,7 @@ namespace Sig.Driver
         private const int blockSize = 65;
         private const int maxBlockPayload = 59;
         private const int addressOffset = 2;
-        private const int lengthOffset = 3;
+        private const int lengthOffset = 5;
 
         private static long GetRemaining(MemoryStream stream)
         {
