@@ -18,9 +18,16 @@ namespace Sig.Crypto.BioBlocks
             for (var i = 0; i < count; i++)
             {
                 var ptr = Marshal.AllocHGlobal(bioBlockSize);
-                Marshal.Copy(bioBlocks, i * bioBlockSize, ptr, bioBlockSize);
-                var bioBlock = Marshal.PtrToStructure<BioBlock>(ptr);
-                queue.Enqueue(bioBlock);
+                try
+                {
+                    Marshal.Copy(bioBlocks, i * bioBlockSize, ptr, bioBlockSize);
+                    var bioBlock = Marshal.PtrToStructure<BioBlock>(ptr);
+                    queue.Enqueue(bioBlock);
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(ptr);
+                }
             }
             return queue;
         }
