@@ -12,8 +12,9 @@ namespace Sig.Crypto.Extensions
             var size = Marshal.SizeOf(typeof(T));
             var byteArray = new byte[size];
             var ptr = Marshal.AllocHGlobal(size);
-            Marshal.StructureToPtr(structure, ptr, true);
+            Marshal.StructureToPtr(structure, ptr, false);
             Marshal.Copy(ptr, byteArray, 0, size);
+            Marshal.FreeHGlobal(ptr);
             return byteArray;
         }
 
@@ -24,7 +25,9 @@ namespace Sig.Crypto.Extensions
             var size = Marshal.SizeOf(structure);
             var ptr = Marshal.AllocHGlobal(size);
             Marshal.Copy(byteArray, 0, ptr, size);
-            return Marshal.PtrToStructure<T>(ptr);
+            var result = Marshal.PtrToStructure<T>(ptr);
+            Marshal.FreeHGlobal(ptr);
+            return result;
         }
     }
 }
