@@ -59,12 +59,15 @@ namespace Sig.Crypto
             var isValid = true;
             // iterate through signers list and verify each one
             var e = this.SignedCms.SignerInfos.GetEnumerator();
+            var signerIndex = -1;
             while (e.MoveNext())
             {
                 var signer = e.Current;
+                signerIndex++;
                 if (signer.Certificate != null)
                 {
                     var rsa = signer.Certificate.GetRSAPublicKey();
+                    if (rsa == null) { isValid = false; continue; }
                     var signature = signer.GetSignature();
 
                     var name = OidToHashAlgorithmName.Convert(signer.DigestAlgorithm);
@@ -75,10 +78,8 @@ namespace Sig.Crypto
                     if (signer.HasSignedAttributes())
                     {
                         // The signature covers the DER encoding of the signed attributes, not the
-                        // content. The attributes are read from the first signer only, so with
-                        // several signers every one is checked against the first signer's
-                        // attributes.
-                        var data = new DerOctetString(CmsHelper.GetFirstSignerInfo(this.SignedCms).AuthenticatedAttributes).GetOctets();
+                        // content. Each signer is checked against its own signed attributes.
+                        var data = new DerOctetString(Org.BouncyCastle.Asn1.Cms.SignerInfo.GetInstance(CmsHelper.ToSignedData(this.SignedCms).SignerInfos[signerIndex]).AuthenticatedAttributes).GetOctets();
                         isValid &= rsa.VerifyData(data, signature, (HashAlgorithmName)name, RSASignaturePadding.Pkcs1);
                         // The messageDigest attribute must equal the supplied digest, which ties
                         // the signed attributes to the content.
