@@ -26,7 +26,7 @@ namespace Sig.Crypto
                 TSA_address = "http://tsa.example:88/tsa/";
             }
             (var TS_response, _) = await TsaClient.RequestAsync(TSA_address, digestAlgo, digest).ConfigureAwait(false);
-            if (TS_response == null)
+            if (TS_response == null || TS_response.TimeStampToken == null)
             {
                 return null;
             }
@@ -53,7 +53,7 @@ namespace Sig.Crypto
         [System.Obsolete("Use StampFirstSignerInfoAsync.")]
         public static SignedCms StampFirstSignerInfo(SignedCms cmsSignedData, HashAlgorithmName digestAlgo, string TSA_address = null)
         {
-            var task = TimeStamper.StampFirstSignerInfo(CmsHelper.ToSignedData(cmsSignedData), digestAlgo, TSA_address);
+            var task = Task.Run(() => TimeStamper.StampFirstSignerInfo(CmsHelper.ToSignedData(cmsSignedData), digestAlgo, TSA_address));
             task.ConfigureAwait(false);
             var signedData = task.Result;
             if (signedData == null)
