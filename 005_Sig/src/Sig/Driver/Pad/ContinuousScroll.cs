@@ -139,7 +139,10 @@ namespace Sig.Driver.Pad
         internal static Error UploadTile(string path, string ResourceName, ushort TileNo, ushort PageNo, ushort MaxTileNo)
         {
             logger.Debug("Inputs = {input}", new { path, TileNo, PageNo, MaxTileNo });
-            return UploadTile(new Bitmap(path), ResourceName, TileNo, PageNo, MaxTileNo);
+            using (var bitmap = new Bitmap(path))
+            {
+                return UploadTile(bitmap, ResourceName, TileNo, PageNo, MaxTileNo);
+            }
         }
 
         /// <summary>
