@@ -42,7 +42,7 @@ namespace Sig.DeviceAPI.Internal.RLE
                         currentColor = nextColor;
                     }
                     // The current color has just changed and there are less than 4 repetitions of the same color
-                    else if (currentColor.Value != nextColor && colorCount < 4)
+                    else if (currentColor.Value != nextColor && colorCount < 4 && currentColor.Value != 0xcafe)
                     {
                         // A run of 1 to 3 is written as literal words, since a 0xcafe record takes
                         // three words; a run of 3 costs 6 bytes either way.
@@ -57,7 +57,7 @@ namespace Sig.DeviceAPI.Internal.RLE
                     }
                     // The current color has been repeted 65535s 
                     // or the current color has just changed and there are more than 4 repetitions of the same color
-                    else if (colorCount >= UInt16.MaxValue || (currentColor.Value != nextColor && colorCount >= 4))
+                    else if (colorCount >= UInt16.MaxValue || (currentColor.Value != nextColor && (colorCount >= 4 || currentColor.Value == 0xcafe)))
                     {
                         // Record layout: marker 0xcafe, repeat count, colour, each a little-endian
                         // ushort. Example: 10 white pixels become FE CA 0A 00 FF FF.
