@@ -79,10 +79,9 @@ internal static class PromoScreen {
                 // makes index 1 throw.
                 var timeList = trimmedStr.Split(':')[1].Split(',');
                 if (number > timeList.Length) {
-                    // The list grows to the screen number when it is too short; new slots stay
-                    // null and so join as empty fields, e.g. "L:3" with number 3 becomes
-                    // "L:3,,value".
-                    Array.Resize(ref timeList, number);
+                    // The list grows to the screen number when it is too short; new slots get the
+                    // minimum time, e.g. "L:3" with number 3 becomes "L:3,1,value".
+                    timeList = timeList.Concat(BuildTextualScreenTimeArray(number - timeList.Length)).ToArray();
                 }
                 // An existing time at the position is overwritten, and times for other screens are
                 // kept.
@@ -98,8 +97,7 @@ internal static class PromoScreen {
         var result = FindString(findChar, ASCIIString, number, screenTime);
 
         if (result == null) {
-            // Filler slots use the minimum time here, unlike resizing an existing line, which
-            // leaves them empty.
+            // Filler slots use the minimum time, as when an existing line is resized.
             var tstr = BuildTextualScreenTimeArray(number);
             tstr[number - 1] = screenTime.ToString();
             return ASCIIString + "\n" + findChar + ":" + string.Join(",", tstr) + "\n";
