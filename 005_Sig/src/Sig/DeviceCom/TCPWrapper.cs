@@ -89,8 +89,10 @@ namespace Sig.DeviceCom
                 if (senderSocket != null) {
                     // The two-second pause gives queued sends time to finish before shutdown.
                     Thread.Sleep(2000);
-                    senderSocket.Shutdown(SocketShutdown.Both);
-                    senderSocket.Disconnect(false);
+                    if (senderSocket.Connected) {
+                        senderSocket.Shutdown(SocketShutdown.Both);
+                        senderSocket.Disconnect(false);
+                    }
                     senderSocket.Close();
                     senderSocket.Dispose();
                 }
