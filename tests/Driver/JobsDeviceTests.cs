@@ -79,6 +79,7 @@ namespace Sig.Tests.Driver
             Assert.True(pad.Driver.IsColorPad());
             Assert.EndsWith(properties.Hardware.SerialNumber, pad.PadName());
             Assert.Equal(properties.Hardware.SerialNumber, HardwareInfo.Retrieve().SerialNumber);
+            Assert.Null(HardwareInfo.Retrieve("no such pad", pad.Driver));
             Assert.Equal((properties.Hardware.DisplayHeight, properties.Hardware.DisplayWidth), DisplayHelper.GetDisplaySize(pad.Driver));
             Assert.Equal(2048, properties.GetCryptoIds().Single().PadCertLength_bit);
         }

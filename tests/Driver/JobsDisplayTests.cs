@@ -127,6 +127,10 @@ namespace Sig.Tests.Driver
         {
             var driver = new Sig.DeviceAPI.Driver();
             var source = TestImages.Png(SKColors.White, 301, 157);
+            // Three pixels of the colour whose RGB565 value is the run marker 0xcafe.
+            var marked = SKBitmap.Decode(source);
+            for (var x = 10; x < 13; x++) marked.SetPixel(x, 5, new SKColor(240, 92, 200));
+            File.WriteAllBytes(source, SKImage.FromBitmap(marked).Encode(SKEncodedImageFormat.Png, 100).ToArray());
             var soi = Path.GetTempFileName();
             Assert.Equal(Error.SUCCESS, driver.ConvertImageToSoi(source, soi));
             var original = SKBitmap.Decode(source);

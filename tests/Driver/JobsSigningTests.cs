@@ -64,10 +64,11 @@ namespace Sig.Tests.Driver
             using var pad = Pad(points: false);
             var d = pad.Driver;
             Assert.Equal(Error.SUCCESS, d.UploadPromoScreen(TestImages.Png(SKColors.Red), 2, DisplayOrientation.DEG_90, 700));
+            Assert.Equal(Error.SUCCESS, d.UploadPromoScreen(TestImages.Png(SKColors.Red), 4, DisplayOrientation.DEG_90, 30));
 
             var config = TempFile(".cfg");
             Assert.Equal(Error.SUCCESS, d.CopyFileFromDevice("PromoScreen.cfg", config));
-            Assert.Contains("P:1,700", File.ReadAllText(config));
+            Assert.Contains("P:1,700,1,30", File.ReadAllText(config));
             var (soi, png) = (TempFile(".soi"), TempFile(".png"));
             Assert.Equal(Error.SUCCESS, d.CopyFileFromDevice("PromoScreen2P.soi", soi));
             Assert.Equal(Error.SUCCESS, d.ConvertSoiToImage(soi, png));
