@@ -30,7 +30,7 @@
 // Event 39 OnDataReceivedHandler: (h, length, 65-byte input report [0, 3, counter, 2 x (line, x, y, z),
 // ..., IsValid = 1 at byte 62]); event 42 OnDeviceRemovedHandler (h) when PadHost stops (Dispose, Ctrl-C).
 // The pad commands and reply layouts are those of TPadCommand
-// (005_Sig/src/Sig/DeviceCom/PadCommand.cs); SSP messages: [component id, UInt16 length, payload].
+// (SigDeviceAPI/src/Sig/DeviceCom/PadCommand.cs); SSP messages: [component id, UInt16 length, payload].
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
