@@ -21,7 +21,7 @@ namespace Sig.Driver.RLE
             var output = result;
 
             void AddRaw() => output.AddRange(GetBytes(prevpixel.Value));
-            void AddRLEHeader() => output.AddRange(GetBytes((ushort)51966));
+            void AddRLEHeader() => output.AddRange(GetBytes(SOI_16BIT_rleIndicator));
             void AddReps() => output.AddRange(GetBytes(repetitions));
 
             for (int y = 0; y < bitmap.Height; y++)
@@ -36,7 +36,7 @@ namespace Sig.Driver.RLE
                         prevpixel = curpixel;
                         continue;
                     }
-                    if (prevpixel != curpixel && repetitions < 4 && prevpixel != 51966)
+                    if (prevpixel != curpixel && repetitions < 4 && prevpixel != SOI_16BIT_rleIndicator)
                     {
                         for (int i = 0; i < repetitions; i++) 
                             AddRaw();
@@ -44,7 +44,7 @@ namespace Sig.Driver.RLE
                         prevpixel = curpixel;
                         continue;
                     }
-                    if (repetitions >= 0xFFFF || (prevpixel != curpixel && (repetitions >= 4 || prevpixel == 51966)))
+                    if (repetitions >= 0xFFFF || (prevpixel != curpixel && (repetitions >= 4 || prevpixel == SOI_16BIT_rleIndicator)))
                     {
                         AddRLEHeader();
                         AddReps();
@@ -90,7 +90,7 @@ namespace Sig.Driver.RLE
 
                 i += 2;
 
-                if (colortest == 51966)
+                if (colortest == SOI_16BIT_rleIndicator)
                 {
                     var colorRepCount = ToUInt16(bytearray, i);
                     i = i + 2;

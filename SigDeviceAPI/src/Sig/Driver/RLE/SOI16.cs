@@ -173,7 +173,7 @@ namespace Sig.Driver.RLE
             while (inputStream.Position < inputStream.Length)
             {
                 var colortest = ReadShort();        //  get runlength or color
-                if (colortest == 51966)             // Is RLE-Header
+                if (colortest == SOI_16BIT_rleIndicator)             // Is RLE-Header
                 {
                     // get length of repetitions
                     var colorRepCount = ReadShort();        //  count

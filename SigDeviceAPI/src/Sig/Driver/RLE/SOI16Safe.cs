@@ -34,7 +34,7 @@ namespace Sig.Driver.RLE
             var output = result;
 
             void AddRaw() => output.AddRange(GetBytes(prevpixel.Value));
-            void AddRLEHeader() => output.AddRange(GetBytes((ushort)51966));
+            void AddRLEHeader() => output.AddRange(GetBytes(SOI_16BIT_rleIndicator));
             void AddReps() => output.AddRange(
                 GetBytes(repetitions)
                 );
@@ -52,7 +52,7 @@ namespace Sig.Driver.RLE
                     }
                     else if (prevpixel != curpixel && repetitions < 4)
                     {
-                        if (prevpixel == 51966) { AddRLEHeader(); AddReps(); AddRaw(); }
+                        if (prevpixel == SOI_16BIT_rleIndicator) { AddRLEHeader(); AddReps(); AddRaw(); }
                         else for (int i = 0; i < repetitions; i++) AddRaw();
                         repetitions = 1;
                         prevpixel = curpixel;
@@ -103,7 +103,7 @@ namespace Sig.Driver.RLE
 
                 i += 2;
 
-                if (colortest == 51966)
+                if (colortest == SOI_16BIT_rleIndicator)
                 {
                     var colorRepCount = ToUInt16(bytes, i);
                     i = i + 2;

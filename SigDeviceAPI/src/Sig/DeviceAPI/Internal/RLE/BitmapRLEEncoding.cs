@@ -42,7 +42,7 @@ namespace Sig.DeviceAPI.Internal.RLE
                         currentColor = nextColor;
                     }
                     // The current color has just changed and there are less than 4 repetitions of the same color
-                    else if (currentColor.Value != nextColor && colorCount < 4 && currentColor.Value != 0xcafe)
+                    else if (currentColor.Value != nextColor && colorCount < 4 && currentColor.Value != Codec.SOI_16BIT_rleIndicator)
                     {
                         // A run of 1 to 3 is written as literal words, since a 0xcafe record takes
                         // three words; a run of 3 costs 6 bytes either way.
@@ -57,11 +57,11 @@ namespace Sig.DeviceAPI.Internal.RLE
                     }
                     // The current color has been repeted 65535s 
                     // or the current color has just changed and there are more than 4 repetitions of the same color
-                    else if (colorCount >= UInt16.MaxValue || (currentColor.Value != nextColor && (colorCount >= 4 || currentColor.Value == 0xcafe)))
+                    else if (colorCount >= UInt16.MaxValue || (currentColor.Value != nextColor && (colorCount >= 4 || currentColor.Value == Codec.SOI_16BIT_rleIndicator)))
                     {
                         // Record layout: marker 0xcafe, repeat count, colour, each a little-endian
                         // ushort. Example: 10 white pixels become FE CA 0A 00 FF FF.
-                        result.AddRange(BitConverter.GetBytes((UInt16)0xcafe));
+                        result.AddRange(BitConverter.GetBytes(Codec.SOI_16BIT_rleIndicator));
                         result.AddRange(BitConverter.GetBytes((UInt16)colorCount));
                         result.AddRange(BitConverter.GetBytes(currentColor.Value));
                         colorCount = 1;
@@ -79,7 +79,7 @@ namespace Sig.DeviceAPI.Internal.RLE
             // leaves colorCount at 0, so nothing is written.
             if (colorCount >= 1)
             {
-                result.AddRange(BitConverter.GetBytes((UInt16)0xcafe));
+                result.AddRange(BitConverter.GetBytes(Codec.SOI_16BIT_rleIndicator));
                 result.AddRange(BitConverter.GetBytes(colorCount));
                 result.AddRange(BitConverter.GetBytes(currentColor.GetValueOrDefault()));
             }
@@ -128,7 +128,7 @@ namespace Sig.DeviceAPI.Internal.RLE
 
                 // A literal pixel whose colour equals 0xcafe cannot be told apart from a run
                 // marker here.
-                if (nextValue == 0xcafe)
+                if (nextValue == Codec.SOI_16BIT_rleIndicator)
                 {
                     var repeats = BitConverter.ToUInt16(bytearray, offset);
                     offset += 2;

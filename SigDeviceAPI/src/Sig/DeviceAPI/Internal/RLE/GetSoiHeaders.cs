@@ -178,13 +178,13 @@ namespace Sig.DeviceAPI.Internal.RLE
             void writeRepeatedPrevPixel(ushort repetitions, ushort prevPixel) {
                 // 0xcafe marks a run: marker, count, color. A literal pixel that equals 0xcafe
                 // would be read as a marker by Decode.
-                writeShort(0xcafe);
+                writeShort(Codec.SOI_16BIT_rleIndicator);
                 writeShort(repetitions);
                 writeShort(prevPixel);
             }
 
             void writeExplicitPrevPixels(ushort repetitions, ushort prevPixel) {
-                if (prevPixel == 0xcafe) {
+                if (prevPixel == Codec.SOI_16BIT_rleIndicator) {
                     writeRepeatedPrevPixel(repetitions, prevPixel);
                     return;
                 }
@@ -298,7 +298,7 @@ namespace Sig.DeviceAPI.Internal.RLE
             while (inputStream.Position  < inputStream.Length) {
 
                 ushort read = ReadShort();
-                if (read == 0xcafe) {
+                if (read == Codec.SOI_16BIT_rleIndicator) {
                     ushort repetitions = ReadShort();
                     SKColor color = Codec.GetSKColorFromRGB565(ReadShort());
 

@@ -60,7 +60,7 @@ namespace Sig.DeviceAPI.Internal.RLE
                         currentColor = nextColor;
                     }
                     // The current color has just changed and there are less than 4 repetitions of the same color
-                    else if (currentColor.Value != nextColor && colorCount < 4 && currentColor.Value != 0xcafe)
+                    else if (currentColor.Value != nextColor && colorCount < 4 && currentColor.Value != Codec.SOI_16BIT_rleIndicator)
                     {
                         for (var i = 0; i < colorCount; i++)
                         {
@@ -73,9 +73,9 @@ namespace Sig.DeviceAPI.Internal.RLE
                     }
                     // The current color has been repeted 65535s 
                     // or the current color has just changed and there are more than 4 repetitions of the same color
-                    else if (colorCount >= UInt16.MaxValue || (currentColor.Value != nextColor && (colorCount >= 4 || currentColor.Value == 0xcafe)))
+                    else if (colorCount >= UInt16.MaxValue || (currentColor.Value != nextColor && (colorCount >= 4 || currentColor.Value == Codec.SOI_16BIT_rleIndicator)))
                     {
-                        result.AddRange(BitConverter.GetBytes((UInt16)0xcafe));
+                        result.AddRange(BitConverter.GetBytes(Codec.SOI_16BIT_rleIndicator));
                         result.AddRange(BitConverter.GetBytes((UInt16)colorCount));
                         result.AddRange(BitConverter.GetBytes(currentColor.Value));
                         colorCount = 1;
@@ -92,7 +92,7 @@ namespace Sig.DeviceAPI.Internal.RLE
             // Save the pending encodes
             if (colorCount >= 1)
             {
-                result.AddRange(BitConverter.GetBytes((UInt16)0xcafe));
+                result.AddRange(BitConverter.GetBytes(Codec.SOI_16BIT_rleIndicator));
                 result.AddRange(BitConverter.GetBytes(colorCount));
                 result.AddRange(BitConverter.GetBytes(currentColor.GetValueOrDefault()));
             }
@@ -182,7 +182,7 @@ namespace Sig.DeviceAPI.Internal.RLE
                 offset += 2; // 2 bytes
 
                 // Next UInt16 is the repeats
-                if (nextValue == 0xcafe)
+                if (nextValue == Codec.SOI_16BIT_rleIndicator)
                 {
                     var repeats = BitConverter.ToUInt16(bytearray, offset);
                     offset += 2; // 2 bytes
