@@ -54,7 +54,6 @@ namespace Sig.Crypto
         public static SignedCms StampFirstSignerInfo(SignedCms cmsSignedData, HashAlgorithmName digestAlgo, string TSA_address = null)
         {
             var task = Task.Run(() => TimeStamper.StampFirstSignerInfo(CmsHelper.ToSignedData(cmsSignedData), digestAlgo, TSA_address));
-            task.ConfigureAwait(false);
             var signedData = task.Result;
             if (signedData == null)
             {

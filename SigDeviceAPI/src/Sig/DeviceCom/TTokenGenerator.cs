@@ -155,7 +155,7 @@ namespace Sig.DeviceCom {
             // the parser holds back a message's last token byte until the bytes after it arrive.
             var written = Generate(ref msg, 0, ref buffer, 3, ref MessageIndex);
 
-            if ((int)MessageIndex != msg.Length)
+            if (MessageIndex != msg.Length)
                 throw new ArgumentException(@"TSspBuilder.GenerateMessageBytes: not enough space");
             Array.Resize(ref buffer, 3 + written + 2);
             return buffer;
