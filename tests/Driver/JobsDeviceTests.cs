@@ -85,6 +85,19 @@ namespace Sig.Tests.Driver
         }
 
         [Fact]
+        public void Signature_mode_is_entered_without_a_signing_rectangle_and_no_native_library_is_loaded()
+        {
+            using var pad = new PadHostFixture("grey");
+            Assert.Equal(Error.SUCCESS, pad.Driver.SetDevice(pad.PadName()));
+            var wrapper = new TCPWrapper { PortNo = pad.Port.ToString() };
+            Assert.True(wrapper.Initialize());
+
+            Assert.Equal(Error.SUCCESS, SignatureDevice.EnterSignatureMode(wrapper.GetRemoteUsbDevices().Single(), PadMode.Signature));
+            Assert.Equal(DeviceMode.StandardSign, pad.Driver.DeviceProperties.Status.Mode);
+            Assert.False(WelrarenComAssembleyWrapper.IsInitialized());
+        }
+
+        [Fact]
         public void A_locked_pad_refuses_calibration_until_the_right_admin_key_unlocks_it_and_a_reset_leaves_configuration()
         {
             using var pad = new PadHostFixture("colour", adminKey: "4711");

@@ -23,7 +23,7 @@ namespace Sig.DeviceCom
 
         /// <summary>
         /// Set once by InitializeAssembly and never cleared, so a second load never happens;
-        /// IsInitialized, GetProductName, SetFeature, GetFeature, the file and message calls,
+        /// GetProductName, SetFeature, GetFeature, the file and message calls,
         /// TriggerOnDeviceArrivedEvents, LogDeviceStatistics, TranslateErrorCode and
         /// SetOnDataReceivedHandler do not call InitializeAssembly and throw NullReferenceException
         /// if nothing has loaded it yet.
@@ -114,7 +114,8 @@ namespace Sig.DeviceCom
         /// </remarks>
         internal static bool IsInitialized()
         {
-            return dllLoadUtils.IsInitialized();
+            // Nothing loaded yet means nothing is initialized.
+            return dllLoadUtils?.IsInitialized() ?? false;
         }
 
         /// <summary>

@@ -24,8 +24,7 @@ namespace Sig.DeviceAPI.Internal
        private static readonly NLog.Logger logger = LogManager.GetCurrentClassLogger();
 
        /// <summary>
-       /// Enters the mode without a signing rectangle, so SetSignatureRectangle yields false and
-       /// the result is always GENERAL_FAILURE for an allowed mode.
+       /// Enters the mode without a signing rectangle, so the pad keeps the rectangle it holds.
        /// </summary>
        internal static Error EnterSignatureMode(Device device, PadMode mode)
         {
@@ -35,15 +34,15 @@ namespace Sig.DeviceAPI.Internal
         internal static Error EnterSignatureMode(Device device, PadMode mode, Option<SetSignRectangle> signRectangle, Option<ResizeFactors> resizeFactors, Option<SKSizeI> display)
         {
             // The scaled rectangle with scroll values is used only in DocSign mode and only when a
-            // display size is given; other cases send the unscaled rectangle. No rectangle counts
-            // as failure.
+            // display size is given; other cases send the unscaled rectangle. With no rectangle
+            // nothing is sent and the mode still changes.
             bool SetSignatureRectangle()
             {
                 return signRectangle
                     .Map(r =>
                         (mode == PadMode.DocSign ?
                         display : Option<SKSizeI>.None).Match(x => SetSignRect(device, r, resizeFactors, x), () => SetSignRect(device, r)))
-                    .IfNone(false);
+                    .IfNone(true);
             }
 
             // Only these three modes are accepted; any other returns IncorrectModeValue before the
