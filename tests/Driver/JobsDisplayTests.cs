@@ -31,6 +31,9 @@ namespace Sig.Tests.Driver
             Assert.Equal(Error.SUCCESS, pad.Driver.CreateSimpleDialogText("Please sign", 10, 100, Color.White, Color.Black));
             Assert.Equal(Error.SUCCESS, pad.Driver.UpdateSimpleDialogDisplay(CopyBufOption.CopyShadowToCurrent));
             Assert.Equal(Error.FileNotFound, pad.Driver.SetSimpleDialogResourceImage("/nonexistent/a.png", 0, 0, SelectBuf.Both, SimpleDialogFileLoadOptions.LoadNewFileToPad));
+            var notAnImage = Path.GetTempFileName() + ".png";
+            File.WriteAllText(notAnImage, "not an image");
+            Assert.Equal(Error.InvalidFileFormat, pad.Driver.SetSimpleDialogResourceImage(notAnImage, 0, 0, SelectBuf.Both, SimpleDialogFileLoadOptions.LoadNewFileToPad));
 
             // Every point as pen down, the last of each stroke also as pen up (handlers run on the thread pool, unordered).
             var expected = strokes.SelectMany(s => s.Select(p => (p.Item1, p.Item2, PenEventType.PenDown))

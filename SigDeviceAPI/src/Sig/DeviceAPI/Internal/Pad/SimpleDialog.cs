@@ -92,7 +92,8 @@ namespace Sig.DeviceAPI.Internal.Pad
 
                 if (FileType.Image == fileType)
                 {
-                    FillUploadStreamWithImage(uploadStream, filePath, device);
+                    if (null == FillUploadStreamWithImage(uploadStream, filePath, device))
+                        return Error.InvalidFileFormat;
                 }
                 else
                 {
@@ -177,10 +178,11 @@ namespace Sig.DeviceAPI.Internal.Pad
             }
             else
             {
+                // A file that does not decode as an image gives no name, so nothing is uploaded.
                 Optional(SKImage.FromEncodedData(filePath)).Do(image =>
                 {
                     FillUploadStream(uploadStream, image, device);
-                });
+                }).IfNone(() => returnedFileName = null);
             }
 
             return returnedFileName;
