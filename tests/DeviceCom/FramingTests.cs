@@ -23,6 +23,11 @@ namespace Sig.Tests.DeviceCom
             var received = TSspMessage.Parse(parser.ExtractTheMessage().IfNone(new byte[0])).IfNone(new TSspMessage());
             Assert.Equal(3u, received.Header.SspHeader.ComponentId);
             Assert.Equal(message.Payload, received.Payload);
+
+            // The end of the message and the start of the next frame arrive in one chunk.
+            var next = new TTokenParser(TWelrarenComSSPCommander.SspToken);
+            next.HandleBytes(stream.Concat(stream.Take(4)).ToArray(), 0);
+            Assert.Equal(message.Payload, TSspMessage.Parse(next.ExtractTheMessage().IfNone(new byte[0])).Map(m => m.Payload).IfNone(new byte[0]));
         }
 
         [Fact]

@@ -44,7 +44,7 @@ namespace Sig.DeviceCom
 
         internal bool CheckData() {
             var p = new TSspMessage();
-            // Returns true while the cache does not yet hold a complete message.
+            // Returns true once the cache holds a complete message.
             if (!p.Parse(FCachedIncomingData)) return true;
             return false;
         }
@@ -159,14 +159,15 @@ namespace Sig.DeviceCom
                     // Data decoded before an action in the same call belongs to the frame that
                     // came before, so it is added before the action resets the cache.
                     FCachedIncomingData = FCachedIncomingData.AppendTail(Dispatch);
+                    // A complete message is kept for ExtractTheMessage: no more data is added to it.
                     if (CheckData()) {
-                        FReceiverWaitingForStartOfFrame = false;
+                        FReceiverWaitingForStartOfFrame = true;
                     }
                 }
 
-                // Any action starts a new frame: a partial message in the cache is thrown away and
-                // the start-of-frame wait ends.
-                if (ActionId != 0xFF) {
+                // An action starts a new frame unless the cache holds a complete message: a partial
+                // message in the cache is thrown away and the start-of-frame wait ends.
+                if (ActionId != 0xFF && !CheckData()) {
                     if (FReceiverWaitingForStartOfFrame == false && FCachedIncomingData.Length != 0) {
                         Console.WriteLine(@"TSSPMessageBuilder.HandleBytes: deleting message fragment");
                     }
