@@ -51,6 +51,8 @@ namespace Sig.DeviceCom
             senderSocket.LingerState = new LingerOption(true, 100);
 
             logger.Info("Attempting to connect to TCP Socket ...");
+            // A late callback of an earlier, timed-out attempt may have set the event.
+            connectDone.Reset();
             var ignoreRet = senderSocket.BeginConnect(remoteEP, ConnectCallback, senderSocket);
             // Waits up to two seconds for ConnectCallback to signal success; a failed connect is
             // only logged there, so it shows up here as a timeout.
@@ -73,6 +75,8 @@ namespace Sig.DeviceCom
             }
 
             logger.Error(@"TimeOut occured for Receive Event");
+            // Closed, so a connect that completes late leaves no socket without a receive loop.
+            senderSocket.Close();
             return false;
         }
 
