@@ -82,6 +82,8 @@ namespace Sig.Driver.RLE
                 var orientation = ToInt16(bytearray, 8);
                 index += 2;
             }
+            else if (type == 4)
+                index += 1; // the one orientation byte
 
             var colorArgb = new List<int>();
             for (var i = index; i < bytearray.Count(); )

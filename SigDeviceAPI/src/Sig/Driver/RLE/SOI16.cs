@@ -152,7 +152,9 @@ namespace Sig.Driver.RLE
             var height = ReadShort();           //  height
             var mode = ReadShort();             //  mode
             if (type == 2)
-                ReadShort();                    //  orientation
+                ReadShort();                    //  transparency colour
+            else if (type == 4)
+                inputStream.ReadByte();         //  orientation
 
             Bitmap bitmap = new Bitmap(
                 width, 

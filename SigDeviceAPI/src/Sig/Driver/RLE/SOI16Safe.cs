@@ -95,6 +95,8 @@ namespace Sig.Driver.RLE
                 var orientation = ToInt16(bytes, 8);
                 index += 2;
             }
+            else if (type == 4)
+                index += 1; // the one orientation byte
 
             var colorArgb = new List<int>();
             for (var i = index; i < bytes.Length; )

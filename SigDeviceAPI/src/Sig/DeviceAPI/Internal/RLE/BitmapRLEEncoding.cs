@@ -107,12 +107,14 @@ namespace Sig.DeviceAPI.Internal.RLE
 			offset += 2;
 
 			// Type 2 skips one more word, two bytes, after the 8-byte header, so pixel data starts
-			// at offset 10.
+			// at offset 10; type 4 skips its one orientation byte.
 			if (soiType == 2)
 			{
 				BitConverter.ToInt16(bytearray, 8);
 				offset += 2;
 			}
+			else if (soiType == 4)
+				offset += 1;
 
 
             var colorList = new List<Int32>(); // 32-bppARGB

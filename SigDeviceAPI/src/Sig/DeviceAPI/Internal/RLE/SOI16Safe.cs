@@ -164,12 +164,15 @@ namespace Sig.DeviceAPI.Internal.RLE
             BitConverter.ToInt16(bytearray, offset);
             offset += 2;
 
-            // Type 2 adds two bytes before the pixels, so pixel data starts at offset 10.
+            // Type 2 adds two bytes before the pixels, so pixel data starts at offset 10; type 4
+            // adds its one orientation byte.
             if (soi_type == 2)
             {
                 BitConverter.ToInt16(bytearray, 8);
                 offset += 2;
             }
+            else if (soi_type == 4)
+                offset += 1;
 
 
             var colorList = new List<Int32>(); // 32-bppARGB
