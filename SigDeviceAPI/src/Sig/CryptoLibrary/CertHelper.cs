@@ -55,7 +55,9 @@ internal static class CertHelper
     {
         var isuserprotected = IsUserInteractive ? X509KeyStorageFlags.UserKeySet : X509KeyStorageFlags.MachineKeySet;
         logger.Debug("The Certificate is saved to "+certificateStorestr);
-        return X509KeyStorageFlags.PersistKeySet | isuserprotected;
+        // Keys are not persisted here, so a loaded PFX leaves no key container behind; only
+        // AddCertToStore persists the key of the certificate that the store keeps.
+        return isuserprotected;
     }
 
     private static bool isMacOs
@@ -397,7 +399,8 @@ internal static class CertHelper
                 x509Store.Open(OpenFlags.ReadWrite);
                 // Reloaded from PFX so the key is persisted under the key storage flags before the
                 // store holds it.
-                cert = new X509Certificate2(cert.Export(X509ContentType.Pfx, hardcodedPasswordForP12Storage), hardcodedPasswordForP12Storage, keyStorageFlags);
+                cert = new X509Certificate2(cert.Export(X509ContentType.Pfx, hardcodedPasswordForP12Storage), hardcodedPasswordForP12Storage,
+                    keyStorageFlags | (IsWin() ? X509KeyStorageFlags.PersistKeySet : X509KeyStorageFlags.DefaultKeySet));
                 x509Store.Add(cert);
                 x509Store.Close();
             }
